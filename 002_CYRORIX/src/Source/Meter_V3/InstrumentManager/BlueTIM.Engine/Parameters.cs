@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CYRORIX.modals
+{
+    public class Parameters
+    {
+        public List<ParameterGroup> ParameterGroups;
+    }
+}

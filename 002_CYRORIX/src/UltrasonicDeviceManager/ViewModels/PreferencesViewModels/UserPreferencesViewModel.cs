@@ -1,0 +1,9 @@
+using InstrumentManager.Core.Models.PreferencesModels;
+
+namespace CYRORIX.ViewModels.PreferencesViewModels
+{
+    public class UserPreferencesViewModel : BasicViewModel
+    {
+        public UserPreferencesModel Model { get; set; }
+    }
+}

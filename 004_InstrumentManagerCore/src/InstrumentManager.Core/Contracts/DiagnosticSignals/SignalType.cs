@@ -1,0 +1,11 @@
+namespace InstrumentManager.Core.Contracts.DiagnosticSignals
+{
+	public enum SignalType : ushort
+	{
+		Zoom,
+		Raw,
+		Envelope,
+		D,
+		DD
+	}
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace InstrumentManager.Core.Contracts
+{
+	public interface IMeterDialogService
+	{
+		Task<StreamDetails> OpenReadStream();
+		Task<StreamDetails> OpenAppendStream();
+		Task<StreamDetails> CreateStream();
+	}
+}

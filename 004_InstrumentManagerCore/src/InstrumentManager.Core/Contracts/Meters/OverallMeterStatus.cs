@@ -1,0 +1,9 @@
+namespace InstrumentManager.Core.Contracts.Meters
+{
+	public enum OverallMeterStatus : byte
+	{
+		OverallStatusGood,
+		OverallStatusWarning,
+		OverallStatusError
+	}
+}

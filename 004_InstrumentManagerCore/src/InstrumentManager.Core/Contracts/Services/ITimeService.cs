@@ -1,0 +1,9 @@
+using System;
+
+namespace InstrumentManager.Core.Contracts.Services
+{
+	public interface ITimeService
+	{
+		DateTime GetCurrentTime();
+	}
+}

@@ -1,0 +1,9 @@
+namespace InstrumentManager.Core.Exceptions
+{
+    public class MeterConnectionException : MeterException
+    {
+        public MeterConnectionException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace InstrumentManager.Core.Exceptions
+{
+    public class MeterOperationException : MeterException
+    {
+        public MeterOperationException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace InstrumentManager.Core.Logging
+{
+	public interface ILoggerFactory
+	{
+		ILogger Create( Type model );
+	}
+}

@@ -1,0 +1,4 @@
+namespace InstrumentManager.Core.Models.UimCareModels
+{
+	internal delegate bool DiagnosticRuleDelegate(DiagnosticRuleContext context);
+}

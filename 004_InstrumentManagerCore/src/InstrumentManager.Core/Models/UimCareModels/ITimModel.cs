@@ -1,0 +1,8 @@
+namespace InstrumentManager.Core.Models.UimCareModels
+{
+	public interface ITimModel
+	{
+		IDeviceModel SelectedMeter { get; set; }
+
+	}
+}

@@ -1,0 +1,9 @@
+namespace InstrumentManager.Core.Utilities.FileWatchers
+{
+    public class FileNode : FileSystemNode
+    {
+        public FileNode(string fullPath) : base(fullPath)
+        {
+        }
+    }
+}

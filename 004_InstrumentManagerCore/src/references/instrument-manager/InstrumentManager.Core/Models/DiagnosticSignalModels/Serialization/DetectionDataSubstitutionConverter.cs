@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Globalization;
+using InstrumentManager.Core.Contracts.DiagnosticSignals;
+using InstrumentManager.Core.Contracts.Meters;
+using InstrumentManager.Core.Utilities;
+using InstrumentManager.Core.Models.MeterValues;
+using System;
+
+namespace InstrumentManager.Core.Models.DiagnosticSignalModels.Serialization
+{
+    class DetectionDataSubstitutionConverter : DiagnosticSignalTextConverter
+    {
+        private readonly SignalType _signalType;
+        private readonly TransducerType _direction;
+        private readonly int _index;
+        private readonly string _detectionDataKey;
+
+        public DetectionDataSubstitutionConverter(
+            SignalType signalType, 
+            TransducerType direction, 
+            int index, 
+            string detectionDataKey)
+        {
+            _signalType = signalType;
+            _direction = direction;
+            _index = index;
+            _detectionDataKey = detectionDataKey;
+        }
+
+        public override bool CanConvert(DiagnosticSignal view, int pointIndex)
+        {
+            return view != null
+                && view.Header.SignalType == _signalType
+                && view.Header.Direction == _direction
+                && pointIndex == _index;
+        }
+
+        public override string Convert(DiagnosticSignal view, int pointIndex, CultureInfo culture)
+        {
+            return GetDetectionData(view.DetectionData, _detectionDataKey, culture);
+        }
+
+        public override bool Restore(string text, DiagnosticSignal view, int pointIndex, CultureInfo culture)
+        {
+            if (view.DetectionData.Count <= pointIndex)
+            {
+                view.DetectionData.AddRange(Enumerable.Repeat<NamedBasicMeterValue>(null, pointIndex + 1 - view.DetectionData.Count));
+            }
+            if (view.DetectionData[pointIndex] == null)
+            {
+                view.DetectionData[pointIndex] = new NamedBasicMeterValue();
+            }
+
+            var isSingleParsed = float.TryParse(text, NumberStyles.Any, culture, out float result);
+            view.DetectionData[pointIndex].Name = _detectionDataKey;
+            view.DetectionData[pointIndex].Value = new MeterSingle(0, result);
+            view.Points[pointIndex] = 0;
+            return isSingleParsed;
+        }
+
+        private static string GetDetectionData(IEnumerable<NamedBasicMeterValue> detectionData, string key, CultureInfo culture)
+        {
+            var value = detectionData?.FirstOrDefault(x => string.Equals(x.Name, key, StringComparison.OrdinalIgnoreCase))?.Value;
+            return ((IFormattable)value)?.ToString("g", culture) ?? value?.ToString(culture);
+        }
+    }
+}

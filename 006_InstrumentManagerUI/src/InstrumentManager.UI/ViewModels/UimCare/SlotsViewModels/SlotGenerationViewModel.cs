@@ -1,0 +1,9 @@
+namespace InstrumentManager.UI.ViewModels.UimCare
+{
+    public enum GenerationStep
+    {
+        EnterComment,
+        CollectData,
+        SelectSlot
+    }
+}
