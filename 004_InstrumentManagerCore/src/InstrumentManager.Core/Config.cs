@@ -68,8 +68,8 @@ namespace InstrumentManager.Core
 
 		public Dictionary<DeviceSeriesType, string> DeviceTypes { get; } = new Dictionary<DeviceSeriesType, string>
 		{
-			{ DeviceSeriesType.Uim1Series, "UIM" },
-			{ DeviceSeriesType.LPM1Series, "LPM" },
+			{ DeviceSeriesType.UIM, "UIM" },
+			{ DeviceSeriesType.LPM, "LPM" },
 		};
 
 		private static readonly Lazy<Config> _singleton = new Lazy<Config>(TryLoad, LazyThreadSafetyMode.PublicationOnly);

@@ -1,6 +1,6 @@
 using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.Core.Contracts.Meters;
-using InstrumentManager.Core.Contracts.Meters.ModbusGroups;
+using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
 using InstrumentManager.Core.Extensions;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Models.MeterValues;

@@ -20,7 +20,7 @@ namespace InstrumentManager.Core.Utilities
 
         private static readonly Int32Converter int32Converter = new Int32Converter();
 
-        public static bool TryParseInt(string text, out int value)
+        public static bool TryParseInt(this string text, out int value)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -44,7 +44,7 @@ namespace InstrumentManager.Core.Utilities
             return int.TryParse(text, out value);
         }
 
-        public static bool TryParseNumeric(string text, out double value)
+        public static bool TryParseNumeric(this string text, out double value)
         {
             if(string.IsNullOrEmpty(text))
             {
@@ -118,7 +118,7 @@ namespace InstrumentManager.Core.Utilities
             return TryParseNumeric(value.ToString().Trim(), out result);
         }
 
-        public static string HexToVersion(string hexString)
+        public static string HexToVersion(this string hexString)
         {
             try
             {
@@ -134,7 +134,7 @@ namespace InstrumentManager.Core.Utilities
             }
         }
 
-        public static string HexToVersion(int version)
+        public static string HexToVersion(this int version)
         {
             try
             {
@@ -152,12 +152,12 @@ namespace InstrumentManager.Core.Utilities
             return "";
         }
 
-        public static string ShortToVersion(string wordString)
+        public static string ShortToVersion(this string wordString)
         {
             return ShortToVersion((int)(int32Converter.ConvertFromString(wordString) ?? (object)0));
         }
 
-        public static string ShortToVersion(int version)
+        public static string ShortToVersion(this int version)
         {
             try
             {
@@ -175,7 +175,7 @@ namespace InstrumentManager.Core.Utilities
             return "";
         }
 
-        public static string TrimWhitespaces(string value)
+        public static string TrimWhitespaces(this string value)
         {
             var leadingWhitespaceCount = value.TakeWhile(char.IsWhiteSpace).Count();
             var trailingWhitespaceCount = value.Reverse().TakeWhile(char.IsWhiteSpace).Count();
@@ -194,7 +194,7 @@ namespace InstrumentManager.Core.Utilities
             }
         }
 
-        public static DateTime TryParseDate(string text)
+        public static DateTime TryParseDate(this string text)
         {
             if (double.TryParse(text, out double result))
             {
@@ -210,7 +210,7 @@ namespace InstrumentManager.Core.Utilities
             return DateTime.Parse(text, Formatting.Invariant);
         }
 
-        public static DateTime TryParseDate(string text, CultureInfo culture)
+        public static DateTime TryParseDate(this string text, CultureInfo culture)
         {
             DateTimeStyles style = DateTimeStyles.AllowWhiteSpaces;
             if (double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out double result)

@@ -13,6 +13,10 @@ namespace InstrumentManager.Core.Contracts.Meters
 		[XmlEnum (Name = "U")]
 		Unsigned,
 		[XmlEnum (Name = "UI")]
-		UInt
+		UInt,
+		[XmlEnum (Name = "F")]
+		Single,
+		[XmlEnum (Name = "S")]
+		String
 	}
 }

@@ -8,6 +8,7 @@ using InstrumentManager.Core.Extensions;
 using InstrumentManager.Core.IO.Modbus;
 using InstrumentManager.Core.Models.MeterValues;
 using InstrumentManager.Core.Utilities;
+using IMeterConnection = InstrumentManager.Contracts.IMeterConnection;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -197,7 +198,7 @@ namespace InstrumentManager.Core.IO
                         var parameter = _parameters.ParameterGroups
                             .SelectMany(x => x.Parameters)
                             .FirstOrDefault(p =>
-                                !p.Options.HasFlag(ParameterOptions.DontLogValues)
+                                !((ParameterOptions)p.Options).HasFlag(ParameterOptions.DontLogValues)
                              && string.Equals(name, p.Name, StringComparison.OrdinalIgnoreCase));
                         if (parameter != null)
                         {

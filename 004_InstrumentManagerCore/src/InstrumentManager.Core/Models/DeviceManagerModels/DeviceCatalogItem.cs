@@ -4,6 +4,10 @@ using System.IO;
 using System.Xml;
 using System.Xml.Linq;
 using InstrumentManager.Core.Contracts.DeviceManagerConracts;
+using InstrumentManager.Core.IO;
+using InstrumentManager.Core.IO.Modbus;
+using InstrumentManager.Core.IO.Modbus.ModbusAdapters;
+using InstrumentManager.Core.Logging;
 
 namespace InstrumentManager.Core.Models.DeviceManagerModels
 {
@@ -51,6 +55,18 @@ namespace InstrumentManager.Core.Models.DeviceManagerModels
             {
                 el.WriteTo(xmlWriter);
             }
+        }
+
+        public IDeviceModel ToDeviceModel()
+        {
+            var modbus = GetSettings().Mobdus;
+            var settings = new ModbusConnectionSettings("rtu", TimeSpan.FromMilliseconds(modbus.Timeout), modbus.SlaveId,
+                modbus.ComPort, modbus.BaudRate, parity: modbus.Parity, stopBits: modbus.StopBits);
+            var connection = new ConcurrentMeterConnection(new RtuModbusConnectionAdapter(settings));
+            return new MeterModel(new MeterStateContainer(), connection, new ModbusMeterSerializer(), MeterLoggerManager.Factory)
+            {
+                Name = Name
+            };
         }
 
         protected override string GetItemPath(FileLog item)

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using InstrumentManager.Core.Contracts;
 using InstrumentManager.Core.Contracts.Meters;
+using DiagnosticSignals = InstrumentManager.Core.Contracts.DiagnosticSignals;
 using InstrumentManager.Core.Exceptions;
 using InstrumentManager.Core.Models.MeterValues;
 using InstrumentManager.Core.Utilities;

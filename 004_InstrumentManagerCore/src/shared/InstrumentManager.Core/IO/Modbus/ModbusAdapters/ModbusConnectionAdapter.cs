@@ -1,14 +1,14 @@
 using System;
 using System.Threading.Tasks;
 using ZenveTro.Modbus.Master;
-using Contracts = InstrumentManager.Contracts;
+using IMeterConnection = InstrumentManager.Contracts.IMeterConnection;
 using BusProtocolErrors = ZenveTro.Modbus.Master.BusProtocolErrors;
 using MbusOperationException = InstrumentManager.Core.Exceptions.MbusOperationException;
 using MeterOperationException = InstrumentManager.Core.Exceptions.MeterOperationException;
 
 namespace InstrumentManager.Core.IO.Modbus.ModbusAdapters
 {
-    public abstract class ModbusConnectionAdapter : Contracts.IMeterConnection, IDisposable
+    public abstract class ModbusConnectionAdapter : IMeterConnection, IDisposable
     {
         public static int DefaultTimeout = 1000;
 
@@ -209,7 +209,7 @@ namespace InstrumentManager.Core.IO.Modbus.ModbusAdapters
 
         private void WriteInternal(ushort slaveId, int registerId, int length, ushort[] buffer)
         {
-            ValidateResult(Connection.writeMultipleRegisters(slaveId, registerId, buffer, length),
+            ValidateResult(Connection.writeMultipleRegisters(slaveId, registerId + ReadOffset, buffer, length),
                 nameof(Connection.writeMultipleRegisters));
         }
 

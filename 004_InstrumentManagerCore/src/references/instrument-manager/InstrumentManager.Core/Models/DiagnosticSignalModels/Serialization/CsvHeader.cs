@@ -9,7 +9,7 @@ namespace InstrumentManager.Core.Models.DiagnosticSignalModels.Serialization
 
         protected abstract string GetString();
 
-        public static explicit operator CsvHeader(string text)
+        public static implicit operator CsvHeader(string text)
         {
             return new SimpleCsvHeader(text);
         }

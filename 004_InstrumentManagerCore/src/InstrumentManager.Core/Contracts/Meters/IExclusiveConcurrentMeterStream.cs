@@ -1,0 +1,8 @@
+using System;
+
+namespace InstrumentManager.Core.Contracts.Meters
+{
+    public interface IExclusiveConcurrentMeterStream : IConcurrentMeterStream, IDisposable
+    {
+    }
+}

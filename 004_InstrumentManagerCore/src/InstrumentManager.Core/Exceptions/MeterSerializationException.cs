@@ -1,0 +1,9 @@
+namespace InstrumentManager.Core.Exceptions
+{
+    public class MeterSerializationException : MeterException
+    {
+        public MeterSerializationException(string message) : base(message)
+        {
+        }
+    }
+}

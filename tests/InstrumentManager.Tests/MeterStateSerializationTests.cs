@@ -1,0 +1,42 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using InstrumentManager.Core.Dto;
+using InstrumentManager.Core.Extensions;
+using InstrumentManager.Core.IO.Modbus;
+using Xunit;
+
+namespace InstrumentManager.Tests
+{
+    public class MeterStateSerializationTests
+    {
+        private const string Definition = @"<ParameterContainer Version=""1.0.7"" GroupCount=""1"">
+  <ParameterGroup Name=""Velocity"" ParameterCount=""3"" GroupID=""1"">
+    <Parameter Name=""VOSAvg"" RW=""R"" Elements=""1""><Type>F</Type><ID>1</ID><Value>343.25</Value><ModbusID>1007</ModbusID></Parameter>
+    <Parameter Name=""SNR_AB"" RW=""R"" Elements=""4""><Type>I</Type><ID>2</ID><Value>41,-3,39,40</Value><ModbusID>1095</ModbusID></Parameter>
+    <Parameter Name=""TotalMode"" RW=""RW"" Elements=""1""><Type>U</Type><ID>3</ID><Value>0xFFFE</Value><ModbusID>12601</ModbusID></Parameter>
+  </ParameterGroup>
+</ParameterContainer>";
+
+        private static ParameterContainerDto Read() =>
+            ParameterContainerDto.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(Definition)));
+
+        [Fact]
+        public void DefinitionFileValuesSurviveRegisterRoundTrip()
+        {
+            var serializer = new ModbusMeterSerializer();
+            var source = Read().FromDto();
+            var registers = new ushort[ushort.MaxValue];
+            var sourceValues = source.ParameterGroups.SelectMany(g => g.Parameters).SelectMany(p => p.Values).ToList();
+            sourceValues.ForEach(v => serializer.Serialize(v, registers, v.RegisterId));
+
+            var target = Read().FromDto();
+            var targetValues = target.ParameterGroups.SelectMany(g => g.Parameters).SelectMany(p => p.Values).ToList();
+            targetValues.ForEach(v => v.Numeric = 0);
+            targetValues.ForEach(v => serializer.Deserialize(v, registers, v.RegisterId));
+
+            Assert.Equal(new[] { 343.25, 41, -3, 39, 40, 0xFFFE }, targetValues.Select(v => v.Numeric));
+            Assert.Equal(new ushort[] { 41, 0xFFFD }, new[] { registers[1095], registers[1096] });
+        }
+    }
+}
