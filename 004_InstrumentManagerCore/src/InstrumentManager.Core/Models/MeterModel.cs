@@ -83,7 +83,7 @@ namespace InstrumentManager.Core.Models
             var actual = CloningService.Clone(expected);
             var updatedValues = await _reader.UpdateRegisters(actual.Select(v => v.Value), slaveId, token).ConfigureAwait(false);
 
-            if (expected != actual)
+            if (!expected.Select(v => v.Value.ToString(null, null)).SequenceEqual(actual.Select(v => v.Value.ToString(null, null))))
             {
                 var exception = new MeterVerificationException(MeterExceptionResources.ConnectedDeviceDifferent)
                 {

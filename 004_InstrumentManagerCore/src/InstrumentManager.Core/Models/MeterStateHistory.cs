@@ -49,7 +49,7 @@ namespace InstrumentManager.Core.Models
                 {
                     for (var i = 0; i < 100; i++)
                     {
-                        _queue.TryPeek(out var _);
+                        _queue.TryDequeue(out var _);
                     }
                 }
 

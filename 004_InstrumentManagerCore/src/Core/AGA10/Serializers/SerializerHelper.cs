@@ -77,7 +77,7 @@ namespace InstrumentManager.Core.AGA10.Serializers
             }
 
             molePercent = double.NaN;
-            return true;
+            return false;
         }
     }
 }

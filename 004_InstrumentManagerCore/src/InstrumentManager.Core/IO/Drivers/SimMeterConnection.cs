@@ -103,7 +103,7 @@ namespace InstrumentManager.Core.IO
         {
             lock (_data)
             {
-                Array.Copy(_data, registerId, buffer, 0, length);
+                Array.Copy(_data, registerId, buffer, bufferStartIndex, length);
             }
             return Task.CompletedTask;
         }
@@ -118,7 +118,7 @@ namespace InstrumentManager.Core.IO
         {
             lock (_data)
             {
-                Array.Copy(buffer, 0, _data, registerId, length);
+                Array.Copy(buffer, bufferStartIndex, _data, registerId, length);
             }     
         }
 

@@ -81,7 +81,7 @@ namespace InstrumentManager.Core.Models.DeviceManagerModels
 
         protected override string[] GetItemLocations()
         {
-            return Directory.GetFiles(Path, "*.csv", SearchOption.TopDirectoryOnly);
+            return Directory.GetFiles(System.IO.Path.Combine(Path, NamingConventions.Device.LogFolder), "*.csv", SearchOption.TopDirectoryOnly);
         }
 
         protected override void CollectionChangedHandler()

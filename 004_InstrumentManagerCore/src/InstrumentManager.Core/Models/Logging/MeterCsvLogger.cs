@@ -14,7 +14,7 @@ using InstrumentManager.Core.Utilities;
 
 namespace InstrumentManager.Core.Models.Logging
 {
-    public class MeterCsvLogger : IMeterStateLogger
+    public class MeterCsvLogger : IMeterStateLogger, IDisposable
     {
         private readonly TextWriter _writer;
         private readonly CultureInfo _cultureInfo;

@@ -164,7 +164,7 @@ namespace InstrumentManager.Core.Models.ParameterModels
 
         public ParameterModel SnrAb => TryGetParameter(ModbusGroups.SignalProc.SNR_AB);
 
-        public ParameterModel SnrBa => TryGetParameter(ModbusGroups.SignalProc.SNR_AB);
+        public ParameterModel SnrBa => TryGetParameter(ModbusGroups.SignalProc.SNR_BA);
 
         public ParameterModel Performance => TryGetParameter(ModbusGroups.SignalProc.DemodPerf);
 

@@ -80,7 +80,7 @@ namespace InstrumentManager.Core.Models.UimCareModels
                 throw new MeterException("Failed to create reference case: No valid cases exist");
 
             averageCase.FlowcellType = cases.Select(x => x.FlowcellType).OrderBy(x => x.ToPathCount()).Min();
-            var lastActivePathIndex = averageCase.FlowcellType.ToPathCount();
+            var lastActivePathIndex = averageCase.FlowcellType.ToPathCount() - 1;
             foreach (var p in Enum.GetValues(typeof(PathType)).OfType<PathType>())
             {
                 if (p.ToIndex() > lastActivePathIndex)

@@ -64,6 +64,9 @@ namespace InstrumentManager.Core.IO.Modbus
             },
             {
                 typeof(MeterSingle), (value, buf, offset) => { ((MeterSingle)value).Value = ReadSingle(buf, offset); }
+            },
+            {
+                typeof(MeterShortFloat2F), (value, buf, offset) => { ((MeterShortFloat2F)value).Value = ReadInt16(buf, offset); }
             }
         };
 
@@ -83,6 +86,9 @@ namespace InstrumentManager.Core.IO.Modbus
             },
             {
                 typeof(MeterSingle), (value, buf, offset) => { Write(((MeterSingle)value).Value, buf, offset); }
+            },
+            {
+                typeof(MeterShortFloat2F), (value, buf, offset) => { Write(((MeterShortFloat2F)value).Value, buf, offset); }
             }
         };
 
