@@ -117,7 +117,7 @@ namespace InstrumentManager.Core.Models
         public Task Write(BasicMeterValue value, ushort slaveId, CancellationToken token)
         {
             return _streamAdaptor.Write(value, slaveId, token)
-                .ContinueWith(t => OnValuesRead(new[]{value}), token);
+                .ContinueWith(t => { t.GetAwaiter().GetResult(); OnValuesRead(new[]{value}); }, token);
         }
 
 
