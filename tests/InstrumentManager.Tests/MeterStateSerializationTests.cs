@@ -11,10 +11,11 @@ namespace InstrumentManager.Tests
     public class MeterStateSerializationTests
     {
         private const string Definition = @"<ParameterContainer Version=""1.0.7"" GroupCount=""1"">
-  <ParameterGroup Name=""Velocity"" ParameterCount=""3"" GroupID=""1"">
+  <ParameterGroup Name=""Velocity"" ParameterCount=""4"" GroupID=""1"">
     <Parameter Name=""VOSAvg"" RW=""R"" Elements=""1""><Type>F</Type><ID>1</ID><Value>343.25</Value><ModbusID>1007</ModbusID></Parameter>
     <Parameter Name=""SNR_AB"" RW=""R"" Elements=""4""><Type>I</Type><ID>2</ID><Value>41,-3,39,40</Value><ModbusID>1095</ModbusID></Parameter>
     <Parameter Name=""TotalMode"" RW=""RW"" Elements=""1""><Type>U</Type><ID>3</ID><Value>0xFFFE</Value><ModbusID>12601</ModbusID></Parameter>
+    <Parameter Name=""ZeroCut"" RW=""RW"" Elements=""1""><Type>I</Type><LotSize>0.25</LotSize><ID>4</ID><Value>-3.75</Value><ModbusID>12700</ModbusID></Parameter>
   </ParameterGroup>
 </ParameterContainer>";
 
@@ -35,8 +36,8 @@ namespace InstrumentManager.Tests
             targetValues.ForEach(v => v.Numeric = 0);
             targetValues.ForEach(v => serializer.Deserialize(v, registers, v.RegisterId));
 
-            Assert.Equal(new[] { 343.25, 41, -3, 39, 40, 0xFFFE }, targetValues.Select(v => v.Numeric));
-            Assert.Equal(new ushort[] { 41, 0xFFFD }, new[] { registers[1095], registers[1096] });
+            Assert.Equal(new[] { 343.25, 41, -3, 39, 40, 0xFFFE, -3.75 }, targetValues.Select(v => v.Numeric));
+            Assert.Equal(new ushort[] { 41, 0xFFFD, 0xFFF1 }, new[] { registers[1095], registers[1096], registers[12700] });
         }
     }
 }
