@@ -83,7 +83,7 @@ namespace InstrumentManager.Core.Models.Logging
                             var format = parameter.Options.HasFlag(ParameterOptions.ModbusULong)
                                 ? "X8"
                                 : "X4";
-                            stringValue = ((uint)value.Numeric).ToString(format, _cultureInfo);
+                            stringValue = "0x" + ((uint)value.Numeric).ToString(format, _cultureInfo);
                         }
                         else
                         {

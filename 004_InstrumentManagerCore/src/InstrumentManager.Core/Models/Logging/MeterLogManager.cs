@@ -156,10 +156,8 @@ namespace InstrumentManager.Core.Models.Logging
                 _processTokenSource.Cancel();
                 Task.WaitAll(new[] { _processTask }, 3000);
 
-                if (State == MeterLoggerState.Stopped)
-                    return;
-
-                _processTask.Dispose();
+                if (State != MeterLoggerState.Stopped)
+                    _processTask.Dispose();
                 State = MeterLoggerState.Stopped;
             }
 
