@@ -43,18 +43,14 @@ namespace InstrumentManager.Core.Models.DiagnosticSignalModels.Serialization
 
         public override bool Restore(string text, DiagnosticSignal view, int pointIndex, CultureInfo culture)
         {
-            if (view.DetectionData.Count <= pointIndex)
+            var item = view.DetectionData.FirstOrDefault(x => string.Equals(x?.Name, _detectionDataKey, StringComparison.OrdinalIgnoreCase));
+            if (item == null)
             {
-                view.DetectionData.AddRange(Enumerable.Repeat<NamedBasicMeterValue>(null, pointIndex + 1 - view.DetectionData.Count));
-            }
-            if (view.DetectionData[pointIndex] == null)
-            {
-                view.DetectionData[pointIndex] = new NamedBasicMeterValue();
+                view.DetectionData.Add(item = new NamedBasicMeterValue { Name = _detectionDataKey });
             }
 
             var isSingleParsed = float.TryParse(text, NumberStyles.Any, culture, out float result);
-            view.DetectionData[pointIndex].Name = _detectionDataKey;
-            view.DetectionData[pointIndex].Value = new MeterSingle(0, result);
+            item.Value = new MeterSingle(0, result);
             view.Points[pointIndex] = 0;
             return isSingleParsed;
         }
