@@ -80,6 +80,8 @@ namespace InstrumentManager.Core.AGA10.Serializers
 			var total = 0.0;
 			foreach (var item in source)
 			{
+				if (item.MolePercent <= 1E-9)
+					continue;
 				total += item.MolePercent;
 				var molePercent = item.MolePercent.ToString("f4", culture);
 				await sw.WriteLineAsync(item.Substance.Name + ',' + molePercent + ",0.0000,0.0000");
@@ -106,7 +108,7 @@ namespace InstrumentManager.Core.AGA10.Serializers
 			{
 				return false;
 			}
-			if (line.IndexOf(",,,", StringComparison.Ordinal) > 0)
+			if (line.IndexOf(",,,", StringComparison.Ordinal) >= 0)
 			{
 				return true;
 			}
