@@ -41,6 +41,7 @@ namespace InstrumentManager.Tests
             for (var watch = Stopwatch.StartNew(); log.ProcessedCount == 0 && watch.ElapsedMilliseconds < 5000;)
                 await Task.Delay(20);
             log.Stop();
+            meter.Disconnect();
             Assert.False(logFile.Stream.CanWrite, "Stop leaves the log file open");
 
             var replay = TestData.SimulatedMeter(dto, File.OpenRead(logFile.Stream.Name));
