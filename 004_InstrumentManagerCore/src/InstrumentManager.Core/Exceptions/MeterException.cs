@@ -8,5 +8,9 @@ namespace InstrumentManager.Core.Exceptions
         public MeterException(string message) : base(message)
         {
         }
+
+        public MeterException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
     }
 }

@@ -57,8 +57,8 @@ namespace InstrumentManager.UI.Controls
 
             foreach (MeterStatus code in uimMeterStatusCodes)
             {
-                if ((code != MeterStatus.None) &&
-                    (code != MeterStatus.All))
+                if ((code != MeterStatus.OverallStatusGood) &&
+                    (code != MeterStatus.StatusBad))
                 {
                     var item = new MeterStatusChart.MeterStatusMap(
                         (uint)code, code.ToString("G"));
@@ -73,8 +73,8 @@ namespace InstrumentManager.UI.Controls
 
             foreach (LpmMeterStatus code in lpmMeterStatusCodes)
             {
-                if ((code != LpmMeterStatus.None) &&
-                    (code != LpmMeterStatus.All))
+                if ((code != LpmMeterStatus.OverallStatusGood) &&
+                    (code != LpmMeterStatus.StatusBad))
                 {
                     var item = new MeterStatusChart.MeterStatusMap(
                         (uint)code, code.ToString("G"));
@@ -457,7 +457,7 @@ namespace InstrumentManager.UI.Controls
                 .ToList();
 
             PathTransducerStatus[] pathTransducerStatuses = (from code in (PathTransducerStatus[])Enum.GetValues(typeof(PathTransducerStatus))
-                                                             where code != PathTransducerStatus.None && code != PathTransducerStatus.All
+                                                             where code != PathTransducerStatus.StatusOk && code != PathTransducerStatus.StatusBad
                                                              select code
                                                   ).ToArray();
             if (!string.IsNullOrEmpty(typeFilter))

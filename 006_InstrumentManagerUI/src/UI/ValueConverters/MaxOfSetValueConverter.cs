@@ -47,7 +47,7 @@ namespace InstrumentManager.UI.ValueConverters
                         v = (double)value;
                         vOrd = v;
                     }
-                    else if (StringFormatter.TryParseNumeric(value, ref v))
+                    else if (StringFormatter.TryParseNumeric(value, out v))
                     {
                         vOrd = v;
                     }

@@ -17,8 +17,8 @@ namespace InstrumentManager.UI.ValueConverters
                 return "";
             }
 
-            PhysicalPropertyType type = (values[0] as PhysicalPropertyType?) ?? PhysicalPropertyType.None;
-            if (type == PhysicalPropertyType.None)
+            PhysicalPropertyType type = (values[0] as PhysicalPropertyType?) ?? PhysicalPropertyType.Unset;
+            if (type == PhysicalPropertyType.Unset)
             {
                 return "";
             }
@@ -31,11 +31,11 @@ namespace InstrumentManager.UI.ValueConverters
             if (flg > 0)
             {
                 string val;
-                if (type == PhysicalPropertyType.Base && Constants.QbaseUnits.TryGetValue(flg, out val))
+                if (type == PhysicalPropertyType.VbVolume && Constants.QbaseUnits.TryGetValue(flg, out val))
                 {
                     return Format(val, str);
                 }
-                if (type == PhysicalPropertyType.TotalVolume && Constants.VbTotal.TryGetValue(flg, out val))
+                if (type == PhysicalPropertyType.VbTotal && Constants.VbTotal.TryGetValue(flg, out val))
                 {
                     return Format(val, str);
                 }

@@ -37,7 +37,7 @@ namespace InstrumentManager.UI.ValueConverters
                         vOrd = v;
                     }
 
-                    if (StringFormatter.TryParseNumeric(value, ref v))
+                    if (StringFormatter.TryParseNumeric(value, out v))
                     {
                         vOrd = v;
                     }

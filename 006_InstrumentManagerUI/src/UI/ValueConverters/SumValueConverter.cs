@@ -19,7 +19,7 @@ namespace InstrumentManager.UI.ValueConverters
                 {
                     try
                     {
-                        if (StringFormatter.TryParseNumeric(val, ref v))
+                        if (StringFormatter.TryParseNumeric(val, out v))
                         {
                             res += v;
                         }

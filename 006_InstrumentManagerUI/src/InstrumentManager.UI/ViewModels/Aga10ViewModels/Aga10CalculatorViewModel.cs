@@ -9,7 +9,7 @@ using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.AGA10;
 using InstrumentManager.Core.AGA10.Serializers;
 using InstrumentManager.Core.Contracts.Meters;
-using InstrumentManager.Core.Contracts.Meters.ModbusGroups;
+using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models;
 using InstrumentManager.UI.Mvvm;

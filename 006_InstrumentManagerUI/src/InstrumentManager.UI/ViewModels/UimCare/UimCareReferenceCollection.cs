@@ -56,8 +56,8 @@ namespace InstrumentManager.UI.ViewModels.UimCare
         {
             var newCase = new ReferenceValuesViewModel(new ReferenceCase {CreatedDate = DateTime.Now});
             newCase.Source.VoG = default(double);
-            newCase.Source.FlowcellType = this.FirstOrDefault()?.Source?.FlowcellType ?? FlowcellType.Single;
-            foreach (var key in DiagnosticTests.UimCareKeys.GetReferenceKeys())
+            newCase.Source.FlowcellType = this.FirstOrDefault()?.Source?.FlowcellType ?? FlowcellType.Uim1;
+            foreach (var key in Core.Models.UimCareModels.DiagnosticTests.UimCareKeys.GetReferenceKeys())
             {
                 newCase.Source[key] = default(double);
             }

@@ -14,8 +14,8 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Contracts.Conventions;
-using InstrumentManager.Contracts.Services;
-using InstrumentManager.Core.Config;
+using InstrumentManager.Core.Contracts.Services;
+using static InstrumentManager.Core.Config;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Exceptions;
 using InstrumentManager.Core.Extensions;
@@ -26,7 +26,7 @@ using InstrumentManager.Core.Models.ParameterModels;
 using InstrumentManager.Core.Models.UimCareModels;
 using InstrumentManager.Core.Models.UimCareModels.DiagnosticTests;
 using InstrumentManager.Core.Utilities;
-using InstrumentManager.Core.Utilities.SelrevoFileManager;
+using static InstrumentManager.Core.Utilities.SelrevoFileManager;
 using InstrumentManager.UI.Mvvm;
 using InstrumentManager.UI.Reports;
 using InstrumentManager.UI.ViewModels.Aga10ViewModels;
@@ -34,7 +34,7 @@ using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Formatting = InstrumentManager.Contracts.Conventions.Formatting;
-using UimCareModel = InstrumentManager.Core.Models.UimCareModels.UimCare;
+using UimCareModel = InstrumentManager.Core.Models.UimCare;
 
 namespace InstrumentManager.UI.ViewModels.UimCare
 {
@@ -294,7 +294,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			{
                 foreach (var item in AllTests)
 				{
-					item.Refresh(new UimCareResult(UimCareState.Fail, new DiagnosticRuleContext(), "Device not available"));
+					item.Refresh(new UimCareResult(UimCareState.Error, new DiagnosticRuleContext(), "Device not available"));
 				}
 				return options;
 			}
@@ -304,7 +304,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			{
 				if (!Device.IsConnected)
 				{
-					await DialogService.ShowMessageAsync("No device connected", "");
+					await DialogService.ShowMessageAsync("No device connected", "", MessageDialogStyle.Affirmative);
 					return options;
 				}
 				states = await CollectNewData();
@@ -412,7 +412,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			{
 				foreach (var item in AllTests)
 				{
-					item.Refresh(new UimCareResult(UimCareState.Fail, new DiagnosticRuleContext(), "Device not available"));
+					item.Refresh(new UimCareResult(UimCareState.Error, new DiagnosticRuleContext(), "Device not available"));
 				}
 				return true;
 			}
@@ -435,7 +435,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			{
                 if (_meterModel?.IsConnected != true)
 				{
-					item.Refresh(new UimCareResult(UimCareState.Fail, new DiagnosticRuleContext(), "Device not connected"));
+					item.Refresh(new UimCareResult(UimCareState.Error, new DiagnosticRuleContext(), "Device not connected"));
 				}
 				else
 				{
@@ -697,8 +697,8 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 
 		void AddTransitTimeTest(PeakSkipTransitTimeDiagnosticTest test)
 		{
-			var longPaths = new[] { PathType.Bb, PathType.C };
-			var shortPaths = new[] { PathType.A, PathType.Dd };
+			var longPaths = new[] { PathType.Path2, PathType.Path3 };
+			var shortPaths = new[] { PathType.Path1, PathType.Path4 };
 			var number = 0;
 			foreach (var shortPath in shortPaths)
 			{
@@ -716,8 +716,8 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 						RowNumber = 0,
 						ColumnSpan = 1,
 						OrderNumber = AllTests.Count + 1,
-						IsVisible = Flowcell == FlowcellType.Flowcell4,
-						VisibleFlowCell = FlowcellType.Flowcell4
+						IsVisible = Flowcell == FlowcellType.Uim4,
+						VisibleFlowCell = FlowcellType.Uim4
 					};
 					TransitTimeTestItems4.Add(viewModel);
 					AllTests.Add(viewModel);
@@ -726,8 +726,8 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			}
 
 			number = 0;
-			longPaths = new[] { PathType.Bb };
-			shortPaths = new[] { PathType.A, PathType.C };
+			longPaths = new[] { PathType.Path2 };
+			shortPaths = new[] { PathType.Path1, PathType.Path3 };
 			foreach (var shortPath in shortPaths)
 			{
 				foreach (var longPath in longPaths)
@@ -745,8 +745,8 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 						RowNumber = 0,
 						ColumnSpan = 1,
 						OrderNumber = AllTests.Count + 1,
-						IsVisible = Flowcell == FlowcellType.Flowcell3,
-						VisibleFlowCell = FlowcellType.Flowcell3
+						IsVisible = Flowcell == FlowcellType.Uim3,
+						VisibleFlowCell = FlowcellType.Uim3
 					};
 					TransitTimeTestItems3.Add(viewModel);
 					AllTests.Add(viewModel);
@@ -762,7 +762,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			Refresh();
 			var serial = _meterModel.State.Current.ElectronicsSerialNumber.ToString(Formatting.Invariant);
 			var fileName = _deviceManager.GenerateTimCareReportName(serial);
-			var filePath = DialogService.ShowSaveToFileStreamDialog(fileName, _deviceManager.TimCareReports, ".xlsx", absoluteOutputPath: true);
+			var filePath = DialogService.ShowSaveToFileStreamDialog(fileName, _deviceManager.TimCareReports, ".xlsx", checkFileExists: true);
 			if (filePath == null)
 				return;
 			var tempDir = Path.Combine(Path.GetTempPath(), Singlton.AppName, "temp");
@@ -846,7 +846,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			}
 			var serial = _meterModel.State.Current.ElectronicsSerialNumber.ToString(Formatting.Invariant);
 			var fileName = _deviceManager.GenerateMaintReportName(serial);
-			var filePath = DialogService.ShowSaveToFileStreamDialog(fileName, _deviceManager.TimCareReports, ".xlsx", absoluteOutputPath: true);
+			var filePath = DialogService.ShowSaveToFileStreamDialog(fileName, _deviceManager.TimCareReports, ".xlsx", checkFileExists: true);
 			if (filePath == null)
 				return;
 			var tempDir = Path.Combine(Path.GetTempPath(), Singlton.AppName, "temp");

@@ -137,7 +137,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
             }
             catch (Exception ex)
             {
-                Refresh(new UimCareResult(UimCareState.Failure, new DiagnosticRuleContext(), ex.Message));
+                Refresh(new UimCareResult(UimCareState.Error, new DiagnosticRuleContext(), ex.Message));
             }
         }
 
@@ -165,7 +165,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 
             ReferenceValue = double.IsNaN(result.ReferenceValue) ? null : result.ReferenceValue.ToString("F3", Formatting.UiCulture);
 
-            if (result.State == UimCareState.Failure)
+            if (result.State == UimCareState.Error)
             {
                 ResultMessage = "ERR";
                 Message = result.Message;
@@ -173,8 +173,8 @@ namespace InstrumentManager.UI.ViewModels.UimCare
             }
 
             if (double.IsNaN(result.ActualValue) ||
-                result.State == UimCareState.NotRun ||
-                result.State == UimCareState.Unavailable)
+                result.State == UimCareState.Unset ||
+                result.State == UimCareState.Ignore)
             {
                 ResultMessage = "N/A";
             }

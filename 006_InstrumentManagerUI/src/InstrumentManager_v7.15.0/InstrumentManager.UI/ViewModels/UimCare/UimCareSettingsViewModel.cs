@@ -3,9 +3,8 @@ using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Exceptions;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Models.UimCareModels;
-using InstrumentManager.Core.Utilities.SelrevoFileManager;
+using static InstrumentManager.Core.Utilities.SelrevoFileManager;
 using InstrumentManager.UI.Mvvm;
-using InstrumentManager.UI.Utilities;
 using InstrumentManager.UI.ViewModels.Aga10ViewModels;
 using InstrumentManager.UI.ViewModels.UimCare;
 using Newtonsoft.Json;
@@ -96,7 +95,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 
         private void LoadCalculatedAga10()
         {
-            VosAga10 = Device.State.Current.MesurementSystemType == MesurementSystemType.Us 
+            VosAga10 = Device.State.Current.MesurementSystemType == MesurementSystemType.UsCustomary 
                 ? _aga10Calculator.CalculatedVoS.GetUsCustomary() 
                 : _aga10Calculator.CalculatedVoS.GetMetricVelocity();
         }
@@ -160,14 +159,14 @@ namespace InstrumentManager.UI.ViewModels.UimCare
             {
                 new FieldData("Vos","VoS", "VoS_alarm_max", "VoS_alarm_min", "VoS_warning_max", "VoS_warning_min", PhysicalPropertyType.Velocity),
                 new FieldData("Performance","Performance", null, "performance_alarm_min", null, "performance_warning_min", PhysicalPropertyType.Velocity),
-                new FieldData("VosRatio","VoS ratio", "VoS_ratio_alarm_max", "VoS_ratio_alarm_min", "VoS_ratio_warning_max", "VoS_ratio_warning_min", PhysicalPropertyType.Percentage),
-                new FieldData("ProfileFactor","Flow profile factor", "profile_factor_alarm_max", "profile_factor_alarm_min", "profile_factor_warning_max", "profile_factor_warning_min", PhysicalPropertyType.Percentage),
-                new FieldData("SymmetryFactor","Symmetry factor", "symmetry_factor_alarm_max", "symmetry_factor_alarm_min", "symmetry_factor_warning_max", "symmetry_factor_warning_min", PhysicalPropertyType.Percentage),
-                new FieldData("VogRatio","VoG ratio", "VoG_ratio_alarm_max", "VoG_ratio_alarm_min", "VoG_ratio_warning_max", "VoG_ratio_warning_min", PhysicalPropertyType.Percentage),
-                new FieldData("GainLevel","GAIN level", "GAIN_level_alarm_max", null, "GAIN_level_warning_max", null, PhysicalPropertyType.Decibel),
-                new FieldData("Snr","SNR", null, "SNR_alarm_min", null, "SNR_warning_min", PhysicalPropertyType.Decibel),
-                new FieldData("GainMismatch","Gain A vs B", "GAIN_AB_level_alarm_max", "GAIN_AB_level_alarm_min", "GAIN_AB_level_warning_max", "GAIN_AB_level_warning_min", PhysicalPropertyType.Percentage),
-                new FieldData("RelativeTiming","Peak skip/transit time", "relative_timing_alarm_max", "relative_timing_alarm_min", null, null, PhysicalPropertyType.TimeResolution),
+                new FieldData("VosRatio","VoS ratio", "VoS_ratio_alarm_max", "VoS_ratio_alarm_min", "VoS_ratio_warning_max", "VoS_ratio_warning_min", PhysicalPropertyType.Percent),
+                new FieldData("ProfileFactor","Flow profile factor", "profile_factor_alarm_max", "profile_factor_alarm_min", "profile_factor_warning_max", "profile_factor_warning_min", PhysicalPropertyType.Percent),
+                new FieldData("SymmetryFactor","Symmetry factor", "symmetry_factor_alarm_max", "symmetry_factor_alarm_min", "symmetry_factor_warning_max", "symmetry_factor_warning_min", PhysicalPropertyType.Percent),
+                new FieldData("VogRatio","VoG ratio", "VoG_ratio_alarm_max", "VoG_ratio_alarm_min", "VoG_ratio_warning_max", "VoG_ratio_warning_min", PhysicalPropertyType.Percent),
+                new FieldData("GainLevel","GAIN level", "GAIN_level_alarm_max", null, "GAIN_level_warning_max", null, PhysicalPropertyType.Loudness),
+                new FieldData("Snr","SNR", null, "SNR_alarm_min", null, "SNR_warning_min", PhysicalPropertyType.Loudness),
+                new FieldData("GainMismatch","Gain A vs B", "GAIN_AB_level_alarm_max", "GAIN_AB_level_alarm_min", "GAIN_AB_level_warning_max", "GAIN_AB_level_warning_min", PhysicalPropertyType.Percent),
+                new FieldData("RelativeTiming","Peak skip/transit time", "relative_timing_alarm_max", "relative_timing_alarm_min", null, null, PhysicalPropertyType.NanoSeconds),
                 new FieldData("TurbulenceLow","Turbulence low flow", "turbulence_low_flow_alarm_max", "turbulence_low_flow_alarm_min", null, null, PhysicalPropertyType.Velocity),
                 new FieldData("TurbulenceHigh","Turbulence high flow", "turbulence_high_flow_alarm_max", "turbulence_high_flow_alarm_min", null, null, PhysicalPropertyType.Velocity),
             };
@@ -240,7 +239,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
         
             var text = JsonConvert.SerializeObject(Model, Formatting.Indented);
 
-            var dm = new DeviceManager(SelrevoFileManager.Default, Device.Name, false);
+            var dm = new DeviceManager(Core.Utilities.SelrevoFileManager.Default, Device.Name, false);
             if (!dm.Exists(Device.Name))
             {
                 throw new MeterException($"Device '{Device.Name}' location not found");

@@ -1,0 +1,7 @@
+namespace InstrumentManager.Contracts
+{
+    public interface IDialogService
+    {
+        void ShowNotification(string message, string caption = "");
+    }
+}
