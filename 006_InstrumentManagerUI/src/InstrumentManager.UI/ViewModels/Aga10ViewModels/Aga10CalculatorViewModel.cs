@@ -9,7 +9,7 @@ using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.AGA10;
 using InstrumentManager.Core.AGA10.Serializers;
 using InstrumentManager.Core.Contracts.Meters;
-using InstrumentManager.Core.Contracts.Meters.ModbusGroups;
+using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models;
 using InstrumentManager.UI.Mvvm;
@@ -315,6 +315,7 @@ namespace InstrumentManager.UI.ViewModels.Aga10ViewModels
                             if (dialogResult && unknownItem.SelectedItem!=null && unknownItem.SelectedItem.Substance.Name != UnknownCasCompositionItemsViewModel.Default.Substance.Name)
                             {
                                 TryAddValue(items, unknownItem.SelectedItem.Substance.Name, unknownItem.UnknownItem.MolePercent);
+                                items.Remove(unknownItem.UnknownItem);
                             }
                             else 
                             {
