@@ -8,7 +8,7 @@ namespace InstrumentManager.BleDevices
 {
     public class DeviceRssiWatcher
     {
-        private const string BluetoothLeDeviceWatcherAqs = "(System.Devices.Aep.ProtocolId:=\"{bb7bb05e-5972-42b5-94fc-76eaa7084d49}\")";
+        internal const string BluetoothLeDeviceWatcherAqs = "(System.Devices.Aep.ProtocolId:=\"{bb7bb05e-5972-42b5-94fc-76eaa7084d49}\")";
         private const string rssiKey = "System.Devices.Aep.SignalStrength";
         private readonly string _deviceId;
         private DeviceWatcher _watcher;
@@ -41,6 +41,15 @@ namespace InstrumentManager.BleDevices
             _watcher.Added += WatcherOnAdded;
 
             _watcher.Start();
+        }
+
+        public void StopWatching()
+        {
+            if (_watcher?.Status is DeviceWatcherStatus.Started or DeviceWatcherStatus.EnumerationCompleted)
+            {
+                _watcher.Stop();
+            }
+            _watcher = null;
         }
 
         private void WatcherOnAdded(DeviceWatcher sender, DeviceInformation args)

@@ -22,6 +22,8 @@ namespace InstrumentManager.Core.IO.Modbus
         public string Hostname { get; set; }
         public short? TcpPort { get; set; }
 
+        public string BleDeviceId { get; set; }
+
 
         public ModbusConnectionSettings()
         {
