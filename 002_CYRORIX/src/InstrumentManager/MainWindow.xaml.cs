@@ -18,7 +18,7 @@ using InstrumentManager.Core.Models.PreferencesModels;
 using InstrumentManager.UI.Mvvm;
 using MahApps.Metro.Controls;
 using CYRORIX.modals;
-using TIM.Services;
+using CYRORIX.Services;
 using CYRORIX.ViewModel;
 
 using IDialogService = InstrumentManager.UI.Mvvm.IMvvmDialogService;

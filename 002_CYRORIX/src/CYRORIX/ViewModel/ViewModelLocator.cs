@@ -9,7 +9,7 @@ using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
 using InstrumentManager.UI.ViewModels;
 using CYRORIX.Helpers;
-using TIM.Services;
+using CYRORIX.Services;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Practices.ServiceLocation;
 using CYRORIX.ViewModels.PreferencesViewModels;

@@ -5,7 +5,6 @@ namespace CYRORIX
     using System.Linq;
     using System.Xml.Linq;
     using global::InstrumentManager.Contracts.Dnp3Model;
-    using global::InstrumentManager.Utilities.Extensions;
     using InstrumentManager.Contracts;
 
     public class AppViewConfig

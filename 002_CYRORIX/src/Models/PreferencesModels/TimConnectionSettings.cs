@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.CommandWpf;
 using CYRORIX.Helpers;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using System;
 using System.Xml.Serialization;
 using System.Collections.ObjectModel;

@@ -21,7 +21,7 @@ using TIM.Common.Helpers;
 using TIM.Common.Helpers.Exceptions;
 using TIM.Core;
 using CYRORIX.Helper.DeviceVersions;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.LoggingViewModels;
 using CYRORIX.ViewModels.MeterInformationViewModels;

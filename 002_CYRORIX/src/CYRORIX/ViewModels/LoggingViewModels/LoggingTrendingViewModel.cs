@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using InstrumentManager.UI.Mvvm;
 using InstrumentManager.UI.ViewModels;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using CYRORIX.ViewModels.TrendingViewModels;
 
 namespace CYRORIX.ViewModels.LoggingViewModels

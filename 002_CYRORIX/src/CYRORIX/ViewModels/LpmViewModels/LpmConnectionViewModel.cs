@@ -8,8 +8,8 @@ using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.ViewModels.UimCare;
-using TIM.AppSetings;
-using TIM.Extensions;
+using CYRORIX.AppSettings;
+using CYRORIX.Extensions;
 using CYRORIX.ViewModels.MeterInformationViewModels;
 
 namespace CYRORIX.ViewModels.LpmViewModels

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using InstrumentManager.Core.Contracts.Meters;
-using TIM.Extensions;
+using CYRORIX.Extensions;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels
 {

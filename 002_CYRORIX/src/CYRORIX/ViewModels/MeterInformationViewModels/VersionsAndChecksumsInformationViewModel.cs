@@ -5,7 +5,7 @@ using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.ViewModels;
-using TIM.Extensions;
+using CYRORIX.Extensions;
 using TIM.Resources;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels

@@ -10,7 +10,7 @@ using InstrumentManager.Core.Utilities.SelrevoFileManager;
 using InstrumentManager.UI.Mvvm;
 using CYRORIX.Helpers;
 using CYRORIX.modals;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.ConnectionViewModels;
 using CYRORIX.ViewModels.MeterInformationViewModels;

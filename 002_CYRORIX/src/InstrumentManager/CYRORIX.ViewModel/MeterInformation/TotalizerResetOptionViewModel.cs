@@ -4,7 +4,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.UI.Mvvm;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels
 {

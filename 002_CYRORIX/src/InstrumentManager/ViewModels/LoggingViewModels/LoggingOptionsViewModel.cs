@@ -6,7 +6,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 
 namespace CYRORIX.ViewModels.LoggingViewModels
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using GongSolutions.Wpf.DragDrop;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using CYRORIX.ViewModels.ChartViewModels;
 using CYRORIX.ViewModels.TimeSeries;
 

@@ -1,4 +1,4 @@
-using TIM.Properties;
+using CYRORIX.Properties;
 using CYRORIX.ViewModels.ParameterViewModels;
 
 namespace CYRORIX.ViewModels.TrendingViewModels

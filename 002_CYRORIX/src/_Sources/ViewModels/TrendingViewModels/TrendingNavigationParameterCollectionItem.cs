@@ -5,10 +5,10 @@ using InstrumentManager.Core.Contracts;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
-using TIM.Extensions;
+using CYRORIX.Extensions;
 using CYRORIX.modals;
-using TIM.Mvvm;
-using TIM.Properties;
+using CYRORIX.Mvvm;
+using CYRORIX.Properties;
 using CYRORIX.ViewModels.ParameterViewModels;
 
 namespace CYRORIX.ViewModels.TrendingViewModels

@@ -1,4 +1,4 @@
-using TIM.AppSetings;
+using CYRORIX.AppSettings;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models;

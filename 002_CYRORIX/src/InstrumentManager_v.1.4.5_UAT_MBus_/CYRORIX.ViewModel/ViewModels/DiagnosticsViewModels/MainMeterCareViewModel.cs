@@ -15,9 +15,9 @@ using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
 using MahApps.Metro.Controls.Dialogs;
 using OxyPlot;
-using TIM.AppSetings;
+using CYRORIX.AppSettings;
 using CYRORIX.Jobs;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using CYRORIX.ViewModel;
 
 namespace CYRORIX.ViewModels.DiagnosticsViewModels

@@ -13,7 +13,7 @@ using InstrumentManager.Localization;
 using InstrumentManager.UI.Mvvm;
 using CYRORIX.Helper;
 using CYRORIX.Helpers;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using TIM.UI;
 using CYRORIX.ViewModel;
 using static InstrumentManager.Contracts.Conventions.Formatting;

@@ -9,7 +9,7 @@ using InstrumentManager.UI;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows.Threading;
-using TIM.Extensions;
+using CYRORIX.Extensions;
 using CYRORIX.ViewModel;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels

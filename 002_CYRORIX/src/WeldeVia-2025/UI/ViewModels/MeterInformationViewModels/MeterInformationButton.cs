@@ -5,7 +5,7 @@ using MahApps.Metro.Controls.Dialogs;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using static InstrumentManager.UI.Mvvm.IMvvmDialogService;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels

@@ -10,7 +10,7 @@ using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
-using TIM.Mvvm;
+using CYRORIX.Mvvm;
 using static InstrumentManager.UI.Mvvm.IMvvmDialogService;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels

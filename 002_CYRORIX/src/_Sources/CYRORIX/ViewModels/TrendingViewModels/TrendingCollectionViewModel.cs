@@ -19,10 +19,10 @@ using InstrumentManager.Core.Contracts.Services;
 using InstrumentManager.Core.Exceptions;
 using InstrumentManager.Core.Utilities.Formatting;
 using InstrumentManager.Utilities;
-using TIM.Extensions;
+using CYRORIX.Extensions;
 using CYRORIX.Helpers;
 using CYRORIX.modals;
-using TIM.Services;
+using CYRORIX.Services;
 using CYRORIX.ViewModel;
 
 namespace CYRORIX.ViewModels.TrendingViewModels

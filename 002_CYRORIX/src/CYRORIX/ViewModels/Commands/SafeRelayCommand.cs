@@ -1,0 +1,28 @@
+using System;
+using GalaSoft.MvvmLight.Command;
+
+namespace CYRORIX.ViewModels.Commands
+{
+    /// <summary>
+    /// Command whose failing action is logged instead of bringing the application down
+    /// </summary>
+    public class SafeRelayCommand : RelayCommand
+    {
+        public SafeRelayCommand(Action execute, Func<bool> canExecute = null)
+            : base(execute, canExecute)
+        {
+        }
+
+        public override void Execute(object parameter)
+        {
+            try
+            {
+                base.Execute(parameter);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+            }
+        }
+    }
+}
