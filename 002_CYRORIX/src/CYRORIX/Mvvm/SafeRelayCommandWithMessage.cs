@@ -3,29 +3,23 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.UI.Mvvm;
+using CYRORIX.ViewModels.Commands;
 
 namespace CYRORIX.Mvvm
 {
     /// <summary>
     /// Command that shows the exception of its action as a message instead of letting it through
     /// </summary>
-    public class SafeRelayCommandWithMessage : RelayCommand
+    public class SafeRelayCommandWithMessage : SafeRelayCommand
     {
         public SafeRelayCommandWithMessage(Action execute, Func<bool> canExecute = null)
             : base(execute, canExecute)
         {
         }
 
-        public override void Execute(object parameter)
+        protected override void OnFailed(Exception e)
         {
-            try
-            {
-                base.Execute(parameter);
-            }
-            catch (Exception e)
-            {
-                ShowError(e);
-            }
+            ShowError(e);
         }
 
         internal static void ShowError(Exception e)

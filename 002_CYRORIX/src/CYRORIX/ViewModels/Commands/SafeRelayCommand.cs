@@ -21,8 +21,13 @@ namespace CYRORIX.ViewModels.Commands
             }
             catch (Exception e)
             {
-                Console.WriteLine(e);
+                OnFailed(e);
             }
+        }
+
+        protected virtual void OnFailed(Exception e)
+        {
+            Console.WriteLine(e);
         }
     }
 }
