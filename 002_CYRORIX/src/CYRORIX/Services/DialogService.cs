@@ -143,7 +143,13 @@ namespace CYRORIX.Services
         public Task<object> ShowCustomDialogAsync(IMvvmCustomDialog model, string title)
         {
             var window = Show(model, title, "");
-            model.Closed += dialog => window.Dispatcher.Invoke(window.Close);
+            model.Closed += dialog => window.Dispatcher.Invoke(() =>
+            {
+                if (window.IsLoaded)
+                {
+                    window.Close();
+                }
+            });
             return Task.FromResult<object>(model);
         }
 
