@@ -19,7 +19,6 @@ using InstrumentManager.Core.Messages;
 using Microsoft.Win32;
 
 using CYRORIX.modals;
-using TIM.Common.MeterContracts;
 using CYRORIX.ViewModels.TrendingViewModels;
 using CYRORIX.ViewModel;
 using InstrumentManager.Contracts.Conventions;

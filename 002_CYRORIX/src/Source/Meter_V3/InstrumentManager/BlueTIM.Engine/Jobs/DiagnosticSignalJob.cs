@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using TIM.Common.MeterContracts;
 using CYRORIX.Helper;
 using CYRORIX.modals;
 using CYRORIX.ViewModel;

@@ -25,7 +25,6 @@ using System.Windows;
 using System.Windows.Input;
 using TIM.AppSetings;
 using TIM.Common.Helpers;
-using TIM.Common.MeterContracts;
 using CYRORIX.Helper;
 using CYRORIX.modals;
 using CYRORIX.modals.Logging;
