@@ -14,13 +14,11 @@ using InstrumentManager.Contracts;
 using InstrumentManager.Core;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models.PreferencesModels;
-using InstrumentManager.Core.Utilities.SelrevoFileManager;
+using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
 using InstrumentManager.UI.ViewModels.UimCare;
-using TIM.Common.Helpers;
-using TIM.Common.Helpers.Exceptions;
-using TIM.Core;
-using CYRORIX.Helper.DeviceVersions;
+using CYRORIX.Common.Helpers;
+using CYRORIX.Helper;
 using CYRORIX.Mvvm;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.LoggingViewModels;
@@ -99,7 +97,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
         }
         public bool IsNew { get; set; } = false;
         public ICommand ChooseBleDeviceCommand => _chooseBleDeviceCommand ?? (_chooseBleDeviceCommand = new SafeRelayCommandWithMessage(CreateBleExplorer));
-        public ICommand UseSelectedBleDeviceCommand => _useSelectedBleDeviceCommand ?? (_useSelectedBleDeviceCommand = new SafeRelayCommandWithMessageAsync<object>(UseSelectedBleDevice));
+        public ICommand UseSelectedBleDeviceCommand => _useSelectedBleDeviceCommand ?? (_useSelectedBleDeviceCommand = new SafeRelayCommandWithMessageAsync<object>(_ => UseSelectedBleDevice()));
         public ICommand StopBleDeviceCommand => _stopBleDeviceCommand ?? (_stopBleDeviceCommand = new SafeRelayCommandWithMessage(StopBle));
         public string Version
         {

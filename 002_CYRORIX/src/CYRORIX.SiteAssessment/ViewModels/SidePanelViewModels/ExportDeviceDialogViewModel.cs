@@ -7,7 +7,7 @@ using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.Core;
 using InstrumentManager.UI.Mvvm;
-using TIM.Common.Helpers;
+using CYRORIX.Common.Helpers;
 
 namespace CYRORIX.ViewModels.SidePanelViewModels
 {

@@ -6,7 +6,7 @@ using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
-using TIM.Common.Helpers;
+using CYRORIX.Common.Helpers;
 using CYRORIX.ViewModels.Commands;
 
 namespace CYRORIX.ViewModels.SidePanelViewModels

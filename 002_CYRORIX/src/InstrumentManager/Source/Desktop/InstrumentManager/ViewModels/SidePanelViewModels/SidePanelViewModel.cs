@@ -24,10 +24,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using CYRORIX.AppSettings;
-using TIM.Common.Helpers;
+using CYRORIX.Common.Helpers;
 using CYRORIX.Helper;
 using CYRORIX.modals;
-using CYRORIX.modals.Logging;
 using CYRORIX.Mvvm;
 using CYRORIX.Reports;
 using CYRORIX.ViewModel;
@@ -78,6 +77,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 if (deviceInfoViewModel.SerialPortConnectionSettings.UseSimulationMode)
                 {
                     deviceInfoViewModel.Version = "2.4.0";
+                    deviceInfoViewModel.TypedVersion = new DeviceTypedVersion(DeviceVersions.Uim, deviceInfoViewModel.Version);
                 }
 
                 var typevs = deviceInfoViewModel.TypedVersion;
@@ -505,7 +505,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 {
                     var status = new ushort[4];
                     await ((IConcurrentMeterStream)DeviceViewModel.Device).ReadAsync(slaveId, ModbusGroups.Status.MeasStatus, status.Length, status, 0);
-                    if (!DeviceViewModel.Model.MeterStatus.HasFlag(MeterStatus.CalibrationKeyOn))
+                    if (!DeviceViewModel.Model.MeterStatus.HasFlag(MeterStatus.CalibrationSwitch))
                     {
                         shouldOverwrite = await SimpleIoc.Default.GetInstance<IMvvmDialogService>().ShowMessageAsync("Warning", "Calibration protection: only unprotected parameters will be written.", MessageDialogStyle.AffirmativeAndNegative, new MetroDialogSettings
                         {
@@ -690,7 +690,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
             var mainViewModel = SimpleIoc.Default.GetInstance<MainViewModel>();
             if (mainViewModel != null)
             {
-                if (!mainViewModel.SidePanel.RealTimeDeviceViewModel.Model.MeterStatus.HasFlag(MeterStatus.CalibrationKeyOn))
+                if (!mainViewModel.SidePanel.RealTimeDeviceViewModel.Model.MeterStatus.HasFlag(MeterStatus.CalibrationSwitch))
                 {
                     if (await SimpleIoc.Default.GetInstance<IMvvmDialogService>()
                                           .ShowMessageAsync("Warning", "Calibration protection: only unprotected parameters will be written. Do you want to proceed?", MessageDialogStyle.AffirmativeAndNegative, new MetroDialogSettings

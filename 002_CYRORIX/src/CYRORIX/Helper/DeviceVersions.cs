@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace CYRORIX.Helper
+{
+    /// <summary>
+    /// A device type (the folder of its parameter definition files under configs/, e.g. "UIM") and its parameter version
+    /// </summary>
+    public class DeviceTypedVersion
+    {
+        public DeviceTypedVersion(string type, string version)
+        {
+            Type = type;
+            Version = version;
+        }
+
+        public virtual string Type { get; }
+
+        public virtual string Version { get; }
+
+        public override string ToString() => $"{Type} {Version}";
+    }
+
+    /// <summary>
+    /// Type and version are not chosen: they are read from the device when it is connected
+    /// </summary>
+    public sealed class AutodetectDeviceTypedVersion : DeviceTypedVersion
+    {
+        public static AutodetectDeviceTypedVersion Singleton { get; } = new AutodetectDeviceTypedVersion();
+
+        private AutodetectDeviceTypedVersion()
+            : base(DeviceVersions.Uim, null)
+        {
+        }
+
+        public override string ToString() => "Autodetect";
+    }
+
+    /// <summary>
+    /// The parameter definition files of the device types and versions: configs/{type}/{type}_{version}_ParamsWClassNames.xml
+    /// </summary>
+    public static class DeviceVersions
+    {
+        public const string Uim = "UIM";
+
+        public static string ConfigsRoot => Path.GetFullPath("configs");
+
+        /// <summary>
+        /// The definition file of the type and version; for a version without its own file, the one of the closest
+        /// lower version (else the lowest) of the type; null when the type has no file.
+        /// </summary>
+        public static string GetConfigurationFile(string type, string version)
+        {
+            if (string.IsNullOrEmpty(type))
+                type = Uim;
+            var folder = Path.Combine(ConfigsRoot, type);
+            var file = Path.Combine(folder, FileName(type, version));
+            if (File.Exists(file))
+                return file;
+            if (!Directory.Exists(folder))
+                return null;
+
+            var known = Directory.GetFiles(folder, FileName(type, "*"))
+                .Select(x => new { File = x, Version = ParseVersion(type, x) })
+                .Where(x => x.Version != null)
+                .OrderBy(x => x.Version)
+                .ToList();
+            System.Version.TryParse(version ?? "", out var wanted);
+            return (wanted == null ? null : known.LastOrDefault(x => x.Version <= wanted)?.File) ?? known.FirstOrDefault()?.File;
+        }
+
+        private static string FileName(string type, string version) => $"{type}_{version}_ParamsWClassNames.xml";
+
+        private static Version ParseVersion(string type, string file)
+        {
+            var name = Path.GetFileName(file);
+            var text = name.Substring(type.Length + 1, name.Length - FileName(type, "").Length);
+            return System.Version.TryParse(text, out var v) ? v : null;
+        }
+    }
+}
