@@ -44,7 +44,7 @@ namespace CYRORIX.Helper
     {
         public const string Uim = "UIM";
 
-        public static string ConfigsRoot => Path.GetFullPath("configs");
+        public static string ConfigsRoot => Path.Combine(AppContext.BaseDirectory, "configs");
 
         /// <summary>
         /// The definition file of the type and version; for a version without its own file, the one of the closest

@@ -110,16 +110,22 @@ namespace InstrumentManager.Core.Utilities
 
         public void RenameDevice(string oldDeviceName, string newDeviceName)
         {
-            if (string.IsNullOrWhiteSpace(newDeviceName) || !newDeviceName.All(c => char.IsLetterOrDigit(c) || " _-()[]".Contains(c)))
-                throw new MeterException($@"Invalid device name '{newDeviceName}'. Device name can contain letters, digits, spaces or symbols _-()[]");
+            CheckNewDeviceName(newDeviceName);
 
             var currentPath = GetDeviceRoot(oldDeviceName);
             var newPath = GetDeviceRoot(newDeviceName);
 
-            if (Directory.Exists(newPath))
-                throw new MeterException($"Can not rename device because device name '{newDeviceName}' is already used");
-
             DirectoryManager.MoveDirectory(currentPath, newPath);
+        }
+
+        /// <summary> Refuses a name that is empty, holds other symbols than _-()[], or is used by another device. </summary>
+        public void CheckNewDeviceName(string newDeviceName)
+        {
+            if (string.IsNullOrWhiteSpace(newDeviceName) || !newDeviceName.All(c => char.IsLetterOrDigit(c) || " _-()[]".Contains(c)))
+                throw new MeterException($@"Invalid device name '{newDeviceName}'. Device name can contain letters, digits, spaces or symbols _-()[]");
+
+            if (Directory.Exists(GetDeviceRoot(newDeviceName)))
+                throw new MeterException($"Can not rename device because device name '{newDeviceName}' is already used");
         }
 
         public bool DeviceExists(string deviceName)
@@ -243,6 +249,7 @@ namespace InstrumentManager.Core.Utilities
             {
                 if (string.IsNullOrEmpty(DeviceName))
                 {
+                    _fileManager.CheckNewDeviceName(newName);
                     DeviceName = newName;
                     Create();
                 }
