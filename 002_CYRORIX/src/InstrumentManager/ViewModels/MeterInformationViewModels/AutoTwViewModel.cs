@@ -11,7 +11,6 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
 using InstrumentManager.Contracts;
 using InstrumentManager.Core.Contracts.Meters;
-using InstrumentManager.Core.Contracts.Meters.Devices;
 using InstrumentManager.Core.Extensions;
 using InstrumentManager.Core.MesurementUnitProviders;
 using InstrumentManager.Core.Models;

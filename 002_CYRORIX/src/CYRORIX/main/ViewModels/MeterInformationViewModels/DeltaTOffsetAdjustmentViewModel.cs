@@ -1,5 +1,4 @@
 using System;
-using InstrumentManager.Contracts.Meters;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Models.ParameterModels;
@@ -11,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
-using InstrumentManager.Core.Contracts.DataProviders;
 using InstrumentManager.Core.MesurementUnitProviders;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
-using InstrumentManager.UI.Utilities;
 using Microsoft.Win32;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.SidePanelViewModels;
@@ -82,7 +81,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
             var job = new DetectionPointSetupJob(Device, VosAga10, TransducerType, InterceptlimitMin, InterceptlimitMax, VosTolerancePercent);
             CurrentJob = job;
-            Task.Factory.StartNew(job.ExecuteAsync, TaskCreationOptions.LongRunning)
+            Task.Factory.StartNew(job.ExecuteAsync, TaskCreationOptions.LongRunning).Unwrap()
                 .ContinueWith(t => WpfManager.UiDispatcher.BeginInvoke((Action) SaveLogs).Task);
 
         }
