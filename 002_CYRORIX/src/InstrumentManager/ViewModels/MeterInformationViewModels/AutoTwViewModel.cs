@@ -87,19 +87,19 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         public static List<RowMetadata> RowsMetadata = new List<RowMetadata>
         {
             new RowMetadata("Path", "PATH",
-                PhysicalPropertyType.Unknown, typeof (string), true),
+                PhysicalPropertyType.Unset, typeof (string), true),
             new RowMetadata("TheorLength", "THEOR LENGTH",
                 PhysicalPropertyType.Length, typeof (string), true),
             new RowMetadata("TheorTreveltime", "THEOR TREVELTIME",
-                PhysicalPropertyType.Time, typeof (string), true),
+                PhysicalPropertyType.MicroSeconds, typeof (string), true),
             new RowMetadata("AvgTrevelTime", "AVGTREVELTIME",
-                PhysicalPropertyType.Time, typeof (string), true),
+                PhysicalPropertyType.MicroSeconds, typeof (string), true),
             new RowMetadata("DeltaTrevelTime", "DELTA TRAVELTIME",
-                PhysicalPropertyType.Time2, typeof (string), true),
+                PhysicalPropertyType.NanoSeconds, typeof (string), true),
             new RowMetadata("ProgrammedTw", "Programmed Tw",
-                PhysicalPropertyType.Time, typeof (string), true),
+                PhysicalPropertyType.MicroSeconds, typeof (string), true),
             new RowMetadata("NewTw", "NEW Tw",
-                PhysicalPropertyType.Time, typeof (string), true)
+                PhysicalPropertyType.MicroSeconds, typeof (string), true)
         };
 
         private ReplacingCollection _demodTAB;
@@ -579,7 +579,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             options.Device = Device;
             options.LogLimitDate = logLimitDate;
 
-            var velocityUnitName = Device.State.Current.MesurementSystemType == MesurementSystemType.USCustomary
+            var velocityUnitName = Device.State.Current.MesurementSystemType == MesurementSystemType.UsCustomary
                 ? UsCustomarySystemResources.Velocity : MetricSystemResources.Velocity;
 
             options.CalculatedVoS.Reset(VosAga10, velocityUnitName);
@@ -646,7 +646,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             var vogcomb = new VelocityViewModel();
             vogcomb.SetMetric(3);
             var newUnitProvider = Device.State.Current.MesurementSystemType;
-            var vogcombVal = newUnitProvider == MesurementSystemType.USCustomary ? vogcomb.GetUsCustomary() : vogcomb.GetMetricVelocity();
+            var vogcombVal = newUnitProvider == MesurementSystemType.UsCustomary ? vogcomb.GetUsCustomary() : vogcomb.GetMetricVelocity();
             var unitSys = newUnitProvider.ToFormatProvider(false);
             var allMeetConditions = true;
             if (Math.Abs(vogcombVal) > vogcombVal)
@@ -660,7 +660,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 allMeetConditions = false;
             }
 
-            if (!Device.Model.MeterStatus.HasFlag(MeterStatus.CalibrationSwitchSetting))
+            if (!Device.Model.MeterStatus.HasFlag(MeterStatus.CalibrationSwitch))
             {
                 collection.Add(new AutoTwViewPrecondition
                 {
@@ -689,7 +689,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 {
                     collection.Add(new AutoTwViewPrecondition
                     {
-                        Title = $"Path{i} SNR AB > 45 {unitSys.ConvertToMesurementUnit(PhysicalPropertyType.Decibels)}",
+                        Title = $"Path{i} SNR AB > 45 {unitSys.ConvertToMesurementUnit(PhysicalPropertyType.Loudness)}",
                         Actual = demodPerfSnrAb[i].ToString("0.####")
                     });
                     allMeetConditions = false;
@@ -702,7 +702,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 {
                     collection.Add(new AutoTwViewPrecondition()
                     {
-                        Title = $"Path{i} SNR BA > 45 {unitSys.ConvertToMesurementUnit(PhysicalPropertyType.Decibels)}",
+                        Title = $"Path{i} SNR BA > 45 {unitSys.ConvertToMesurementUnit(PhysicalPropertyType.Loudness)}",
                         Actual = demodPerfSnrBa[i].ToString("0.####")
                     });
                     allMeetConditions = false;

@@ -142,7 +142,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private void ReculculateItemsInUI()
         {
-            var fc = (_flowcellType?.Count > 0 && TryParseInt(_flowcellType[0], out var n)) ? n : 0;
+            var fc = (_flowcellType?.Count > 0 && StringFormatter.TryParseInt(_flowcellType[0], out var n)) ? n : 0;
             var pathes = ((FlowcellType)(ushort)fc).ToPathCount();
             if (Device?.DeviceInfo?.SerialPortConnectionSettings?.SecondDeviceId > 0)
                 pathes *= 2;
@@ -399,11 +399,11 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         public static List<RowMetadata> RowsMetadata = new List<RowMetadata>()
         {
-            new RowMetadata("Path", "Path", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("DemodDeltaT", "DemodDeltaT", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("ProgrammedOffset", "Programmed offset", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("AvgDemodDeltaT", "AVG DemodDeltaT", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("NewOffset", "NEW offset", PhysicalPropertyType.None, typeof (string), true)
+            new RowMetadata("Path", "Path", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("DemodDeltaT", "DemodDeltaT", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("ProgrammedOffset", "Programmed offset", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("AvgDemodDeltaT", "AVG DemodDeltaT", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("NewOffset", "NEW offset", PhysicalPropertyType.Unset, typeof (string), true)
         };
 
 
