@@ -131,6 +131,8 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                     var detectionData = new Hashtable();
                     if (signalProc != null)
                         Utils.InitDiagDataHashTable(detectionData, signalProc);
+                    foreach (ParamManager.Parameter parameter in detectionData.Values)
+                        parameter.Value = null; // only what the signal read fills counts
                     var bufferAb = new List<Point>();
                     var bufferBa = new List<Point>();
                     var signalJob = new DiagnosticSignalJob(bufferAb, bufferBa, paramManager, connection, _device, slaveId,
@@ -144,13 +146,17 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                         continue;
                     }
 
-                    var interceptAb = GetDetectionValue(detectionData, "DemodDtPtAB") - GetDetectionValue(detectionData, "ZoomStartABRD");
-                    var interceptBa = GetDetectionValue(detectionData, "DemodDtPtBA") - GetDetectionValue(detectionData, "ZoomStartBARD");
+                    var interceptAb = GetSignalValue(detectionData, "DemodDtPtAB", ModbusGroups.SignalProc.DemodDtPtAB, path) -
+                                      GetSignalValue(detectionData, "ZoomStartABRD", ModbusGroups.SignalProc.ZoomStartABRD, path);
+                    var interceptBa = GetSignalValue(detectionData, "DemodDtPtBA", ModbusGroups.SignalProc.DemodDtPtBA, path) -
+                                      GetSignalValue(detectionData, "ZoomStartBARD", ModbusGroups.SignalProc.ZoomStartBARD, path);
                     var vos = GetPathVos(GetRecordValue(ids, ModbusGroups.FlowCell.PathLength, path),
-                        GetDetectionValue(detectionData, "DemodTAB"), GetDetectionValue(detectionData, "DemodTBA"), TransducerType.Tw);
+                        GetSignalValue(detectionData, "DemodTAB", ModbusGroups.SignalProc.DemodTAB, path),
+                        GetSignalValue(detectionData, "DemodTBA", ModbusGroups.SignalProc.DemodTBA, path), TransducerType.Tw);
 
-                    passed &= CheckPath(path, "AB", interceptAb, vos);
-                    passed &= CheckPath(path, "BA", interceptBa, double.NaN);
+                    passed &= CheckIntercept(path, "AB", interceptAb);
+                    passed &= CheckIntercept(path, "BA", interceptBa);
+                    passed &= CheckVos(path, vos);
                 }
 
                 Log(passed ? LogSeverity.Info : LogSeverity.Error,
@@ -169,36 +175,31 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             }
         }
 
-        private bool CheckPath(int path, string direction, double intercept, double vos)
+        private bool CheckIntercept(int path, string direction, double intercept)
         {
-            var ok = true;
             if (!IsInterceptInRange(intercept, InterceptLimitMin, InterceptLimitMax))
             {
                 Log(LogSeverity.Error, string.Format(CultureInfo.InvariantCulture,
                     "Path {0} {1}: detection point intercept {2} is out of the limits {3}..{4}", path + 1, direction, intercept, InterceptLimitMin, InterceptLimitMax));
-                ok = false;
-            }
-            else
-            {
-                Log(LogSeverity.Info, string.Format(CultureInfo.InvariantCulture,
-                    "Path {0} {1}: detection point intercept {2}", path + 1, direction, intercept));
+                return false;
             }
 
-            if (double.IsNaN(vos))
-                return ok;
+            Log(LogSeverity.Info, string.Format(CultureInfo.InvariantCulture,
+                "Path {0} {1}: detection point intercept {2}", path + 1, direction, intercept));
+            return true;
+        }
 
+        private bool CheckVos(int path, double vos)
+        {
             if (!IsVosInTolerance(vos, VosAga10, VosTolerancePercent))
             {
                 Log(LogSeverity.Warning, string.Format(CultureInfo.InvariantCulture,
                     "Path {0}: VoS {1:0.###} m/s differs from the AGA10 VoS {2:0.###} m/s by more than {3} %", path + 1, vos, VosAga10, VosTolerancePercent));
-                ok = false;
-            }
-            else
-            {
-                Log(LogSeverity.Info, string.Format(CultureInfo.InvariantCulture, "Path {0}: VoS {1:0.###} m/s", path + 1, vos));
+                return false;
             }
 
-            return ok;
+            Log(LogSeverity.Info, string.Format(CultureInfo.InvariantCulture, "Path {0}: VoS {1:0.###} m/s", path + 1, vos));
+            return true;
         }
 
         /// <summary>The reason why the settings cannot be used, or null.</summary>
@@ -233,10 +234,13 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             return !double.IsNaN(vos) && Math.Abs(vos - vosAga10) <= vosAga10 * tolerancePercent / 100.0;
         }
 
-        private static double GetDetectionValue(Hashtable detectionData, string name)
+        /// <summary>A value of the path from the detection data read with the signal, else from the live data.</summary>
+        private double GetSignalValue(Hashtable detectionData, string name, int modbusId, int path)
         {
             var parameter = detectionData[name] as ParamManager.Parameter;
-            return parameter != null && StringFormatter.TryParseNumeric(parameter.Value, out var value) ? value : double.NaN;
+            if (parameter != null && StringFormatter.TryParseNumeric(parameter.Value, out var value))
+                return value;
+            return _device.LiveDataIDHash != null ? GetRecordValue(_device.LiveDataIDHash, (ushort)modbusId, path) : double.NaN;
         }
 
         private static double GetRecordValue(ObservableDictionary<ushort, ParameterDataRecord> ids, ushort modbusId, int index)
