@@ -1,5 +1,4 @@
 using System;
-using InstrumentManager.Contracts.Meters;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Models.ParameterModels;
@@ -11,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
-using InstrumentManager.Core.Contracts.DataProviders;
 using InstrumentManager.Core.MesurementUnitProviders;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
@@ -144,7 +142,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private void ReculculateItemsInUI()
         {
-            var fc = (_flowcellType?.Count > 0 && TryParseInt(_flowcellType[0], out var n)) ? n : 0;
+            var fc = (_flowcellType?.Count > 0 && StringFormatter.TryParseInt(_flowcellType[0], out var n)) ? n : 0;
             var pathes = ((FlowcellType)(ushort)fc).ToPathCount();
             if (Device?.DeviceInfo?.SerialPortConnectionSettings?.SecondDeviceId > 0)
                 pathes *= 2;
@@ -401,11 +399,11 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         public static List<RowMetadata> RowsMetadata = new List<RowMetadata>()
         {
-            new RowMetadata("Path", "Path", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("DemodDeltaT", "DemodDeltaT", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("ProgrammedOffset", "Programmed offset", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("AvgDemodDeltaT", "AVG DemodDeltaT", PhysicalPropertyType.None, typeof (string), true),
-            new RowMetadata("NewOffset", "NEW offset", PhysicalPropertyType.None, typeof (string), true)
+            new RowMetadata("Path", "Path", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("DemodDeltaT", "DemodDeltaT", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("ProgrammedOffset", "Programmed offset", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("AvgDemodDeltaT", "AVG DemodDeltaT", PhysicalPropertyType.Unset, typeof (string), true),
+            new RowMetadata("NewOffset", "NEW offset", PhysicalPropertyType.Unset, typeof (string), true)
         };
 
 
