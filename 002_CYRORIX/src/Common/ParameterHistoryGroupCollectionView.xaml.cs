@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.UI;
-using InstrumentManager.UI.Icons;
 using LiveCharts;
 using LiveCharts.Wpf;
 using LiveCharts.Wpf.Charts.Base;

@@ -11,7 +11,7 @@ namespace CYRORIX.ValueConverters
     /// </summary>
     public class IntToFlowcellTypeConverter : IValueConverter
     {
-        private static FlowcellType DefaultFlowcellType = FlowcellType.OneCell;
+        private static FlowcellType DefaultFlowcellType = FlowcellType.Uim1;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

@@ -24,25 +24,25 @@ namespace CYRORIX.Views.ConnectionViews
         private static void FlowcellChangedCallback(DependencyObject source, DependencyPropertyChangedEventArgs args)
         {
             var sdv = (StatusDetailsView2) source;
-            if (sdv.Flowcell == FlowcellType.SingleBeam)
+            if (sdv.Flowcell == FlowcellType.Uim4)
             {
                 sdv.Path4GridLength = new GridLength(0, GridUnitType.Auto);
                 sdv.Path3GridLength = new GridLength(0, GridUnitType.Auto);
                 sdv.Path2GridLength = new GridLength(0, GridUnitType.Auto);
             }
-            else if (sdv.Flowcell == FlowcellType.DoubleBeam)
+            else if (sdv.Flowcell == FlowcellType.Uim3)
             {
                 sdv.Path4GridLength = new GridLength(0, GridUnitType.Pixel);
                 sdv.Path3GridLength = new GridLength(0, GridUnitType.Auto);
                 sdv.Path2GridLength = new GridLength(0, GridUnitType.Auto);
             }
-            else if (sdv.Flowcell == FlowcellType.Opposed)
+            else if (sdv.Flowcell == FlowcellType.Uim2)
             {
                 sdv.Path4GridLength = new GridLength(0, GridUnitType.Pixel);
                 sdv.Path3GridLength = new GridLength(0, GridUnitType.Auto);
                 sdv.Path2GridLength = new GridLength(0, GridUnitType.Pixel);
             }
-            else if (sdv.Flowcell == FlowcellType.Unknown)
+            else if (sdv.Flowcell == FlowcellType.Uim1)
             {
                 sdv.Path4GridLength = new GridLength(0, GridUnitType.Pixel);
                 sdv.Path3GridLength = new GridLength(0, GridUnitType.Pixel);
@@ -52,7 +52,7 @@ namespace CYRORIX.Views.ConnectionViews
 
 
         public static readonly DependencyProperty FlowcellProperty = DependencyProperty.Register(
-            "Flowcell", typeof (FlowcellType), typeof (StatusDetailsView2), new PropertyMetadata(FlowcellType.SingleBeam, FlowcellChangedCallback));
+            "Flowcell", typeof (FlowcellType), typeof (StatusDetailsView2), new PropertyMetadata(FlowcellType.Uim4, FlowcellChangedCallback));
 
         public FlowcellType Flowcell
         {

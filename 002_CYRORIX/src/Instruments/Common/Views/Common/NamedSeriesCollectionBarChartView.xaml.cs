@@ -213,6 +213,8 @@ namespace CYRORIX.Views.Common
         private void ChartCanvasOnLayoutUpdated(object sender, EventArgs eventArgs)
         {
             var chartCanvas = _chartCanvas;
+            if (chartCanvas == null)
+                return;
             var parentPanelTop = Canvas.GetTop(chartCanvas);
             var reactangles =
                 chartCanvas.Children.OfType<Rectangle>().Select(x => new { Top = Canvas.GetTop(x), Source = x })

@@ -1,6 +1,4 @@
 using System.Windows.Controls;
-using CYRORIX.Wpf.ICU;
-using CYRORIX.Wpf.Utilities;
 
 namespace CYRORIX.Views.ConnectionViews
 {

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using CYRORIX.Wpf.ICU;
 
 namespace CYRORIX.Views.ConnectionViews
 {
