@@ -98,7 +98,7 @@ namespace CYRORIX.ViewModels.StatusDetailsViewModels
 
         private PathTransducerStatus _ba8Code = (PathTransducerStatus)uint.MaxValue;
 
-        private FlowcellType _flowcellType = FlowcellType.Uim;
+        private FlowcellType _flowcellType = FlowcellType.Uim4;
 
         public StatusDetailsViewModel()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using CYRORIX.ViewModels.ParameterViewModels;
 
 namespace CYRORIX.ViewModels.ConnectionViewModels
 {

@@ -30,7 +30,7 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
 
         private static readonly string[] LabelP8 = {"P4,8", "P3,7", "P2,6", "P1,5"};
 
-        private FlowcellType _flowcellType = FlowcellType.TwoPaths;
+        private FlowcellType _flowcellType = FlowcellType.Uim2;
 
         public FlowcellType FlowcellType
         {

@@ -7,6 +7,7 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using InstrumentManager.UI.Mvvm;
 using InstrumentManager.UI.ViewModels.UimCare;
+using InstrumentManager.Core.Models.UimCareModels.DiagnosticTests;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.ParameterViewModels;
 
@@ -162,9 +163,9 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             try
             {
                 var symmetryFactor = (Source != null ? _device?.UimCare?.TabContent.Settings?.Settings : null)
-                    ?[UimCareSettingsViewModel.Keys.SymmetryFactor].Alarm;
+                    ?[UimCareKeys.SymmetryFactor.LimitKey].Alarm;
                 var profileFactor = (Source != null ? _device?.UimCare?.TabContent.Settings?.Settings : null)
-                    ?[UimCareSettingsViewModel.Keys.ProfileFactor].Alarm;
+                    ?[UimCareKeys.ProfileFactor.LimitKey].Alarm;
                 var y1Ray = symmetryFactor != null ? (symmetryFactor.Min.Value - 0.1) : 0.9;
                 var y2Ray = symmetryFactor != null ? (symmetryFactor.Max.Value + 0.1) : 1.1;
                 var x1Ray = profileFactor != null ? (profileFactor.Min.Value - 0.05) : 0.975;

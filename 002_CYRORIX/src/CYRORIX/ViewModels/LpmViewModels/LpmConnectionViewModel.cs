@@ -82,19 +82,19 @@ namespace CYRORIX.ViewModels.LpmViewModels
 
         private void UpdateViewType()
         {
-            if (_deviceType == DeviceSeriesType.Uim)
+            if (_deviceType == DeviceSeriesType.UIM)
             {
                 ViewTemplate = ConnectionViewType.UimDefault;
                 return;
             }
             var user = AppConfig.Default.AccessSettings.Current.Level;
-            ViewTemplate = user == UserAccessLevelType.Technician? ConnectionViewType.LpmTechnician : ConnectionViewType.LpmDefault ;
+            ViewTemplate = user == UserAccessLevelType.Service? ConnectionViewType.LpmTechnician : ConnectionViewType.LpmDefault ;
         }
 
         private static DeviceSeriesType GetType(FlowcellType type)
         {
             var num = (short) type;
-            return num>= 10 && num <= 13 ? DeviceSeriesType.Lpm: DeviceSeriesType.Uim;
+            return num>= 10 && num <= 13 ? DeviceSeriesType.LPM: DeviceSeriesType.UIM;
         }
         protected void UpdateMemberSources()
         {

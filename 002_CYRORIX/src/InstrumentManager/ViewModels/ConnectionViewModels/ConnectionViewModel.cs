@@ -14,6 +14,7 @@ using CYRORIX.ViewModels.LpmViewModels;
 using CYRORIX.ViewModels.MeterInformationViewModels;
 using CYRORIX.ViewModels.StatusDetailsViewModels;
 using CYRORIX.ViewModels.TimeSeries;
+using CYRORIX.ViewModels.MeterViewModels;
 using CYRORIX.Mvvm;
 
 namespace CYRORIX.ViewModels.ConnectionViewModels
@@ -28,95 +29,95 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
 
         public TotalizersViewModel Totalizers { get; } = new TotalizersViewModel {CollectionName = "Totalizers"};
 
-        public SingleParameterViewModel MassFlow { get; } = new SingleParameterViewModel
+        public SingleParameterViewModel MassFlow { get; } = new SingleParameterViewModel(null)
         {
             CollectionName = "Mass Flow",
             UnitOfMeasure = PhysicalPropertyType.MassFlow
         };
 
-        public SingleParameterViewModel Mw { get; } = new SingleParameterViewModel
+        public SingleParameterViewModel Mw { get; } = new SingleParameterViewModel(null)
         {
             CollectionName = "Mw",
-            UnitOfMeasure = PhysicalPropertyType.None
+            UnitOfMeasure = PhysicalPropertyType.Unset
         };
 
-        public SingleParameterViewModel QBase { get; } = new SingleParameterViewModel
+        public SingleParameterViewModel QBase { get; } = new SingleParameterViewModel(null)
         {
             CollectionName = "QBase",
-            UnitOfMeasure = PhysicalPropertyType.SdFlow
+            UnitOfMeasure = PhysicalPropertyType.VolumetricFlowRate
         };
 
-        public SingleParameterViewModel Temperature { get; } = new SingleParameterViewModel
+        public SingleParameterViewModel Temperature { get; } = new SingleParameterViewModel(null)
         {
             CollectionName = "Temperature",
             UnitOfMeasure = PhysicalPropertyType.Temperature
         };
 
-        public SingleParameterViewModel Pressure { get; } = new SingleParameterViewModel
+        public SingleParameterViewModel Pressure { get; } = new SingleParameterViewModel(null)
         {
             CollectionName = "Pressure",
             UnitOfMeasure = PhysicalPropertyType.Pressure
         };
 
-        public SingleParameterViewModel QLine { get; } = new SingleParameterViewModel
+        public SingleParameterViewModel QLine { get; } = new SingleParameterViewModel(null)
         {
             CollectionName = "QLine",
-            UnitOfMeasure = PhysicalPropertyType.VolumeFlow
+            UnitOfMeasure = PhysicalPropertyType.VolumetricFlowRate
         };
 
-        public FourParametersViewModel VoGCor { get; } = new FourParametersViewModel
+        public FourParametersViewModel VoGCor { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "VOGCor"
         };
 
-        public FourParametersViewModel VoSAvg { get; } = new FourParametersViewModel
+        public FourParametersViewModel VoSAvg { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "VoSAvg"
         };
 
-        public FourParametersViewModel VoGRatio { get; } = new FourParametersViewModel
+        public FourParametersViewModel VoGRatio { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "VOGRatio"
         };
 
-        public FourParametersViewModel VoSRatio { get; } = new FourParametersViewModel
+        public FourParametersViewModel VoSRatio { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "VOSRatio"
         };
 
-        public FourParametersViewModel EnvSlopeAB { get; } = new FourParametersViewModel
+        public FourParametersViewModel EnvSlopeAB { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "EnvSlopeAB"
         };
 
-        public FourParametersViewModel EnvSlopeBA { get; } = new FourParametersViewModel
+        public FourParametersViewModel EnvSlopeBA { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "EnvSlopeBA"
         };
 
-        public FourParametersViewModel DemodTAb { get; } = new FourParametersViewModel
+        public FourParametersViewModel DemodTAb { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "DemodTAB"
         };
 
-        public FourParametersViewModel DemodTBa { get; } = new FourParametersViewModel
+        public FourParametersViewModel DemodTBa { get; } = new FourParametersViewModel(null)
         {
             CollectionName = "DemodTBA"
         };
 
-        public VoGViewModel VoG { get; } = new VoGViewModel
+        public VoGViewModel VoG { get; } = new VoGViewModel(null)
         {
             CollectionName = "VoG",
             Formatter = d => d.ToString("N2")
         };
 
-        public VoSViewModel VoS { get; } = new VoSViewModel
+        public VoSViewModel VoS { get; } = new VoSViewModel(null)
         {
             CollectionName = "VoS",
             Formatter = d => d.ToString("N2")
         };
 
-        public PerformanceViewModel Performance { get; } = new PerformanceViewModel
+        public PerformanceViewModel Performance { get; } = new PerformanceViewModel(null)
         {
             CollectionName = "Performance",
             MaxValue = 100,
@@ -131,12 +132,12 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             ValueStep = 40
         };
 
-        public TurbulenceViewModel Turbulence { get; } = new TurbulenceViewModel
+        public TurbulenceViewModel Turbulence { get; } = new TurbulenceViewModel(null)
         {
             CollectionName = "Turbulence"
         };
 
-        public ProfileSymmetryViewModel ProfileSymmetry { get; } = new ProfileSymmetryViewModel
+        public ProfileSymmetryViewModel ProfileSymmetry { get; } = new ProfileSymmetryViewModel(null)
         {
             CollectionName = "Profile/Symmetry",
             ValueStep = 0.2
@@ -149,8 +150,8 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
         public DetPointDeltaSeriesViewModel DetPointDeltaBa { get; } = new DetPointDeltaSeriesViewModel { CollectionName = "DetPointDeltaBa" };
 
        
-        public FourParametersViewModel DemodCycDeltaAb { get; } = new FourParametersViewModel { CollectionName = "DemodCycDeltaAB " };
-        public FourParametersViewModel DemodCycDeltaBa { get; } = new FourParametersViewModel { CollectionName = "DemodCycDeltaBA" };  
+        public FourParametersViewModel DemodCycDeltaAb { get; } = new FourParametersViewModel(null) { CollectionName = "DemodCycDeltaAB " };
+        public FourParametersViewModel DemodCycDeltaBa { get; } = new FourParametersViewModel(null) { CollectionName = "DemodCycDeltaBA" };  
 
 
         public List<object> StatusBarLeftItems { get; } = new List<object>();
@@ -188,6 +189,65 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
 
 
             LpmViewModel = new LpmConnectionViewModel(state, device);
+
+            _device = device;
+            Turbulence.Device = device;
+            _source = device?.Source;
+            if (_source != null)
+                _source.CollectionChanged += (s, e) => UpdateSources();
+            UpdateSources();
+        }
+
+        private readonly ParametersCollection _source;
+        private readonly MainDeviceViewModel _device;
+
+        /// <summary>
+        /// Points the charts at the values of the device's parameter tables (their value lists by Modbus ID)
+        /// </summary>
+        private void UpdateSources()
+        {
+            IEnumerable<string> Values(int modbusId) => _source?[(ushort)modbusId]?.ValueList;
+
+            QLine.Source = Values(ModbusGroups.Volume.QLine);
+            QBase.Source = Values(ModbusGroups.Volume.QBase);
+            MassFlow.Source = Values(ModbusGroups.PTZStatusGroup.MassFlow);
+            Mw.Source = Values(ModbusGroups.PTZStatusGroup.Mw);
+            Temperature.Source = Values(ModbusGroups.PTZStatusGroup.Temp);
+            Pressure.Source = Values(ModbusGroups.PTZStatusGroup.Press);
+            VoGCor.Source = Values(ModbusGroups.Velocity.VOGCor);
+            VoSAvg.Source = Values(ModbusGroups.Velocity.VOSAvg);
+            VoG.Source = Values(ModbusGroups.Velocity.VOGRaw);
+            VoS.Source = Values(ModbusGroups.Velocity.VOSRaw);
+            VoGRatio.Source = Values(ModbusGroups.Velocity.VOGRatio);
+            VoSRatio.Source = Values(ModbusGroups.Velocity.VOSRatio);
+            DemodTAb.Source = Values(ModbusGroups.SignalProc.DemodTAB);
+            DemodTBa.Source = Values(ModbusGroups.SignalProc.DemodTBA);
+            EnvSlopeAB.Source = Values(ModbusGroups.SignalProc.EnvSlopeAB);
+            EnvSlopeBA.Source = Values(ModbusGroups.SignalProc.EnvSlopeBA);
+            DemodCycDeltaAb.Source = Values(ModbusGroups.SignalProc.DemodCycDeltaAB);
+            DemodCycDeltaBa.Source = Values(ModbusGroups.SignalProc.DemodCycDeltaBA);
+            DetPointDeltaAb.DemodDtPtCor.Source = Values(ModbusGroups.SignalProc.DemodDtPtCorAB);
+            DetPointDeltaAb.DemodZCross.Source = Values(ModbusGroups.SignalProc.DemodZCrossAB);
+            DetPointDeltaBa.DemodDtPtCor.Source = Values(ModbusGroups.SignalProc.DemodDtPtCorBA);
+            DetPointDeltaBa.DemodZCross.Source = Values(ModbusGroups.SignalProc.DemodZCrossBA);
+            Performance.Source = Values(ModbusGroups.SignalProc.DemodPerf);
+            Turbulence.Source = Values(ModbusGroups.SignalProc.DemodDeltaTStDv);
+            ProfileSymmetry.Source = Values(ModbusGroups.Correction.ProfileSymmetry);
+            SnrGain.SnrAbSource = Values(ModbusGroups.SignalProc.SNR_AB);
+            SnrGain.SnrBaSource = Values(ModbusGroups.SignalProc.SNR_BA);
+            SnrGain.GainAbSource = Values(ModbusType.AgcDacValAB);
+            SnrGain.GainBaSource = Values(ModbusType.AgcDacValBA);
+            Totalizers.TotalFwd.Source = Values(ModbusGroups.Totals.TotalFwd);
+            Totalizers.TotalRev.Source = Values(ModbusGroups.Totals.TotalRev);
+            Totalizers.TotalFwdAlrm.Source = Values(ModbusGroups.Totals.TotalFwdAlrm);
+            Totalizers.TotalRevAlrm.Source = Values(ModbusGroups.Totals.TotalRevAlrm);
+            Details.OverallStatusSource = Values(ModbusGroups.Status.MeasStatus);
+            Details.AbSource = Values(ModbusType.StatusAB);
+            Details.BaSource = Values(ModbusType.StatusBA);
+
+            // the profile/symmetry limits follow VoGCor of the device's overview, once the device holds it
+            if (_device?.Connection == this)
+                ProfileSymmetry.SetDevice(_device);
         }
 
         private void OnFlowCellTypeChanged(MeterInt16ParameterChangedMessage value)      
@@ -201,7 +261,7 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             {
                 for (int i = 0; i < period.Items.Count; i++)
                 {
-                    var path = (period.Items[i].PathIndex % 4).ConvertIndexToPathType();
+                    var path = DevicePathExtensions.ConvertIndexToPathType(period.Items[i].PathIndex % 4);
                     period.Items[i].IsEnabled = type.ContainsPath(path);
 
                     //if FT-M series has only one set of transducers then second path should be disabled.
@@ -217,7 +277,7 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             {
                 for (int i = 0; i < period.Items.Count; i++)
                 {
-                    var path = (period.Items[i].PathIndex % 4).ConvertIndexToPathType();
+                    var path = DevicePathExtensions.ConvertIndexToPathType(period.Items[i].PathIndex % 4);
                     period.Items[i].IsEnabled = type.ContainsPath(path);
 
                     //if FT-M series has only one set of transducers then second path should be disabled.

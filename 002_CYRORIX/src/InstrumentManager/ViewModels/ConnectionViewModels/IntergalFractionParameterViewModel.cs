@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
-using InstrumentManager.Core.Contracts.General;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Utilities;
-using InstrumentManager.UI.ViewModels.ModbusConsole;
 using CYRORIX.Helpers;
 using CYRORIX.Mvvm;
 using CYRORIX.ViewModels.ParameterViewModels;

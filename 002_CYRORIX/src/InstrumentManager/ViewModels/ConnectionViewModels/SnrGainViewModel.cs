@@ -5,25 +5,15 @@ using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.Contracts.Meters;
-using InstrumentManager.Core.Contracts.Plot;
 using InstrumentManager.Core.Messages;
-using InstrumentManager.Core.Modbus.SerialClient;
-using InstrumentManager.Core.Repository;
 using InstrumentManager.Core.Utilities;
-using InstrumentManager.Core.Windows;
-using InstrumentManager.UI.Utilities;
 using LiveCharts;
 using LiveCharts.Wpf;
-using OxyPlot.Wpf;
-using CYRORIX.Excel;
 using CYRORIX.Mvvm;
-using CYRORIX.Presenters;
 using CYRORIX.Reports;
-using CYRORIX.Resources;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.ParameterViewModels;
 using CYRORIX.Views.ConnectionViews;
-using CYRORIX.Views.SplashViews;
 
 #pragma warning disable 1591
 

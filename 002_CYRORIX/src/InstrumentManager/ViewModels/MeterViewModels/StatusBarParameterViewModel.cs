@@ -29,7 +29,7 @@ namespace CYRORIX.ViewModels.MeterViewModels
             }
         }
         
-        public StatusBarParameterViewModel(DynamicParameterCollectionViewModel<string> parameter, string name, string format, PhysicalPropertyType unitOfMeasure = PhysicalPropertyType.Unknown)
+        public StatusBarParameterViewModel(DynamicParameterCollectionViewModel<string> parameter, string name, string format, PhysicalPropertyType unitOfMeasure = PhysicalPropertyType.Unset)
         {
             Parameter = parameter;
             Name = name;
