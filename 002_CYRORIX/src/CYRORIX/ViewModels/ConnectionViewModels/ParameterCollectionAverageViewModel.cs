@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.Utilities;
+using InstrumentManager.UI.Mvvm;
 using CYRORIX.ViewModels.ParameterViewModels;
 
 namespace CYRORIX.ViewModels.ConnectionViewModels
@@ -61,7 +62,7 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
         {
             while (true)
             {
-                Average = WpfManager.Dispatcher.Invoke(CalculateAverage);
+                Average = WpfManager.UiDispatcher.Invoke(CalculateAverage);
                 await Task.Delay(500);
             }
         }

@@ -10,7 +10,6 @@ using InstrumentManager.Core.Utilities;
 using LiveCharts;
 using LiveCharts.Wpf;
 using CYRORIX.Mvvm;
-using CYRORIX.Reports;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.ParameterViewModels;
 using CYRORIX.Views.ConnectionViews;
