@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using CYRORIX.modals;
+using CYRORIX.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.Core.Contracts.Services;
 using CYRORIX.ViewModels.ConnectionViewModels;
@@ -67,6 +68,23 @@ namespace InstrumentManager.Tests
 
             Assert.Equal(60d, performance.P2.Value);
             Assert.Equal("60", performance.P2.FormattedValue);
+        }
+
+        [Fact]
+        public void VoSScaleRoundsUpToTheChartSettingsMaximum()
+        {
+            if (!SimpleIoc.Default.IsRegistered<ChartSettingsCollection>())
+                SimpleIoc.Default.Register(() => new ChartSettingsCollection
+                {
+                    new ChartSettings { Chart = "VoS", MaxX = "1,2.5,5,10,25,50,100,150,200,400,800" }
+                });
+            var values = new ReplacingCollection();
+            var vos = new VoSViewModel(null) { CollectionName = "VoS", Source = values };
+
+            values.Replace(new[] { "340", "345", "350", "342" });
+
+            // the sliding maximum (highest recent value + 0.5 = 350.5) shows as the next chart maximum
+            Assert.Equal(400d, vos.SlidingMaxValue);
         }
 
         [Fact]

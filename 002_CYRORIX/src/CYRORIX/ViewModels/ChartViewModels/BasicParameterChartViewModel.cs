@@ -69,7 +69,11 @@ namespace CYRORIX.ViewModels.ChartViewModels
         public virtual string CollectionName
         {
             get => _collectionName;
-            set => Set(ref _collectionName, value);
+            set
+            {
+                if (Set(ref _collectionName, value))
+                    _maxValueThresholds = null;
+            }
         }
 
         /// <summary>
@@ -177,7 +181,30 @@ namespace CYRORIX.ViewModels.ChartViewModels
             }
         }
         
-        public double[] MaxValueThresholds { get; set; }
+        private double[] _maxValueThresholds;
+
+        /// <summary>
+        /// The maxima the scale of this chart rounds up to: the chart settings (ChartSettingsCollection) of its CollectionName
+        /// </summary>
+        public double[] MaxValueThresholds
+        {
+            get => _maxValueThresholds ?? (_maxValueThresholds = ReadMaxValueThresholds());
+            set => _maxValueThresholds = value;
+        }
+
+        private double[] ReadMaxValueThresholds()
+        {
+            if (!SimpleIoc.Default.IsRegistered<ChartSettingsCollection>())
+                return new double[0];
+            var settings = SimpleIoc.Default.GetInstance<ChartSettingsCollection>()
+                ?.FirstOrDefault(x => string.Equals(x.Chart, CollectionName, StringComparison.OrdinalIgnoreCase));
+            return (settings?.MaxX ?? "")
+                .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(x => double.TryParse(x, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : double.NaN)
+                .Where(x => !double.IsNaN(x))
+                .OrderBy(x => x)
+                .ToArray();
+        }
 
         public double? MaxValue
         {
@@ -203,6 +230,13 @@ namespace CYRORIX.ViewModels.ChartViewModels
                 if (MaxValue.HasValue && !double.IsNaN(MaxValue.Value))
                 {
                     return MaxValue;
+                }
+
+                // a sliding maximum is shown rounded up to the next of the chart's maximum values
+                if (_slidingMaxValue.HasValue && MaxValueThresholds.Length > 0)
+                {
+                    var sliding = _slidingMaxValue.Value;
+                    return MaxValueThresholds.Where(x => x >= sliding).Select(x => (double?)x).FirstOrDefault() ?? sliding;
                 }
 
                 return _slidingMaxValue;
