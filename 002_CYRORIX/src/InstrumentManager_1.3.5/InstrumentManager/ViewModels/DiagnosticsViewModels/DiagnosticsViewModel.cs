@@ -1,10 +1,8 @@
 using CYRORIX.AppSettings;
+using InstrumentManager.Core.Auth;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models;
-using InstrumentManager.Localization.Strings;
-using InstrumentManager.UI.ValueConverters.MeterCare;
-using VALNOLIA.AppSettings;
 
 namespace CYRORIX.ViewModels.DiagnosticsViewModels
 {
@@ -32,7 +30,7 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
             RaisePropertyChanged(nameof(IsVisible));
         }
 
-        public bool IsVisible => AppConfig.Default.AccessSettings.Current.Level > UserType.Guest;
+        public bool IsVisible => AppConfig.Default.AccessSettings.Current.Level > UserAccessLevelType.Default;
 
         public bool CanBeRemoved => false;
         public string Title => "Diagnostics";

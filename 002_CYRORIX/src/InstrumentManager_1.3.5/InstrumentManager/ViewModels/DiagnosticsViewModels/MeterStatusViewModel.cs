@@ -26,20 +26,20 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
         {
             foreach (var type in (MeterStatus[])Enum.GetValues(typeof(MeterStatus)))
             {
-                if (type != 0 && type != MeterStatus.Any)
+                if (type != 0 && type != MeterStatus.StatusBad)
                     _uimAvailableTypes.Add(type.ToString("G"));
             }
 
             foreach (var type in (LpmMeterStatus[])Enum.GetValues(typeof(LpmMeterStatus)))
             {
-                if (type != 0 && type != LpmMeterStatus.Any)
+                if (type != 0 && type != LpmMeterStatus.StatusBad)
                     _lpmAvailableTypes.Add(type.ToString("G"));
             }
 
             foreach (PathTransducerStatus type in
                 Enum.GetValues(typeof(PathTransducerStatus)))
             {
-                if (type != PathTransducerStatus.Any && type != 0)
+                if (type != PathTransducerStatus.StatusBad && type != 0)
                 {
                     var strType = type.ToString("G");
                     _uimAvailableTypes.Add(strType);

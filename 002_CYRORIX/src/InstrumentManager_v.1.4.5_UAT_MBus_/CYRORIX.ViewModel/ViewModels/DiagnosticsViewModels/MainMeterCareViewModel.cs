@@ -308,7 +308,7 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
         private int _repeatCount = 1;
         private bool _isAbVisible = true;
         private bool _isBaVisible = true;
-        private FlowcellType _flowcellType = FlowcellType.Type150nL;
+        private FlowcellType _flowcellType = FlowcellType.Uim4;
 
         // ReSharper disable InconsistentNaming
 

@@ -38,7 +38,7 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
 
         public bool? GetValueFilter(object o)
         {
-            return (o as MeterState)?.TryGetValue<NumericMeterValue>(RegisterId)?.Numeric.IsBitSet(Filter);
+            return (o as MeterState)?.TryGetValue<NumericMeterValue>(RegisterId) is NumericMeterValue value ? (value.ToInt64() & Filter) == Filter : null;
         }
         #endregion
 
