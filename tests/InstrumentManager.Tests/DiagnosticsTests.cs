@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using CYRORIX.AppSettings;
+using CYRORIX.modals;
+using CYRORIX.ViewModels.DiagnosticsViewModels;
+using GalaSoft.MvvmLight.Messaging;
+using InstrumentManager.Core.Auth;
+using InstrumentManager.Core.Contracts.Meters;
+using InstrumentManager.Core.Extensions;
+using InstrumentManager.Core.Messages;
+using InstrumentManager.Core.Models;
+using InstrumentManager.Core.Models.ParameterModels;
+using InstrumentManager.Core.Models.UimCareModels;
+using OxyPlot;
+using Xunit;
+
+namespace InstrumentManager.Tests
+{
+    // The Diagnostics tab (meter care, meter status, signal settings) and the UIM Care tab. The tab view models of UIM
+    // Care hold WPF types, so its run is followed through the core classes that UimCareViewModel calls.
+    public class DiagnosticsTests
+    {
+        private static MeterStateContainer Meter() => new MeterStateContainer { Current = TestData.Definition().FromDto() };
+
+        private static void SetAccess(UserAccessLevelType level)
+        {
+            AppConfig.Default.AccessSettings.Current = new UserAccessLevel { Level = level, Name = level.ToString() };
+            Messenger.Default.Send(new UserAccessLevelChangedMessage(AppConfig.Default.AccessSettings.Current));
+        }
+
+        [Fact]
+        public void DiagnosticsTabAndTheDAndDdSignalsNeedTheServiceLevel()
+        {
+            var previous = AppConfig.Default.AccessSettings.Current;
+            try
+            {
+                SetAccess(UserAccessLevelType.Default);
+                var diagnostics = new DiagnosticsViewModel(new ObservableDictionary<ushort, ParameterDataRecord>(), Meter());
+                Assert.False(diagnostics.IsVisible);
+                Assert.Equal(new[] { "Zoom" }, diagnostics.MeterCare.AvailableSignalTypes.Select(x => x.SignalName));
+                Assert.Equal("Zoom", diagnostics.MeterCare.SelectedSignalType.SignalName);
+
+                var changed = new List<string>();
+                diagnostics.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+                SetAccess(UserAccessLevelType.Service);
+                Assert.True(diagnostics.IsVisible);
+                Assert.Contains(nameof(DiagnosticsViewModel.IsVisible), changed);
+                Assert.Equal(new[] { "Zoom", "D", "DD" }, diagnostics.MeterCare.AvailableSignalTypes.Select(x => x.SignalName));
+            }
+            finally
+            {
+                SetAccess(previous.Level);
+            }
+        }
+
+        [Fact]
+        public void MeterStatusListsDiagnosticBitsOfTheMeterAndEveryPathAndDirection()
+        {
+            var status = new MeterStatusViewModel(Meter());
+            var meterBits = Enum.GetValues(typeof(MeterStatus)).OfType<MeterStatus>().Count(x => x.IsDiagnosticBit());
+            var pathBits = Enum.GetValues(typeof(PathTransducerStatus)).OfType<PathTransducerStatus>().Count(x => x.IsDiagnosticBit());
+            Assert.Equal(meterBits + pathBits * 4 * 2, status.Items.Count);
+
+            status.SelectedPath = "P2";
+            status.SelectedType = "BA";
+            Assert.Equal(pathBits, status.Items.Count);
+            Assert.All(status.Items, x => Assert.Equal((PathType.Path2, "BA"), (x.PathType.Value, x.Type)));
+            Assert.DoesNotContain(status.AvailableTypesFilter, x => x == "StatusBad");
+        }
+
+        private static void FillSignal(MainMeterCareViewModel care, int path, double offset)
+        {
+            for (var i = 0; i < 512; i++)
+            {
+                care.Raw.PointsAb[path].Add(new DataPoint(i + 1, offset + i));
+                care.Raw.PointsBa[path].Add(new DataPoint(i + 1, offset - i));
+            }
+
+            for (var i = 0; i < 100; i++)
+            {
+                care.Zoom.Ab.Points[path].Add(new DataPoint(i + 1, offset + 0.5 * i));
+                care.DD.Ba.Points[path].Add(new DataPoint(i + 1, -offset - i - 1));
+            }
+
+            var ab = care.AdditionalData.Ab[path];
+            (ab.ZoomStartRd, ab.DemodT, ab.Snr, ab.DetectionPoint, ab.ZeroCross, ab.InterceptX, ab.EnvSlope, ab.PktSkip) =
+                ("1200", "2.5", (40 + offset).ToString(CultureInfo.InvariantCulture), 123.25, 130.5, "7.75", "0.125", "1");
+            care.AdditionalData.Ba[path].Snr = "38";
+        }
+
+        [Fact]
+        public void SignalsReadTwiceAreSavedAsSignalFileAndLoadedBack()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            try
+            {
+                // each signal read ends with AppendLine: the signals shown become the next line of the series
+                var care = new MainMeterCareViewModel(Meter());
+                FillSignal(care, 1, 0);
+                care.AppendLine();
+                care.ClearCharts();
+                FillSignal(care, 1, 2);
+                care.AppendLine();
+                Assert.Equal(2, care.SelectedLine);
+
+                care.SaveWithFormat3(file);
+                var rows = File.ReadAllLines(file).Select(r => r.Split(',')).ToArray();
+                Assert.Equal(1 + 2 * 512, rows.Length);
+                var rawAb2 = Array.IndexOf(rows[0], "RAWAB[2]");
+                Assert.Equal(new[] { "RAWAB[2]", "RAWBA[2]", "ZOOMAB[2]", "ZOOMBA[2]", "DAB[2]", "DBA[2]", "DDAB[2]", "DDBA[2]" },
+                    rows[0].Skip(rawAb2).Take(8));
+                // the first rows of a raw signal carry the detection data, the points follow
+                Assert.Equal(new[] { "1200", "2.5", "40", "123.25", "130.5", "7.75", "0.125", "1" }, rows.Skip(1).Take(8).Select(r => r[rawAb2]));
+                Assert.Equal("38", rows[3][rawAb2 + 1]);
+                Assert.Equal(("10", "-10", "4.5", "-0"), (rows[11][rawAb2], rows[11][rawAb2 + 1], rows[10][rawAb2 + 2], rows[101][rawAb2 + 2]));
+                Assert.Equal(("2", "42"), (rows[513][0], rows[515][rawAb2]));
+
+                var loaded = new MainMeterCareViewModel(Meter());
+                var load = typeof(MainMeterCareViewModel).GetMethod("LoadFromStream", BindingFlags.Instance | BindingFlags.NonPublic);
+                using (var stream = File.OpenRead(file))
+                {
+                    load.Invoke(loaded, new object[] { stream, file });
+                }
+
+                Assert.Equal((2, 1, false, true), (loaded.RepeatCount, loaded.SelectedLine, loaded.CanMovePrevious, loaded.CanMoveNext));
+                Assert.Equal(("40", 123.25, 130.5, "38"), (loaded.AdditionalData.Ab[1].Snr, loaded.AdditionalData.Ab[1].DetectionPoint,
+                    loaded.AdditionalData.Ab[1].ZeroCross, loaded.AdditionalData.Ba[1].Snr));
+                Assert.Equal(Enumerable.Range(10, 502).Select(i => (double)i), loaded.Raw.PointsAb[1].Skip(10).Select(p => p.Y));
+                Assert.Equal(care.Zoom.Ab.Points[1].Select(p => p.Y).Select(y => y - 2), loaded.Zoom.Ab.Points[1].Select(p => p.Y));
+                Assert.Equal(100, loaded.DD.Ba.Points[1].Count);
+                Assert.Empty(loaded.D.Ab.Points[1]);
+
+                loaded.NextCommand.Execute(null);
+                Assert.Equal(("42", false), (loaded.AdditionalData.Ab[1].Snr, loaded.CanMoveNext));
+                Assert.Equal(care.Zoom.Ab.Points[1].Select(p => p.Y), loaded.Zoom.Ab.Points[1].Select(p => p.Y));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public async Task UimCareRunOnStatesReadFromTheSimulatorGivesAResultPerTest()
+        {
+            var meter = TestData.SimulatedMeter(TestData.Definition(), File.OpenRead(TestData.PathOf(TestData.MetricLog)));
+            await meter.Connect();
+            var states = new List<MeterState>();
+            try
+            {
+                // as UimCareViewModel collects new data: a clone of the meter state at each update
+                for (var i = 0; i < 5; i++)
+                {
+                    await meter.ReadValues(false, 1, CancellationToken.None);
+                    states.Add(meter.State.Current.Clone());
+                }
+            }
+            finally
+            {
+                meter.Disconnect();
+            }
+
+            // the model as the UIM Care tab creates it, with a reference case made from the same history
+            var care = new UimCare { SettingsCollection = new List<DiagnosticSettings> { DiagnosticSettings.CreateDefault() } };
+            var settings = care.SettingsCollection[0];
+            var reference = ReferenceCase.GetAverage(states.Select(ReferenceCase.FromState).ToList());
+            reference.VosAga10 = settings.VosAga10 = reference.VosReference;
+            settings.ForwardFlowReferenceValues.Values.Add(reference);
+            settings.ReverseFlowReferenceValues.Values.Add(reference);
+            care.Settings = settings;
+
+            var state = states.CreateAverageState();
+            var results = new List<UimCareResult>();
+            foreach (var test in care.Tests)
+            {
+                if (test is IModelPathDiagnosticTest pathTest)
+                    results.AddRange(((PathType[])Enum.GetValues(typeof(PathType))).Select(p => pathTest.Check(state, p)));
+                if (test is IModelDiagnosticTest deviceTest)
+                    results.Add(deviceTest.Check(state));
+            }
+
+            Assert.NotEmpty(results);
+            Assert.All(results, r => Assert.NotNull(r));
+            Assert.All(results, r => Assert.NotEqual(UimCareState.Unset, r.State));
+        }
+    }
+}
