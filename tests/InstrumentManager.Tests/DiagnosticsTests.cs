@@ -15,6 +15,7 @@ using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Extensions;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models;
+using InstrumentManager.Core.Models.MeterValues;
 using InstrumentManager.Core.Models.ParameterModels;
 using InstrumentManager.Core.Models.UimCareModels;
 using OxyPlot;
@@ -72,6 +73,16 @@ namespace InstrumentManager.Tests
             Assert.Equal(pathBits, status.Items.Count);
             Assert.All(status.Items, x => Assert.Equal((PathType.Path2, "BA"), (x.PathType.Value, x.Type)));
             Assert.DoesNotContain(status.AvailableTypesFilter, x => x == "StatusBad");
+
+            // an item is set in a state whose status register of its path and direction holds its bit
+            var item = status.Items.First(x => x.PathType == PathType.Path2);
+            var state = Meter().Current;
+            var register = state.TryGetValue<NumericMeterValue>(item.RegisterId);
+            register.Numeric = item.Filter | 0x1;
+            Assert.True(item.GetValueFilter(state));
+            register.Numeric = ~item.Filter & 0xFFFF;
+            Assert.False(item.GetValueFilter(state));
+            Assert.Null(item.GetValueFilter(null));
         }
 
         private static void FillSignal(MainMeterCareViewModel care, int path, double offset)
