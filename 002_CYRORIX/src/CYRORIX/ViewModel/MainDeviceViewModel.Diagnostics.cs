@@ -63,12 +63,17 @@ namespace CYRORIX.ViewModel
             {
                 await ReadMeterCareSignals(care.IsAll, null, token);
             }
-            finally
+            catch (Exception e) when (!(e is OperationCanceledException))
             {
-                if (!care.IsContinuousReadingOn && --care.CurrentRepeatCount <= 0)
-                {
-                    care.IsUpdating = false;
-                }
+                // a meter that does not give its signals stops the reading instead of failing every cycle
+                Console.WriteLine(e);
+                care.IsContinuousReadingOn = false;
+                care.CurrentRepeatCount = 0;
+            }
+
+            if (!care.IsContinuousReadingOn && --care.CurrentRepeatCount <= 0)
+            {
+                care.IsUpdating = false;
             }
         }
 
