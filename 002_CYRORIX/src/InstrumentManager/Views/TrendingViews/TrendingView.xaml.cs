@@ -37,8 +37,8 @@ namespace CYRORIX.Views.TrendingViews
             if (_dataContext?.Trendings != null)
                 _dataContext.Trendings.CollectionChanged += DevicesOnCollectionChanged;
 
-            _chart1.SelectedGroup.Items.Clear();
-            _chart2.SelectedGroup.Items.Clear();
+            Chart1.SelectedGroup.Items.Clear();
+            Chart2.SelectedGroup.Items.Clear();
         }
 
         private void DevicesOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

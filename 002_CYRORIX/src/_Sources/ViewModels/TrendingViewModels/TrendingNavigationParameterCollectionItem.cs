@@ -85,11 +85,6 @@ namespace CYRORIX.ViewModels.TrendingViewModels
             }
 
             var unit = record.Unit;
-            PhysicalPropertyType localUnit;
-            if (record.ModbusId.TryGetUnit(out localUnit))
-            {
-                unit = localUnit;
-            }
 
             foreach (var result in Items)
             {

@@ -14,7 +14,6 @@ using InstrumentManager.UI.Mvvm;
 using CYRORIX.Helper;
 using CYRORIX.Helpers;
 using CYRORIX.Mvvm;
-using TIM.UI;
 using CYRORIX.ViewModel;
 using static InstrumentManager.Contracts.Conventions.Formatting;
 
@@ -47,8 +46,8 @@ namespace CYRORIX.ViewModels.LoggingViewModels
                 if (value == LoggingStateType.Stopped)
                 {
                     var logtokenSource = _logTimeTokenSource;
-                    logtokenSource.Cancel();
-                    logtokenSource.Dispose();
+                    logtokenSource?.Cancel();
+                    logtokenSource?.Dispose();
                     _logTimeTokenSource = null;
                 }
             }
@@ -159,7 +158,7 @@ namespace CYRORIX.ViewModels.LoggingViewModels
                 loggingOptions = new LoggingOptionsViewModel();
                 var filename = GenerateFileName(date);
 
-                filename = Utils.GetFileNameAndPathFromUser(_viewModel.DeviceInfo.FileManager.LogFilesRoot, filename);
+                filename = Utils.GetFileNameAndPathFromUser(_viewModel.DeviceInfo.FileManager.LogFilesRoot, filename, "csv");
                 loggingOptions.FullFilename = filename;
             }
 
@@ -169,9 +168,10 @@ namespace CYRORIX.ViewModels.LoggingViewModels
                 _viewModel.SaveParameters(stream);
 
             // Create the log file.
-            var log = Logger.CreateLog(loggingOptions);
+            var log = Logger.CreateLog(loggingOptions, _viewModel.State);
             if (log == null)
                 throw new MeterException("Unable to create log file.");
+            log.Finished += finished => WpfManager.UiDispatcher.InvokeAsync(() => ExcludeLog(finished.FileName));
             DataLog.Add(log);
 
             // Set logging state
@@ -254,7 +254,7 @@ namespace CYRORIX.ViewModels.LoggingViewModels
 
         private void OpenLogFilePath()
         {
-            Process.Start(_viewModel.DeviceInfo.FileManager.LogFilesRoot);
+            Process.Start(new ProcessStartInfo(_viewModel.DeviceInfo.FileManager.LogFilesRoot) { UseShellExecute = true });
         }
     }
 

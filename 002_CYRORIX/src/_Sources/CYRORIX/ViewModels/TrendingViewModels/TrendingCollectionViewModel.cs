@@ -17,7 +17,6 @@ using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.Contracts;
 using InstrumentManager.Core.Contracts.Services;
 using InstrumentManager.Core.Exceptions;
-using InstrumentManager.Core.Utilities.Formatting;
 using InstrumentManager.Utilities;
 using CYRORIX.Extensions;
 using CYRORIX.Helpers;
@@ -142,6 +141,8 @@ namespace CYRORIX.ViewModels.TrendingViewModels
 
                     device = new MainDeviceViewModel(0, null, paramFile);
                     device.Reset();
+                    // the trends record the replayed values from here on
+                    var navigation = device.Trending.Navigation;
                     var colRegex = new Regex(@"(?<modbus>.*?)\[(?<index>\d*)\]");
                     var colData = cols.Select(c =>
                     {
@@ -227,9 +228,9 @@ namespace CYRORIX.ViewModels.TrendingViewModels
                                                 : result.Value[i];
                                         }
                                     }
-                                }
 
-                                outRecord.ValueList.Replace(result.Value);
+                                    outRecord.ValueList.Replace(result.Value);
+                                }
                             }
 
                             service.Now = null;
@@ -261,7 +262,7 @@ namespace CYRORIX.ViewModels.TrendingViewModels
             }
             catch (Exception ex)
             {
-                _dialogService.ShowMessage(
+                DialogService.ShowMessage(
                     $"Error during loading file at line {lineNumber}: {ex.Message}",
                     "");
             }
