@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CYRORIX.ViewModels.LoggingViewModels;
+using InstrumentManager.Core.Contracts.Meters;
+using InstrumentManager.Core.Models;
+using Xunit;
+
+namespace InstrumentManager.Tests
+{
+    public class DeviceLoggingTests
+    {
+        private static string Separator => CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+
+        /// <summary>One cycle of the live-data loop: read the meter, then report the updated state (MainDeviceViewModel.RaiseLiveDataUpdated)</summary>
+        private static async Task<string> Cycle(MeterModel meter)
+        {
+            await meter.ReadValues(false, 1, CancellationToken.None);
+            meter.State.RaiseStateUpdated();
+            return meter.State.Current.Parameter("MassFlow").Values[0].Numeric.ToString("g", CultureInfo.CurrentCulture);
+        }
+
+        private static string[][] Rows(string file) =>
+            File.ReadAllLines(file).Select(line => line.Split(Separator)).ToArray();
+
+        [Fact]
+        public async Task LogOfSimulatedMeterHasHeaderAndARowPerIntervalWhileRunning()
+        {
+            var meter = TestData.SimulatedMeter(TestData.Definition(), File.OpenRead(TestData.PathOf(TestData.MetricLog)));
+            await meter.Connect();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            try
+            {
+                var options = new LoggingOptionsViewModel { FullFilename = file, Interval = LoggingIntervalType.S1 };
+                var log = Logger.CreateLog(options, meter.State);
+                Assert.Equal(LogState.eRunning, log.State);
+
+                var logged = new List<string> { await Cycle(meter) };
+                await Cycle(meter); // within the interval: no row
+                await Task.Delay(1100);
+                logged.Add(await Cycle(meter));
+
+                log.State = LogState.ePaused;
+                await Task.Delay(1100);
+                await Cycle(meter); // paused: no row
+
+                log.State = LogState.eRunning;
+                logged.Add(await Cycle(meter));
+
+                Logger.StopLog(log);
+                await Cycle(meter); // stopped: no row
+                Assert.Equal(LogState.eStopped, log.State);
+
+                var rows = Rows(file);
+                var expectedHeader = new[] { "Date/Time" }.Concat(meter.State.Current.ParameterGroups
+                    .SelectMany(g => g.Parameters)
+                    .Where(p => !p.Options.HasFlag(ParameterOptions.DontLogValues))
+                    .SelectMany(p => Enumerable.Range(0, p.Values.Length).Select(i => $"{p.Name}[{i}]")));
+                Assert.Equal(expectedHeader, rows[0]);
+                Assert.Equal(1 + logged.Count, rows.Length);
+                var massFlow = Array.IndexOf(rows[0], "MassFlow[0]");
+                Assert.Equal(logged, rows.Skip(1).Select(r => r[massFlow]));
+                var times = rows.Skip(1).Select(r => DateTime.Parse(r[0], CultureInfo.CurrentCulture)).ToArray();
+                Assert.Equal(times.OrderBy(t => t), times);
+            }
+            finally
+            {
+                meter.Disconnect();
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public async Task LogStopsItselfAtItsEndTimeAndClosesTheFile()
+        {
+            var meter = TestData.SimulatedMeter(TestData.Definition(), File.OpenRead(TestData.PathOf(TestData.MetricLog)));
+            await meter.Connect();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            try
+            {
+                var options = new LoggingOptionsViewModel
+                {
+                    FullFilename = file,
+                    Interval = LoggingIntervalType.S1,
+                    LogEndDateTime = DateTime.Now.AddSeconds(1.5)
+                };
+                var log = Logger.CreateLog(options, meter.State);
+                Log finished = null;
+                log.Finished += l => finished = l;
+
+                await Cycle(meter);
+                Assert.Null(finished);
+                await Task.Delay(1100);
+                await Cycle(meter); // the next row would fall after the end time: this is the last one
+                Assert.Same(log, finished);
+                Assert.Equal(LogState.eStopped, log.State);
+
+                await Task.Delay(1100);
+                await Cycle(meter);
+                Assert.Equal(3, Rows(file).Length);
+                using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    // the log closed its file
+                }
+            }
+            finally
+            {
+                meter.Disconnect();
+                File.Delete(file);
+            }
+        }
+    }
+}
