@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -16,10 +17,25 @@ namespace InstrumentManager.Tests
     {
         private static string Separator => CultureInfo.CurrentCulture.TextInfo.ListSeparator;
 
-        /// <summary>One cycle of the live-data loop: read the meter, then report the updated state (MainDeviceViewModel.RaiseLiveDataUpdated)</summary>
-        private static async Task<string> Cycle(MeterModel meter)
+        private readonly Stopwatch _sinceUpdate = new Stopwatch();
+
+        /// <summary>
+        /// One cycle of the live-data loop: read the meter, then report the updated state (as
+        /// MainDeviceViewModel.RaiseLiveDataUpdated does) once <paramref name="seconds"/> have passed since the last report
+        /// </summary>
+        private async Task<string> Cycle(MeterModel meter, double seconds = 0)
         {
             await meter.ReadValues(false, 1, CancellationToken.None);
+            var wait = TimeSpan.FromSeconds(seconds) - _sinceUpdate.Elapsed;
+            if (wait > TimeSpan.Zero)
+                await Task.Delay(wait);
+            return Update(meter);
+        }
+
+        /// <summary>Reports the state again at once (a cycle within the logging interval)</summary>
+        private string Update(MeterModel meter)
+        {
+            _sinceUpdate.Restart();
             meter.State.RaiseStateUpdated();
             return meter.State.Current.Parameter("MassFlow").Values[0].Numeric.ToString("g", CultureInfo.CurrentCulture);
         }
@@ -36,23 +52,23 @@ namespace InstrumentManager.Tests
             try
             {
                 var options = new LoggingOptionsViewModel { FullFilename = file, Interval = LoggingIntervalType.S1 };
+                await meter.ReadValues(false, 1, CancellationToken.None);
+                meter.State.RaiseStateUpdated(); // before the log: the state history takes the first state
                 var log = Logger.CreateLog(options, meter.State);
                 Assert.Equal(LogState.eRunning, log.State);
 
-                var logged = new List<string> { await Cycle(meter) };
-                await Cycle(meter); // within the interval: no row
-                await Task.Delay(1100);
-                logged.Add(await Cycle(meter));
+                var logged = new List<string> { Update(meter) };
+                Update(meter); // within the interval: no row
+                logged.Add(await Cycle(meter, 1.1));
 
                 log.State = LogState.ePaused;
-                await Task.Delay(1100);
-                await Cycle(meter); // paused: no row
+                await Cycle(meter, 1.1); // paused: no row
 
                 log.State = LogState.eRunning;
-                logged.Add(await Cycle(meter));
+                logged.Add(Update(meter));
 
                 Logger.StopLog(log);
-                await Cycle(meter); // stopped: no row
+                await Cycle(meter, 1.1); // stopped: no row
                 Assert.Equal(LogState.eStopped, log.State);
 
                 var rows = Rows(file);
@@ -82,25 +98,25 @@ namespace InstrumentManager.Tests
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
             try
             {
+                await meter.ReadValues(false, 1, CancellationToken.None);
+                meter.State.RaiseStateUpdated(); // before the log: the state history takes the first state
                 var options = new LoggingOptionsViewModel
                 {
                     FullFilename = file,
                     Interval = LoggingIntervalType.S1,
-                    LogEndDateTime = DateTime.Now.AddSeconds(1.5)
+                    LogEndDateTime = DateTime.Now.AddSeconds(3)
                 };
                 var log = Logger.CreateLog(options, meter.State);
                 Log finished = null;
                 log.Finished += l => finished = l;
 
-                await Cycle(meter);
+                Update(meter);
                 Assert.Null(finished);
-                await Task.Delay(1100);
-                await Cycle(meter); // the next row would fall after the end time: this is the last one
+                await Cycle(meter, 2.1); // the next row would fall after the end time: this is the last one
                 Assert.Same(log, finished);
                 Assert.Equal(LogState.eStopped, log.State);
 
-                await Task.Delay(1100);
-                await Cycle(meter);
+                await Cycle(meter, 1.1);
                 Assert.Equal(3, Rows(file).Length);
                 using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
                 {
