@@ -18,7 +18,7 @@ namespace CYRORIX.ViewModels.TrendingViewModels
         private string _parameterValue = NotAccessibleValue;
         private bool _isVisible = true;
         private bool _isEnabled = true;
-        private PhysicalPropertyType _unit = PhysicalPropertyType.Unknown;
+        private PhysicalPropertyType _unit = PhysicalPropertyType.Unset;
 
         public TrendingNavigationParameterItem(string name)
         {
