@@ -61,7 +61,7 @@ namespace CYRORIX.ViewModels.TrendingViewModels
 
         public async Task LoadLog(string filename)
         {
-            using (var fs = File.Open(filename, FileMode.Open))
+            using (var fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 await OpenLog(fs);
             }
