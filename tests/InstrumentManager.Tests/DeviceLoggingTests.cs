@@ -129,5 +129,25 @@ namespace InstrumentManager.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void OptionsMakeARowDueEachIntervalUntilTheDurationEnds()
+        {
+            var start = new DateTime(2026, 1, 1, 12, 0, 0);
+            var options = new LoggingOptionsViewModel { Interval = LoggingIntervalType.S10, Duration = LoggingDurationType.M30 };
+            options.SetStartLogTime(start);
+
+            Assert.True(options.TryMoveNextLogTime(start));
+            Assert.False(options.TryMoveNextLogTime(start.AddSeconds(5)));
+            Assert.True(options.TryMoveNextLogTime(start.AddSeconds(10)));
+            Assert.False(options.IsFinished());
+            Assert.True(options.TryMoveNextLogTime(start.AddMinutes(29).AddSeconds(50)));
+            Assert.True(options.IsFinished());
+
+            var unlimited = new LoggingOptionsViewModel { Interval = LoggingIntervalType.M10, Duration = LoggingDurationType.Unlimited };
+            unlimited.SetStartLogTime(start);
+            Assert.True(unlimited.TryMoveNextLogTime(start.AddDays(300)));
+            Assert.False(unlimited.IsFinished());
+        }
     }
 }
