@@ -14,8 +14,8 @@ namespace CYRORIX.Views.MeterInformationViews
 		{
 			this.InitializeComponent();
 
-		    var protectedAccessLevel = UserAccessLevelType.Protected;
-		    var expertAccessLevel = UserAccessLevelType.Expert;
+		    var protectedAccessLevel = UserAccessLevelType.SuperUser;
+		    var expertAccessLevel = UserAccessLevelType.Service;
 
             Initialize(PtInputGrid, PtInput, protectedAccessLevel);
             Initialize(ConversionGrid, Conversion, expertAccessLevel);

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using InstrumentManager.Core.Contracts.Meters.ModbusGroups;
+using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
 using CYRORIX.Extensions;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels

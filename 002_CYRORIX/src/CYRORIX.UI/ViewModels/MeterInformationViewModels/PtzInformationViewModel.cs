@@ -1,5 +1,5 @@
 using InstrumentManager.Core.Contracts.Meters;
-using InstrumentManager.Core.Contracts.Meters.ModbusGroups;
+using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
 using CYRORIX.Extensions;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels
@@ -34,13 +34,13 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         public TextMeterInformationValue ConversionFactor { get; } = new TextMeterInformationValue();
 
-        public TextMeterInformationValue MolecularWeight { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.GasCompositionUnit };
+        public TextMeterInformationValue MolecularWeight { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.MolecularWeight };
 
-        public TextMeterInformationValue MassFlow { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.MassFlowUnit };
+        public TextMeterInformationValue MassFlow { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.MassFlow };
 
-        public TextMeterInformationValue LineDensity { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.DensityUnit };
+        public TextMeterInformationValue LineDensity { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.Density };
 
-        public TextMeterInformationValue MethanePercent { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.MethanePercentUnit };
+        public TextMeterInformationValue MethanePercent { get; } = new TextMeterInformationValue() { MeasureUnit = PhysicalPropertyType.VolPercent };
 
         public PtInputViewModel PtInput { get; } = new PtInputViewModel();
 

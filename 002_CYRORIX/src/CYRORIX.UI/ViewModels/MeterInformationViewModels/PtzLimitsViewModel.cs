@@ -1,4 +1,4 @@
-using InstrumentManager.Core.Contracts.Meters.ModbusGroups;
+using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
 using CYRORIX.Extensions;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels

@@ -39,7 +39,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 long status = (long)value;
                 foreach (StatusDetailsBooleanItemViewModel statusItem in Items)
                 {
-                    statusItem.Value = statusItem.Code == 0 ? value == PtzStatus.Ok : (statusItem.Code & status) == 0;
+                    statusItem.Value = statusItem.Code == 0 ? value == PtzStatus.PTStatusGood : (statusItem.Code & status) == 0;
                 }
             }
         }
@@ -48,7 +48,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         {
             if (Source == null)
             {
-                Status = PtzStatus.Ok;
+                Status = PtzStatus.PTStatusGood;
                 return;
             }
 

@@ -12,7 +12,7 @@ using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Utilities;
 using CYRORIX.modals;
-using TIM.Models;
+using CYRORIX.Models;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.ParameterItemViewModels;
 

@@ -187,7 +187,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 items[0] = Resources.MeterInformationResources.MeterFactorD0;
                 var unit = new ParameterUnitViewModel(0)
                 {
-                    Unit = PhysicalPropertyType.LUMPED_FACTOR
+                    Unit = PhysicalPropertyType.MeterFactorUnit
                 };
                 items[items.Length - 1] = unit;
                 _parameterItems.Add(unit);

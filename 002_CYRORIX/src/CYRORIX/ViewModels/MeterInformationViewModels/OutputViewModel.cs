@@ -1,11 +1,4 @@
 using GalaSoft.MvvmLight.CommandWpf;
-using InstrumentManager.Common;
-using InstrumentManager.Helpers;
-using InstrumentManager.Meters;
-using InstrumentManager.ModbusDeviceClasses;
-using InstrumentManager.RelayOptimization;
-using InstrumentManager.VirtualChannels;
-using InstrumentManager.Windows;
 using Microsoft.Win32;
 using OxyPlot;
 using OxyPlot.Series;

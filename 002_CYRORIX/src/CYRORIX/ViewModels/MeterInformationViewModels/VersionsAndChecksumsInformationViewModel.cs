@@ -6,7 +6,7 @@ using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.ViewModels;
 using CYRORIX.Extensions;
-using TIM.Resources;
+using CYRORIX.Resources;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels
 {

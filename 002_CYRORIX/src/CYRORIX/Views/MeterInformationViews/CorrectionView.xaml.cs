@@ -23,7 +23,7 @@ namespace CYRORIX.Views.MeterInformationViews
     {
         private static readonly string CalibrationModePath = $"{"DataContext"}.{nameof(CorrectionViewModel.CalibrationMode)}";
 
-        private static readonly string[] _reyConstPaths = { $"{CalibrationModePath}.{nameof(CorrectionViewModel.CalibrationModeViewModel.ReyConst1)}", $"{CalibrationModePath}.{nameof(CorrectionViewModel.CalibrationModeViewModel.ReyConst2)}", $"{CalibrationModePath}.{nameof(CorrectionViewModel.CalibrationModeViewModel.ReyConst3)}" };
+        private static readonly string[] _reyConstPaths = { $"{CalibrationModePath}.{nameof(CalibrationModeViewModel.ReyConst1)}", $"{CalibrationModePath}.{nameof(CalibrationModeViewModel.ReyConst2)}", $"{CalibrationModePath}.{nameof(CalibrationModeViewModel.ReyConst3)}" };
 
         private CorrectionViewModel _dataContext;
 
@@ -137,12 +137,12 @@ namespace CYRORIX.Views.MeterInformationViews
 
         private void InitializeCalibrationGrid()
         {
-            InitializeCalibrationGridTextBox($"{nameof(CorrectionViewModel.CalibrationModeViewModel.Density)}[0]", 1, 1);
-            InitializeCalibrationGridTextBox($"{nameof(CorrectionViewModel.CalibrationModeViewModel.Viscosity)}[0]", 2, 1);
-            InitializeCalibrationGridTextBox($"{nameof(CorrectionViewModel.CalibrationModeViewModel.CalibrationMode)}[0]", 1, 2);
-            InitializeCalibrationGridTextBox($"{nameof(CorrectionViewModel.CalibrationModeViewModel.CalibrationMode)}[1]", 2, 2);
-            InitializeCalibrationGridUnit(nameof(CorrectionViewModel.CalibrationModeViewModel.DensityUnit), 1, 3);
-            InitializeCalibrationGridUnit(nameof(CorrectionViewModel.CalibrationModeViewModel.ViscosityUnit), 2, 3);
+            InitializeCalibrationGridTextBox($"{nameof(CalibrationModeViewModel.Density)}[0]", 1, 1);
+            InitializeCalibrationGridTextBox($"{nameof(CalibrationModeViewModel.Viscosity)}[0]", 2, 1);
+            InitializeCalibrationGridTextBox($"{nameof(CalibrationModeViewModel.CalibrationMode)}[0]", 1, 2);
+            InitializeCalibrationGridTextBox($"{nameof(CalibrationModeViewModel.CalibrationMode)}[1]", 2, 2);
+            InitializeCalibrationGridUnit(nameof(CalibrationModeViewModel.DensityUnit), 1, 3);
+            InitializeCalibrationGridUnit(nameof(CalibrationModeViewModel.ViscosityUnit), 2, 3);
         }
 
         private void InitializeCalibrationGridTextBox(string path, int row, int col)

@@ -1,8 +1,5 @@
 using System;
-using CYRORIX.Exceptions;
 using CYRORIX.ViewModels.ParameterItemViewModels;
-using CYRORIX.ViewModels.WorkInfoViewModels;
-using CYRORIX.WorkInfos;
 
 namespace CYRORIX.ViewModels.MeterInformationViewModels
 {

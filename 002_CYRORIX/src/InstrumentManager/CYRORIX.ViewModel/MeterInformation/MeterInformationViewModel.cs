@@ -6,7 +6,8 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.Messages;
-using InstrumentManager.Core.Utilities.SelrevoFileManager;
+using static InstrumentManager.Core.Utilities.SelrevoFileManager;
+using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;
 using CYRORIX.Helpers;
 using CYRORIX.modals;
@@ -149,7 +150,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             SaveParametersCommand = new SafeRelayCommandWithMessage(SaveParameters);
             LoadParametersCommand = new SafeRelayCommandWithMessage(LoadParameters);
             CreateConfigReportCommand = new SafeRelayCommandWithMessage(CreateConfigReport);
-            CreateServicePackageCommand = new SafeRelayCommandWithMessageAsync<object>(CreateServicePackage);
+            CreateServicePackageCommand = new SafeRelayCommandWithMessageAsync<object>(_ => CreateServicePackage());
 
             GeneralInformation = new GeneralInformationViewModel();
             VersionsAndChecksums = new VersionsAndChecksumsInformationViewModel();
@@ -200,7 +201,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         public void LoadParameters(Stream stream, string filename, bool loadAll)
         {
-            var device = Reports.ReportBuilderViewModel.CreateMeterFromParameters(stream, filename, loadAll);
+            var device = CYRORIX.Reports.ReportBuilderViewModel.CreateMeterFromParameters(stream, filename, loadAll);
             device.IsConnected = true;
 
             Messenger.Default.Send(new UpdateCurrentValueMessage<MainDeviceViewModel>(device));

@@ -114,7 +114,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 	        try
 	        {
 	            var value = (long) new Int64Converter().ConvertFromString(OverallStatusSource[0]);
-                DisplayText = (value & (long)Status.StatusCode.MeasComp) == 0 ? CalibrationSwitchOffDisplayText : CalibrationSwitchOnDisplayText;
+                DisplayText = (value & (long)MeterStatus.CalibrationSwitch) == 0 ? CalibrationSwitchOffDisplayText : CalibrationSwitchOnDisplayText;
 	        }
 	        catch (System.Exception ex)
 	        {

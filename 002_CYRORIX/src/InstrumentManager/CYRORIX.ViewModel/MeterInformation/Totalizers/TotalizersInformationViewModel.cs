@@ -6,7 +6,6 @@ using GalaSoft.MvvmLight.Threading;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Messages;
 using CYRORIX.ViewModels.ConnectionViewModels;
-using CYRORIX.ViewModels.Role.ConnectedToDevice.BasicInformation;
 using CYRORIX.modals;
 using CYRORIX.ViewModel;
 using System.Windows.Threading;
@@ -218,7 +217,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         {
             public IntergalFractionParameterViewModel Forward { get; set; } = new IntergalFractionParameterViewModel(null);
             public IntergalFractionParameterViewModel Reverse { get; set; } = new IntergalFractionParameterViewModel(null);
-            public PhysicalPropertyType MeasureUnit { get; set; } = PhysicalPropertyType.CompensatedVolume;
+            public PhysicalPropertyType MeasureUnit { get; set; } = PhysicalPropertyType.VbVolume;
         } 
     }
 }

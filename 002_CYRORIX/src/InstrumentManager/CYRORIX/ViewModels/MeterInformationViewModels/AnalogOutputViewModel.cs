@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using GalaSoft.MvvmLight.Threading;
 using InstrumentManager.Core.Contracts.Meters;
-using TIM.Models;
+using CYRORIX.Models;
 using CYRORIX.modals;
 using CYRORIX.ViewModels.ParameterItemViewModels;
 

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.Contracts;
 using InstrumentManager.Contracts.Conventions;
-using InstrumentManager.Core.Contracts.Meters.ModbusGroups;
+using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
 using InstrumentManager.Core.Reports;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.UI.Mvvm;

@@ -78,19 +78,19 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         public SpareCurrentTextValue SpareCurrent { get; } = new SpareCurrentTextValue
         {
-            MeasureUnit = PhysicalPropertyType.SpareCurrent
+            MeasureUnit = PhysicalPropertyType.MilliAmpere
         };
 
         public MeterFactorD0ViewModel MeterFactorD0 { get; } = new MeterFactorD0ViewModel
         {
-            MeasureUnit = PhysicalPropertyType.MeterFactorD0
+            MeasureUnit = PhysicalPropertyType.MeterFactorUnit
         };
 
         #region UIM-only
 
         public TextMeterInformationValue LpmMeterFactorD0 { get; } = new TextMeterInformationValue
         {
-            MeasureUnit = PhysicalPropertyType.MeterFactorD0, 
+            MeasureUnit = PhysicalPropertyType.MeterFactorUnit, 
             ValueIndex = 0
         };
 
@@ -99,7 +99,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         public TextMeterInformationValue LpmMeterFactorD1 { get; } = new TextMeterInformationValue
         {
-            MeasureUnit = PhysicalPropertyType.MeterFactorD0, 
+            MeasureUnit = PhysicalPropertyType.MeterFactorUnit, 
             ValueIndex = 1
         };
 

@@ -18,7 +18,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
     public abstract class MeterInformationValue<TValue> : BasicViewModel, Common.IViewModelSource
     {
         private SafeRelayCommandWithMessage _updateSourceCommand;
-        private PhysicalPropertyType _measureUnit = PhysicalPropertyType.Unknown;
+        private PhysicalPropertyType _measureUnit = PhysicalPropertyType.Unset;
         private ObservableCollection<string> _source;
         private TValue _value;
         private string _title;

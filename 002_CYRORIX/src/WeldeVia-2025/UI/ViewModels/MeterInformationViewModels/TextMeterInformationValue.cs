@@ -10,7 +10,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 {
     public class TextMeterInformationValue : BasicViewModel, Common.IViewModelSource
     {
-        private PhysicalPropertyType _measureUnit = PhysicalPropertyType.Unknown;
+        private PhysicalPropertyType _measureUnit = PhysicalPropertyType.Unset;
         private ObservableCollection<string> _source;
         private string _value;
         private string _placeholderText;

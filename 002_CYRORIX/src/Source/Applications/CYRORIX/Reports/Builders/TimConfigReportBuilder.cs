@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using TIM.Models;
+using CYRORIX.Models;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels.MeterInformationViewModels;
 using static InstrumentManager.Core.Contracts.Meters.ModbusGroups;
@@ -339,12 +339,12 @@ namespace CYRORIX.Reports.Builders
                 _replaceList.Add("#MBADDR3#", () => TryGetParameterValue((ushort)ModbusGroups.CommInterface.ModbusAddress, 2));
                 _replaceList.Add("#MBREGOFST#", () => TryGetParameterValue((ushort)ModbusGroups.CommInterface.ModbusRegOffst, 0));
 
-                _replaceList.Add("#M#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.Meters)));
-                _replaceList.Add("#MS#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.Seconds)));
-                _replaceList.Add("#MSEC#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.Milliseconds).Replace("µ", "\\'b5"))); //encode "µ"
-                _replaceList.Add("#KGM3#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.DensityKgM3)));
-                _replaceList.Add("#PAS#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.ViscosityPaS)));
-                _replaceList.Add("#MFUNIT#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.MassFlowSecs)));
+                _replaceList.Add("#M#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.Length)));
+                _replaceList.Add("#MS#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.Velocity)));
+                _replaceList.Add("#MSEC#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.MicroSeconds).Replace("µ", "\\'b5"))); //encode "µ"
+                _replaceList.Add("#KGM3#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.Density)));
+                _replaceList.Add("#PAS#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.Viscosity)));
+                _replaceList.Add("#MFUNIT#", () => EncodeNonAsciiCharacters(FormatProvider.ConvertToMesurementUnit(PhysicalPropertyType.MassFlow)));
 
                 _replaceList.Add("#SLOT1ID#", () => VersionsAndChecksums.Slot1.Id.DisplayText);
                 _replaceList.Add("#SLOT1FWVER#", () => VersionsAndChecksums.Slot1.FwVersion.DisplayText);

@@ -50,9 +50,9 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         };
 
         private readonly List<ReplacingCollection> _collections = new List<ReplacingCollection>();
-        private PhysicalPropertyType _densityUnit = PhysicalPropertyType.DensityMassPerVolume;
+        private PhysicalPropertyType _densityUnit = PhysicalPropertyType.Density;
         private int _selectedModeIndex = -1;
-        private PhysicalPropertyType _viscosityUnit = PhysicalPropertyType.DynamicViscosity;
+        private PhysicalPropertyType _viscosityUnit = PhysicalPropertyType.Viscosity;
         public CalibrationModeViewModel()
         {
             InitSettings();
@@ -530,7 +530,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
                     var meterStatus = (MeterStatus)((uint)result);
 
-                    CalModeState = meterStatus.HasFlag(MeterStatus.CalibModeOn);
+                    CalModeState = meterStatus.HasFlag(MeterStatus.CalibrationMode);
                 }
             }
         }
