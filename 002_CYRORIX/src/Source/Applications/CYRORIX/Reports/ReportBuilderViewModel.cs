@@ -104,12 +104,24 @@ namespace CYRORIX.Reports
         /// <returns>the number of parameters whose values were taken</returns>
         public static int LoadParameters(MainDeviceViewModel device, Stream stream, bool loadAll)
         {
+            return LoadParameters(device?.Source, stream, loadAll);
+        }
+
+        /// <summary>
+        /// Takes the values of a parameter file into parameters.
+        /// </summary>
+        /// <param name="source">the parameters</param>
+        /// <param name="stream">the parameter file</param>
+        /// <param name="loadAll">take the read-only values too; otherwise only the writable ones</param>
+        /// <returns>the number of parameters whose values were taken</returns>
+        public static int LoadParameters(ParametersCollection source, Stream stream, bool loadAll)
+        {
             var container = ParameterContainerDto.Deserialize(stream);
             var parameters = (container.ParameterGroups ?? new List<ParameterGroupDto>())
                 .SelectMany(g => g.Parameters ?? new List<ParameterDto>())
                 .Where(p => loadAll || !p.IsReadOnly)
                 .Select(p => ((ushort)p.ModbusId, p.Value));
-            return LoadValues(device?.Source, parameters);
+            return LoadValues(source, parameters);
         }
 
         /// <summary>
