@@ -78,21 +78,20 @@ namespace CYRORIX.Reports
             var content = ReadAll(stream);
             var configFile = Path.Combine(Path.GetTempPath(), "Parameters_" + Guid.NewGuid().ToString("N") + ".xml");
             File.WriteAllBytes(configFile, content);
-            try
+            var device = new MainDeviceViewModel(null, null, configFile);
+            using (var copy = new MemoryStream(content))
             {
-                var device = new MainDeviceViewModel(null, null, configFile);
-                using (var copy = new MemoryStream(content))
-                {
-                    LoadParameters(device, copy, loadAll);
-                }
-
-                device.ConfigurationFile = name;
-                return device;
+                LoadParameters(device, copy, loadAll);
             }
-            finally
+
+            // the device reads its parameter file again when it saves; the temporary copy stays when the name is no file
+            if (!string.IsNullOrEmpty(name) && File.Exists(name))
             {
+                device.ConfigurationFile = name;
                 File.Delete(configFile);
             }
+
+            return device;
         }
 
         /// <summary>
