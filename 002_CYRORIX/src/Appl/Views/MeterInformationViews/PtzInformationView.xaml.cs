@@ -1,7 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.Auth;
+using InstrumentManager.Core.Messages;
+using CYRORIX.AppSettings;
 
 namespace CYRORIX.Views.MeterInformationViews
 {
@@ -21,7 +24,19 @@ namespace CYRORIX.Views.MeterInformationViews
             Initialize(ConversionGrid, Conversion, expertAccessLevel);
 		    Initialize(PtzLimitGrid, PtzLimits, expertAccessLevel);
 		    Initialize(ConvertionInputGrid, ConversionInput, expertAccessLevel);
+
+		    // a grid is editable from its access level (Tag) on
+		    ApplyAccessLevel(AppConfig.Default.AccessSettings.Current.Level);
+		    Messenger.Default.Register<UserAccessLevelChangedMessage>(this, m => ApplyAccessLevel(m.AccessLevel.Level));
 		}
+
+	    private void ApplyAccessLevel(UserAccessLevelType level)
+	    {
+	        foreach (var grid in new[] { PtInputGrid, ConversionGrid, PtzLimitGrid, ConvertionInputGrid })
+	        {
+	            grid.IsEnabled = level >= (UserAccessLevelType)grid.Tag;
+	        }
+	    }
 
         private void Initialize(Grid grid, PropertySettings[] properties, object minAccessLevel)
         {
