@@ -140,6 +140,24 @@ namespace InstrumentManager.Tests
             Assert.Equal("0", target[(ushort)ModbusGroups.Status.ParamVersion].ValueList[0]);
             Assert.Contains(manager.mWriteMessageQ, m => m.StartReg == ModbusGroups.CommInterface.ModbusBaudRate && m.UShortVal[0] == 192);
         }
+        [Fact]
+        public void ClockShowsTheMetersUtcTimeAndItsTimeZone()
+        {
+            var (_, source) = Parameters();
+            var clock = new RealTimeClockViewModel { Source = source };
+
+            Assert.Equal(new DateTime(2024, 3, 12, 10, 0, 0, DateTimeKind.Utc), clock.CurrentDate);
+            Assert.Equal(DateTimeKind.Utc, clock.CurrentDate.Value.Kind);
+            Assert.Equal(TimeSpan.FromHours(1), clock.DeviceTimeZoneInfo.BaseUtcOffset);
+
+            // a meter whose clock is not set shows no date
+            var empty = new RealTimeClockViewModel();
+            source.TryGetValue((ushort)ModbusGroups.RTC.CurrentTime, out var time);
+            time.IgnoreValueChangedEvent = true;
+            time.ValueList[0] = "0";
+            empty.Source = source;
+            Assert.Null(empty.CurrentDate);
+        }
     }
 
     [CollectionDefinition(Name)]
