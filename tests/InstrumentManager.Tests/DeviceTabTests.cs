@@ -160,7 +160,8 @@ namespace InstrumentManager.Tests
         }
     }
 
-    [CollectionDefinition(Name)]
+    // SimpleIoc holds one dialog service for all: these tests run alone, after the others
+    [CollectionDefinition(Name, DisableParallelization = true)]
     public class DialogServiceCollection
     {
         public const string Name = "The dialog service of SimpleIoc";
