@@ -1,7 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.Auth;
+using InstrumentManager.Core.Messages;
+using CYRORIX.AppSettings;
 
 namespace CYRORIX.Views.MeterInformationViews
 {
@@ -14,14 +17,26 @@ namespace CYRORIX.Views.MeterInformationViews
 		{
 			this.InitializeComponent();
 
-		    var protectedAccessLevel = UserAccessLevelType.Protected;
-		    var expertAccessLevel = UserAccessLevelType.Expert;
+		    var protectedAccessLevel = UserAccessLevelType.SuperUser;
+		    var expertAccessLevel = UserAccessLevelType.Service;
 
             Initialize(PtInputGrid, PtInput, protectedAccessLevel);
             Initialize(ConversionGrid, Conversion, expertAccessLevel);
 		    Initialize(PtzLimitGrid, PtzLimits, expertAccessLevel);
 		    Initialize(ConvertionInputGrid, ConversionInput, expertAccessLevel);
+
+		    // a grid is editable from its access level (Tag) on
+		    ApplyAccessLevel(AppConfig.Default.AccessSettings.Current.Level);
+		    Messenger.Default.Register<UserAccessLevelChangedMessage>(this, m => ApplyAccessLevel(m.AccessLevel.Level));
 		}
+
+	    private void ApplyAccessLevel(UserAccessLevelType level)
+	    {
+	        foreach (var grid in new[] { PtInputGrid, ConversionGrid, PtzLimitGrid, ConvertionInputGrid })
+	        {
+	            grid.IsEnabled = level >= (UserAccessLevelType)grid.Tag;
+	        }
+	    }
 
         private void Initialize(Grid grid, PropertySettings[] properties, object minAccessLevel)
         {
