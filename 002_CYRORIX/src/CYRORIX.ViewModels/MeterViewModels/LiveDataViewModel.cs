@@ -7,32 +7,23 @@ using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.Auth;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Messages;
-using InstrumentManager.Core.Modbus;
-using InstrumentManager.Core.Modbus.SerialClient;
-using InstrumentManager.Core.Properties;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.Localization;
 using InstrumentManager.UI.ViewModels;
-using InstrumentManager.UI.ViewModels.ModbusConsole;
 using InstrumentManager.UI.ViewModels.UimCare;
 using InstrumentManager.UI.Views;
-using InstrumentManager.UI.Windows;
 using MahApps.Metro.IconPacks;
-using ModbusMaster.Serial;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using CYRORIX.modals;
 using CYRORIX.Mvvm;
-using CYRORIX.Resources;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels;
 using CYRORIX.ViewModels.MeterViewModels;
 using CYRORIX.ViewModels.ParameterViewModels;
 using CYRORIX.Views;
-using CYRORIX.Views.MeterViews;
 using Clipboard = System.Windows.Clipboard;
-using Point = OxyPlot.Point;
 
 namespace CYRORIX.ViewModels.MeterViewModels
 {

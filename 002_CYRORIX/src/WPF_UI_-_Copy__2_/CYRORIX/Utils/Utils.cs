@@ -22,7 +22,6 @@ using CYRORIX.modals;
 using CYRORIX.ViewModels.TrendingViewModels;
 using CYRORIX.ViewModel;
 using InstrumentManager.Contracts.Conventions;
-using InstrumentManager.UI.Utils;
 
 namespace CYRORIX.Helper
 {
