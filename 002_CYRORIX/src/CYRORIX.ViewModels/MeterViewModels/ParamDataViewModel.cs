@@ -89,7 +89,7 @@ namespace CYRORIX.ViewModels.MeterViewModels
 
         private void UpdateVisibility()
         {
-            if (_accessLevelType > UserAccessLevelType.Smart)
+            if (_accessLevelType > UserAccessLevelType.Default)
             {
                 IsVisible = true;
                 return;

@@ -22,7 +22,7 @@ namespace CYRORIX.ViewModels.ParameterItemViewModels
                     || ModbusId == ModbusGroups.DigitalOut.MaxHz
                     || ModbusId == ModbusGroups.DigitalOut.ErrorHz
                    )
-                    unit = PhysicalPropertyType.Hertz;
+                    unit = PhysicalPropertyType.Hz;
                 if (ModbusId == ModbusGroups.AnalogOut.TestValue
                     || ModbusId == ModbusGroups.AnalogOut.Min_out
                     || ModbusId == ModbusGroups.AnalogOut.Max_out
