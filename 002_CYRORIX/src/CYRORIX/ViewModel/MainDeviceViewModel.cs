@@ -292,45 +292,23 @@ namespace CYRORIX.ViewModel
             {
                 throw new MeterConnectionException("The device has no parameter file");
             }
-            IConcurrentMeterConnection connection;
-            if (settings.UseSimulationMode)
-            {
-                ParameterContainerDto dto;
-                using (var stream = File.OpenRead(ConfigurationFile))
-                {
-                    dto = ParameterContainerDto.Deserialize(stream);
-                }
-                var log = File.OpenRead(Path.Combine(DeviceInfo.FileManager.LogFilesRoot, "log.csv"));
-                connection = new SimulationModeConcurrentConnection(new SimulationModeConnection(dto, log));
-            }
-            else
-            {
-                var modbusSettings = new ModbusConnectionSettings
-                {
-                    ConnectionType = settings.Type,
-                    SlaveId = (ushort)settings.DeviceId,
-                    PortName = settings.SelectedPortName,
-                    BaudRate = settings.BaudRate,
-                    DataBits = 8,
-                    Parity = (System.IO.Ports.Parity)settings.ParityValue,
-                    StopBits = (System.IO.Ports.StopBits)settings.StopBits,
-                    Timeout = TimeSpan.FromMilliseconds(settings.Timeout),
-                    Hostname = string.IsNullOrWhiteSpace(settings.TcpHost) ? "127.0.0.1" : settings.TcpHost,
-                    TcpPort = settings.TcpPort,
-                    BleDeviceId = settings.BleDeviceId,
-                };
-                connection = new ConcurrentMeterConnection(
-                    ModbusConnectionFactory.Create(modbusSettings, SimpleIoc.Default.GetInstance<IMvvmDialogService>()));
-            }
-
+            IConcurrentMeterConnection connection = null;
             try
             {
+                connection = CreateConnection(settings);
                 await connection.Open();
             }
-            catch
+            catch (Exception e)
             {
-                (connection as IDisposable)?.Dispose();
-                throw;
+                // not connected: the caller sees IsConnected false
+                connection?.Dispose();
+                Console.WriteLine(e);
+                var dialogService = SimpleIoc.Default.IsRegistered<IMvvmDialogService>() ? SimpleIoc.Default.GetInstance<IMvvmDialogService>() : null;
+                if (dialogService != null)
+                {
+                    await dialogService.ShowMessageAsync("Unable to connect to device", e.GetBaseException().Message);
+                }
+                return;
             }
             _connection = connection;
 
@@ -359,6 +337,40 @@ namespace CYRORIX.ViewModel
             }
         }
 
+        private IConcurrentMeterConnection CreateConnection(InstrumentConnectionSettingsViewModel settings)
+        {
+            if (settings.UseSimulationMode)
+            {
+                ParameterContainerDto dto;
+                using (var stream = File.OpenRead(ConfigurationFile))
+                {
+                    dto = ParameterContainerDto.Deserialize(stream);
+                }
+                var log = File.OpenRead(Path.Combine(DeviceInfo.FileManager.LogFilesRoot, "log.csv"));
+                return new SimulationModeConcurrentConnection(new SimulationModeConnection(dto, log));
+            }
+            else
+            {
+                var modbusSettings = new ModbusConnectionSettings
+                {
+                    ConnectionType = settings.Type,
+                    SlaveId = (ushort)settings.DeviceId,
+                    PortName = settings.SelectedPortName,
+                    BaudRate = settings.BaudRate,
+                    DataBits = 8,
+                    Parity = (System.IO.Ports.Parity)settings.ParityValue,
+                    StopBits = (System.IO.Ports.StopBits)settings.StopBits,
+                    Timeout = TimeSpan.FromMilliseconds(settings.Timeout),
+                    Hostname = string.IsNullOrWhiteSpace(settings.TcpHost) ? "127.0.0.1" : settings.TcpHost,
+                    TcpPort = settings.TcpPort,
+                    BleDeviceId = settings.BleDeviceId,
+                };
+                return new ConcurrentMeterConnection(
+                    ModbusConnectionFactory.Create(modbusSettings, SimpleIoc.Default.GetInstance<IMvvmDialogService>()));
+            }
+
+        }
+
         /// <summary>
         /// Stops the jobs and closes the connection.
         /// </summary>
@@ -369,7 +381,10 @@ namespace CYRORIX.ViewModel
             _readWriteCounterJob?.Stop();
             _readWriteCounterJob = null;
             StopRssiWatching();
-            Logging?.StopLog();
+            if (Logging?.IsLogStarted == true)
+            {
+                Logging.StopLog();
+            }
 
             var connection = _connection;
             _connection = null;

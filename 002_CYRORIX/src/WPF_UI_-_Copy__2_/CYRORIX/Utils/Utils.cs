@@ -14,6 +14,7 @@ using GalaSoft.MvvmLight.Threading;
 
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Exceptions;
+using InstrumentManager.Core.IO.Modbus;
 using InstrumentManager.Core.Messages;
 
 using Microsoft.Win32;
@@ -679,13 +680,9 @@ namespace CYRORIX.Helper
                         switch (param.Type)
                         {
                             case "D":       // Float Type.
-                                // Construct byte array from the ushort array to get the float value.
-                                bit[1] = (byte)((Message.ReadVals[index] >> 8) & 0xFF);
-                                bit[0] = (byte)((Message.ReadVals[index]) & 0xFF);
-                                bit[3] = (byte)((Message.ReadVals[index + 1] >> 8) & 0xFF);
-                                bit[2] = (byte)((Message.ReadVals[index + 1]) & 0xFF);
-
-                                float fl = BitConverter.ToSingle(bit, 0);
+                            case "F":
+                                // two registers, high word first, as the meter sends floats
+                                float fl = ModbusMeterSerializer.ReadSingle(new[] { (ushort)Message.ReadVals[index], (ushort)Message.ReadVals[index + 1] }, 0);
                                 param.Value = fl.ToString(Formatting.Invariant);
                                 detectionParam.Value = param.Value;
                                 index += 2;
