@@ -169,10 +169,6 @@ namespace CYRORIX.ViewModel
             {
                 if (Set(ref _isConnected, value))
                 {
-                    if (DeviceInfo != null)
-                    {
-                        DeviceInfo.IsConnected = value;
-                    }
                     ConnectionChaged?.Invoke(this, EventArgs.Empty);
                 }
             }
@@ -272,10 +268,26 @@ namespace CYRORIX.ViewModel
         partial void AddTabs(IList<IMeterTabIem> tabs);
 
         /// <summary>
-        /// The hierarchical view of the groups and parameters (not shown by the main window's tabs).
+        /// The groups of the parameter file, with their records below them from <paramref name="level"/> 1 on.
         /// </summary>
+        public HierarchicalViewModel Nodes { get; } = new HierarchicalViewModel();
+
         public void BuildNodes(int level)
         {
+            Nodes.Clear();
+            foreach (var group in ParamManager.mParamContainer.ParameterGroups)
+            {
+                var node = Nodes.Add(group.Name);
+                if (level < 1)
+                {
+                    continue;
+                }
+                foreach (var p in group.Parameters.Where(x => x.ModbusID != 0))
+                {
+                    node.Children.Add(p.Name).ViewModel = ParamManager.mRegisterParamTableHash[p.ModbusID];
+                }
+            }
+            RaisePropertyChanged(nameof(Nodes));
         }
 
         #endregion
@@ -327,6 +339,10 @@ namespace CYRORIX.ViewModel
             LiveDataJob = new LiveDataJob(this);
             LiveDataJob.Start();
             IsConnected = true;
+            if (DeviceInfo != null)
+            {
+                DeviceInfo.IsConnected = true;
+            }
             RaisePropertyChanged(nameof(Device));
 
             if (settings.IsBleConnection && SimpleIoc.Default.GetInstance<PreferencesModel>().General.WatchBleRssi)
@@ -399,6 +415,10 @@ namespace CYRORIX.ViewModel
                     Console.WriteLine(e);
                 }
                 connection.Dispose();
+                if (DeviceInfo != null)
+                {
+                    DeviceInfo.IsConnected = false;
+                }
             }
             IsConnected = false;
             RaisePropertyChanged(nameof(Device));
