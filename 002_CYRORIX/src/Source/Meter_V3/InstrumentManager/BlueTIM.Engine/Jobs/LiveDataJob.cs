@@ -10,7 +10,8 @@ namespace CYRORIX.Jobs
 {
     /// <summary>
     /// The live-data loop of a connected meter: writes the queued edits and reads the meter into the tables
-    /// (Utils.UpdateLiveAndParamsData), cycle after cycle. Work appended with AppendTask runs between two cycles.
+    /// (Utils.UpdateLiveAndParamsData), then reads the meter care's signals while it asks for them, cycle after cycle.
+    /// Work appended with AppendTask runs between two cycles.
     /// </summary>
     public class LiveDataJob : BasicAsyncLongRunningJob
     {
@@ -45,15 +46,11 @@ namespace CYRORIX.Jobs
         }
 
         /// <summary>
-        /// Reads the whole meter once more (the read-once parameters too), telling its progress.
+        /// Reads every meter-care signal of every path into the meter care, telling its progress.
         /// </summary>
         public Task UpdateMetercareData(Action<string> setText)
         {
-            setText?.Invoke("Reading meter data...");
-            Utils.ResetModbusGroups(_device.ParamManager, _device.SlaveId.ToString());
-            Utils.UpdateLiveAndParamsData(_device.ParamManager, _connection, _device.LiveDataTable, _device, TokenSource?.Token ?? CancellationToken.None);
-            setText?.Invoke("Meter data read");
-            return Task.CompletedTask;
+            return _device.ReadMeterCareSignals(true, setText, TokenSource?.Token ?? CancellationToken.None);
         }
 
         protected override async Task Execute()
@@ -65,6 +62,7 @@ namespace CYRORIX.Jobs
                 try
                 {
                     Utils.UpdateLiveAndParamsData(_device.ParamManager, _connection, _device.LiveDataTable, _device, token);
+                    await _device.UpdateMeterCare(token);
                 }
                 catch (Exception e)
                 {
