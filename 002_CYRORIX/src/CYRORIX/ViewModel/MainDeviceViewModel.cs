@@ -210,7 +210,7 @@ namespace CYRORIX.ViewModel
         /// </summary>
         public ObservableCollection<ParameterDataRecord> NotLoadedParameters { get; } = new ObservableCollection<ParameterDataRecord>();
 
-        public MeterStateContainer State { get; } = new MeterStateContainer { Current = new MeterState() };
+        public MeterStateContainer State { get; } = new MeterStateContainer { Current = new MeterState { ParameterGroups = new List<ParameterGroupModel>() } };
 
         public MeterState Model => State.Current;
 
