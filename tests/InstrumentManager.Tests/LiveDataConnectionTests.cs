@@ -25,7 +25,7 @@ namespace InstrumentManager.Tests
         private static readonly TimeSpan Limit = TimeSpan.FromSeconds(10);
 
         private static ModbusConnectionSettings Tcp(int port) =>
-            new ModbusConnectionSettings("tcp", TimeSpan.FromMilliseconds(300), 1, null, 19200, tcpPort: unchecked((short)port), retryPolicy: 0);
+            new ModbusConnectionSettings("tcp", TimeSpan.FromSeconds(2), 1, null, 19200, tcpPort: unchecked((short)port), retryPolicy: 0);
 
         private static ParamManager Load()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -531,10 +532,18 @@ namespace CYRORIX.ViewModel
             {
                 if (p.ModbusId != 0 && ParamManager.mRegisterParamTableHash[(ushort)p.ModbusId] is ParameterDataRecord record && record.ValueList.Count > 0)
                 {
-                    p.Value = string.Join(",", record.ValueList);
+                    p.Value = string.Join(",", record.ValueList.Select(ToFileValue));
                 }
             }
             new XmlSerializer(typeof(ParameterContainerDto)).Serialize(stream, dto);
+        }
+
+        // the grids show numbers in the UI culture; the file holds them invariant, as its separator is the comma
+        private static string ToFileValue(string value)
+        {
+            return value != null && !value.StartsWith("0x", StringComparison.OrdinalIgnoreCase) && StringFormatter.TryParseNumeric(value, out double number)
+                ? number.ToString(CultureInfo.InvariantCulture)
+                : value;
         }
 
         /// <summary>
