@@ -8,30 +8,22 @@ using GalaSoft.MvvmLight.Messaging;
 using InstrumentManager.Core.Auth;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Messages;
-using InstrumentManager.Core.Modbus;
-using InstrumentManager.Core.Modbus.SerialClient;
-using InstrumentManager.Core.Properties;
 using InstrumentManager.Core.Utilities;
 using InstrumentManager.Localization;
 using InstrumentManager.UI.ViewModels;
-using InstrumentManager.UI.ViewModels.ModbusConsole;
 using InstrumentManager.UI.ViewModels.UimCare;
 using InstrumentManager.UI.Views;
-using InstrumentManager.UI.Windows;
 using MahApps.Metro.IconPacks;
-using ModbusMaster.Serial;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
 using CYRORIX.modals;
 using CYRORIX.Mvvm;
-using CYRORIX.Resources;
 using CYRORIX.ViewModel;
 using CYRORIX.ViewModels;
 using CYRORIX.ViewModels.MeterViewModels;
 using CYRORIX.ViewModels.ParameterViewModels;
 using CYRORIX.Views;
-using CYRORIX.Views.MeterViews;
 using Clipboard = System.Windows.Clipboard;
 
 namespace CYRORIX.ViewModels.MeterViewModels
@@ -97,7 +89,7 @@ namespace CYRORIX.ViewModels.MeterViewModels
 
         private void UpdateVisibility()
         {
-            if (_accessLevelType > UserAccessLevelType.Smart)
+            if (_accessLevelType > UserAccessLevelType.Default)
             {
                 IsVisible = true;
                 return;
