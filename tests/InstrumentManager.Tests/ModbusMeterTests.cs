@@ -55,7 +55,7 @@ namespace InstrumentManager.Tests
 
         // TcpPort is a short, as in the native library; ports above 32767 pass as their two's complement.
         private static ModbusConnectionSettings Tcp(int port) =>
-            new ModbusConnectionSettings("tcp", TimeSpan.FromMilliseconds(300), Slave, null, 19200, tcpPort: unchecked((short)port), retryPolicy: 0);
+            new ModbusConnectionSettings("tcp", TimeSpan.FromSeconds(2), Slave, null, 19200, tcpPort: unchecked((short)port), retryPolicy: 0);
 
         private static List<NumericMeterValue> Values(MeterModel model) =>
             model.State.Current.ParameterGroups.SelectMany(g => g.Parameters).SelectMany(p => p.Values).ToList();
@@ -111,7 +111,7 @@ namespace InstrumentManager.Tests
                 }
                 using var meter = StartMeter();
                 meter.StartSerial(device);
-                var settings = new ModbusConnectionSettings("rtu", TimeSpan.FromMilliseconds(500), Slave, master, 19200);
+                var settings = new ModbusConnectionSettings("rtu", TimeSpan.FromSeconds(2), Slave, master, 19200);
                 await ReadWriteAndReadBack(Model(new RtuModbusConnectionAdapter(settings)));
             }
             finally

@@ -11,6 +11,10 @@ using InstrumentManager.Core.IO.Modbus;
 using InstrumentManager.Core.Logging;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Models.ParameterModels;
+using Xunit;
+
+// the meter tests time their replies: they run one after another
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace InstrumentManager.Tests
 {

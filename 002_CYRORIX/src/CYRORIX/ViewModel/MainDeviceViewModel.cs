@@ -84,6 +84,7 @@ namespace CYRORIX.ViewModel
         private void CreateTabs()
         {
             Connection = new ConnectionViewModel(State, this);
+            Connection.ProfileSymmetry.SetDevice(this);
             MeterInformation = new MeterInformationViewModel { Device = this, Source = Source };
             LiveData = new LiveDataViewModel(LiveDataTable, this);
             ParamData = new ParamDataViewModel(ParamDataTable, this);
@@ -581,6 +582,7 @@ namespace CYRORIX.ViewModel
         public override void Cleanup()
         {
             DisconnectAndClose();
+            UimCare.Cleanup();
             State.Dispose();
             base.Cleanup();
         }
