@@ -86,7 +86,7 @@ namespace GalaSoft.MvvmLight.Ioc
 
                 if (!_factories.TryGetValue(serviceType, out factory))
                 {
-                    throw new ActivationException($"Type not found in cache: {serviceType.FullName}.");
+                    throw new CommonServiceLocator.ActivationException($"Type not found in cache: {serviceType.FullName}.");
                 }
             }
 
@@ -131,14 +131,6 @@ namespace GalaSoft.MvvmLight.Ioc
             var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).First();
             var arguments = constructor.GetParameters().Select(p => GetInstance(p.ParameterType)).ToArray();
             return constructor.Invoke(arguments);
-        }
-    }
-
-    public class ActivationException : Exception
-    {
-        public ActivationException(string message)
-            : base(message)
-        {
         }
     }
 }
