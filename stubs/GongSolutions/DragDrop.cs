@@ -177,7 +177,7 @@ namespace GongSolutions.Wpf.DragDrop
             e.Effects = info.Effects;
             e.Handled = true;
 
-            if (element.GetValue(AdornerProperty) == null && info.Effects != DragDropEffects.None && info.DropTargetAdorner != null)
+            if (element.GetValue(AdornerProperty) == null && info.DropTargetAdorner != null)
             {
                 var layer = AdornerLayer.GetAdornerLayer(element);
                 if (layer != null && Activator.CreateInstance(info.DropTargetAdorner, element, info) is Adorner adorner)
