@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace GalaSoft.MvvmLight.Messaging
 {
@@ -72,7 +73,7 @@ namespace GalaSoft.MvvmLight.Messaging
 
             foreach (var registration in targets)
             {
-                ((Action<TMessage>)registration.Action)(message);
+                (registration.Action as Action<TMessage>)?.Invoke(message);
             }
         }
 
@@ -101,18 +102,32 @@ namespace GalaSoft.MvvmLight.Messaging
 
         private sealed class Registration
         {
+            private readonly Delegate _action;
+            private readonly Type _actionType;
+            private readonly MethodInfo _method;
+
             public Registration(object recipient, Type messageType, object token, Delegate action)
             {
                 Recipient = new WeakReference(recipient);
                 MessageType = messageType;
                 Token = token;
-                Action = action;
+                // An action on the recipient itself is kept by its method only, so that the registration does not
+                // keep the recipient alive (MvvmLight holds its recipients weakly)
+                if (ReferenceEquals(action.Target, recipient))
+                {
+                    _actionType = action.GetType();
+                    _method = action.Method;
+                }
+                else
+                {
+                    _action = action;
+                }
             }
 
             public WeakReference Recipient { get; }
             public Type MessageType { get; }
             public object Token { get; }
-            public Delegate Action { get; }
+            public Delegate Action => _action ?? (Recipient.Target is object target ? _method.CreateDelegate(_actionType, target) : null);
         }
     }
 
