@@ -315,12 +315,9 @@ namespace InstrumentManager.UI.ViewModels.Aga10ViewModels
                             if (dialogResult && unknownItem.SelectedItem!=null && unknownItem.SelectedItem.Substance.Name != UnknownCasCompositionItemsViewModel.Default.Substance.Name)
                             {
                                 TryAddValue(items, unknownItem.SelectedItem.Substance.Name, unknownItem.UnknownItem.MolePercent);
-                                items.Remove(unknownItem.UnknownItem);
                             }
-                            else 
-                            {
-                                items.Remove(unknownItem.UnknownItem);
-                            }
+
+                            items.Remove(unknownItem.UnknownItem);
                         }
                     }
 
