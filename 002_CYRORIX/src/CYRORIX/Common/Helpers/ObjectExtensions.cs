@@ -13,10 +13,8 @@ namespace CYRORIX.Common.Helpers
             if (source == null || destination == null)
                 return;
 
-            foreach (var property in typeof(T).GetProperties().Where(x => x.CanRead && x.CanWrite && x.GetIndexParameters().Length == 0))
+            foreach (var property in typeof(T).GetProperties().Where(x => x.GetGetMethod() != null && x.GetSetMethod() != null && x.GetIndexParameters().Length == 0))
             {
-                if (property.GetSetMethod() == null || property.GetGetMethod() == null)
-                    continue;
                 property.SetValue(destination, property.GetValue(source));
             }
         }
