@@ -190,7 +190,6 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
 
             LpmViewModel = new LpmConnectionViewModel(state, device);
 
-            _device = device;
             Turbulence.Device = device;
             _source = device?.Source;
             if (_source != null)
@@ -199,7 +198,6 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
         }
 
         private readonly ParametersCollection _source;
-        private readonly MainDeviceViewModel _device;
 
         /// <summary>
         /// Points the charts at the values of the device's parameter tables (their value lists by Modbus ID)
@@ -244,10 +242,6 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             Details.OverallStatusSource = Values(ModbusGroups.Status.MeasStatus);
             Details.AbSource = Values(ModbusType.StatusAB);
             Details.BaSource = Values(ModbusType.StatusBA);
-
-            // the profile/symmetry limits follow VoGCor of the device's overview, once the device holds it
-            if (_device?.Connection == this)
-                ProfileSymmetry.SetDevice(_device);
         }
 
         private void OnFlowCellTypeChanged(MeterInt16ParameterChangedMessage value)      
