@@ -43,7 +43,7 @@ namespace CYRORIX.ViewModels.LoggingViewModels
                     _logStopwatch.Start();
                 else
                     _logStopwatch.Stop();
-                if (value == LoggingStateType.Stopped)
+                if (value == LoggingStateType.Stopped || value == LoggingStateType.Complete)
                 {
                     var logtokenSource = _logTimeTokenSource;
                     logtokenSource?.Cancel();
