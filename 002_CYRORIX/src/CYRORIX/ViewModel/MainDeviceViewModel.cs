@@ -560,10 +560,7 @@ namespace CYRORIX.ViewModel
                     return false;
                 }
                 Directory.CreateDirectory(manager.ParameterFilesRoot);
-                var general = MeterInformation.GeneralInformation;
-                var name = SelrevoFileManager.DeviceManager.GenerateParameterFileName(general.MeterType.SelectedValue,
-                    general.MeterbodySerialNumber.Value, general.ElectronicsSerialNumber.Value, DateTime.Now);
-                var file = Path.Combine(manager.ParameterFilesRoot, name);
+                var file = Path.Combine(manager.ParameterFilesRoot, MeterInformation.GenerateParameterFileName(manager, DateTime.Now));
                 using (var stream = File.Create(file))
                 {
                     SaveParameters(stream);
