@@ -21,7 +21,7 @@ namespace CYRORIX.Jobs
         {
             get
             {
-                return Task != null && Task.Status == TaskStatus.Running && !TokenSource.IsCancellationRequested;
+                return Task != null && !Task.IsCompleted && !TokenSource.IsCancellationRequested;
             }
         }
 
