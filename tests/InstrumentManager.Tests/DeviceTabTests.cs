@@ -150,10 +150,14 @@ namespace InstrumentManager.Tests
             Assert.Equal(DateTimeKind.Utc, clock.CurrentDate.Value.Kind);
             Assert.Equal(TimeSpan.FromHours(1), clock.DeviceTimeZoneInfo.BaseUtcOffset);
 
-            // a meter whose clock is not set shows no date
-            var empty = new RealTimeClockViewModel();
+            // the clock follows what is read from the meter
             source.TryGetValue((ushort)ModbusGroups.RTC.CurrentTime, out var time);
             time.IgnoreValueChangedEvent = true;
+            time.ValueList[0] = "1710241200";
+            Assert.Equal(new DateTime(2024, 3, 12, 11, 0, 0, DateTimeKind.Utc), clock.CurrentDate);
+
+            // a meter whose clock is not set shows no date
+            var empty = new RealTimeClockViewModel();
             time.ValueList[0] = "0";
             empty.Source = source;
             Assert.Null(empty.CurrentDate);

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Utilities;
 
@@ -12,6 +14,8 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
     {
         private DateTime? _currentDate;
         private TimeZoneInfo _deviceTimeZoneInfo;
+        private ObservableCollection<string> _currentTime;
+        private ObservableCollection<string> _timeZone;
 
         public DateTime? CurrentDate
         {
@@ -27,23 +31,39 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         protected override void UpdateMemberSources()
         {
-            CurrentDate = TryGetNumber(ModbusGroups.RTC.CurrentTime, out var seconds) && seconds > 0
+            // the values follow the meter's reads of the two records
+            Watch(ref _currentTime, ModbusGroups.RTC.CurrentTime);
+            Watch(ref _timeZone, ModbusGroups.RTC.TimeZoneNormal);
+            ValuesOnCollectionChanged(null, null);
+        }
+
+        private void ValuesOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            CurrentDate = TryGetNumber(_currentTime, out var seconds) && seconds > 0
                 ? DateTimeOffset.FromUnixTimeSeconds((long)seconds).UtcDateTime
                 : (DateTime?)null;
 
-            DeviceTimeZoneInfo = TryGetNumber(ModbusGroups.RTC.TimeZoneNormal, out var hours) && Math.Abs(hours) <= 14
+            DeviceTimeZoneInfo = TryGetNumber(_timeZone, out var hours) && Math.Abs(hours) <= 14
                 ? TimeZoneInfo.CreateCustomTimeZone("Device", TimeSpan.FromMinutes(Math.Round(hours * 60)), "Device", "Device")
                 : null;
         }
 
-        private bool TryGetNumber(int modbusId, out double value)
+        private void Watch(ref ObservableCollection<string> field, int modbusId)
+        {
+            var values = Source != null && Source.TryGetValue((ushort)modbusId, out var record) ? record?.ValueList : null;
+            if (ReferenceEquals(field, values))
+                return;
+            if (field != null)
+                field.CollectionChanged -= ValuesOnCollectionChanged;
+            field = values;
+            if (field != null)
+                field.CollectionChanged += ValuesOnCollectionChanged;
+        }
+
+        private static bool TryGetNumber(ObservableCollection<string> values, out double value)
         {
             value = 0;
-            var source = Source;
-            return source != null
-                   && source.TryGetValue((ushort)modbusId, out var record)
-                   && record?.ValueList.Count > 0
-                   && StringFormatter.TryParseNumeric(record.ValueList[0], out value);
+            return values?.Count > 0 && StringFormatter.TryParseNumeric(values[0], out value);
         }
     }
 }
