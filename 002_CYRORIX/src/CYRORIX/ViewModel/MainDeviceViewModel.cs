@@ -115,12 +115,7 @@ namespace CYRORIX.ViewModel
         private void LoadConfiguration(string configFile)
         {
             ParamManager.LoadParameters(configFile);
-            ParameterContainerDto dto;
-            using (var stream = File.OpenRead(configFile))
-            {
-                dto = ParameterContainerDto.Deserialize(stream);
-            }
-            State.Current = dto.FromDto();
+            State.Current = ReadParameterFile(configFile).FromDto();
 
             Utils.PopulateTreeAndGrids(SlaveId, ParamManager, LiveDataTable, LiveDataIDHash, ParamDataTable, ParamDataIDHash);
             foreach (DictionaryEntry entry in ParamManager.mRegisterParamTableHash)
@@ -359,11 +354,7 @@ namespace CYRORIX.ViewModel
         {
             if (settings.UseSimulationMode)
             {
-                ParameterContainerDto dto;
-                using (var stream = File.OpenRead(ConfigurationFile))
-                {
-                    dto = ParameterContainerDto.Deserialize(stream);
-                }
+                var dto = ReadParameterFile(ConfigurationFile);
                 var log = File.OpenRead(Path.Combine(DeviceInfo.FileManager.LogFilesRoot, "log.csv"));
                 return new SimulationModeConcurrentConnection(new SimulationModeConnection(dto, log));
             }
@@ -524,11 +515,7 @@ namespace CYRORIX.ViewModel
         /// </summary>
         public void SaveParameters(Stream stream)
         {
-            ParameterContainerDto dto;
-            using (var source = File.OpenRead(ConfigurationFile))
-            {
-                dto = ParameterContainerDto.Deserialize(source);
-            }
+            var dto = ReadParameterFile(ConfigurationFile);
             foreach (var p in dto.ParameterGroups.SelectMany(g => g.Parameters ?? new List<ParameterDto>()))
             {
                 if (p.ModbusId != 0 && ParamManager.mRegisterParamTableHash[(ushort)p.ModbusId] is ParameterDataRecord record && record.ValueList.Count > 0)
@@ -537,6 +524,14 @@ namespace CYRORIX.ViewModel
                 }
             }
             new XmlSerializer(typeof(ParameterContainerDto)).Serialize(stream, dto);
+        }
+
+        private static ParameterContainerDto ReadParameterFile(string file)
+        {
+            using (var stream = File.OpenRead(file))
+            {
+                return ParameterContainerDto.Deserialize(stream);
+            }
         }
 
         // the grids show numbers in the UI culture; the file holds them invariant, as its separator is the comma
