@@ -575,6 +575,7 @@ namespace CYRORIX.ViewModel
         {
             DisconnectAndClose();
             UimCare.Cleanup();
+            Connection.Cleanup();
             State.Dispose();
             base.Cleanup();
         }
