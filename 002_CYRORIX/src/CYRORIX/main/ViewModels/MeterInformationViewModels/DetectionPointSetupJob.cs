@@ -152,7 +152,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                                       GetSignalValue(detectionData, "ZoomStartBARD", ModbusGroups.SignalProc.ZoomStartBARD, path);
                     var vos = GetPathVos(GetRecordValue(ids, ModbusGroups.FlowCell.PathLength, path),
                         GetSignalValue(detectionData, "DemodTAB", ModbusGroups.SignalProc.DemodTAB, path),
-                        GetSignalValue(detectionData, "DemodTBA", ModbusGroups.SignalProc.DemodTBA, path), TransducerType.Tw);
+                        GetSignalValue(detectionData, "DemodTBA", ModbusGroups.SignalProc.DemodTBA, path));
 
                     passed &= CheckIntercept(path, "AB", interceptAb);
                     passed &= CheckIntercept(path, "BA", interceptBa);
@@ -222,10 +222,10 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             return !double.IsNaN(intercept) && intercept >= min && intercept <= max;
         }
 
-        /// <summary>VoS of a path [m/s] from its length [m], the A-B and B-A travel times [us] and Tw [us].</summary>
-        public static double GetPathVos(double pathLength, double demodTab, double demodTba, double tw)
+        /// <summary>VoS of a path [m/s] from its length [m] and the A-B and B-A travel times [us], which are without Tw (as Auto Tw takes them).</summary>
+        public static double GetPathVos(double pathLength, double demodTab, double demodTba)
         {
-            var time = (demodTab + demodTba) / 2.0 - tw;
+            var time = (demodTab + demodTba) / 2.0;
             return time > 0 ? 1000000.0 * pathLength / time : double.NaN;
         }
 
