@@ -1,8 +1,4 @@
-using System.Linq;
 using CYRORIX.ViewModels.MeterInformationViewModels;
-using InstrumentManager.Core.Contracts.Meters;
-using InstrumentManager.Core.Extensions;
-using InstrumentManager.Core.Models.ParameterModels;
 using Xunit;
 
 namespace InstrumentManager.Tests
@@ -11,12 +7,6 @@ namespace InstrumentManager.Tests
     // points), so these tests take the detection point setup's rules, which the job applies to every path.
     public class SignalSetupTests
     {
-        private static double Value(MeterState state, ushort modbusId, int index) =>
-            state.TryGetParameter(modbusId).Values[index].Numeric;
-
-        private static double Value(MeterState state, string name, int index) =>
-            state.Parameter(name).Values[index].Numeric;
-
         [Fact]
         public void Detection_point_setup_refuses_settings_out_of_range()
         {
@@ -34,29 +24,23 @@ namespace InstrumentManager.Tests
         }
 
         [Fact]
-        public void Detection_point_setup_checks_each_path_of_a_uim_meter()
+        public void Detection_point_setup_checks_a_path_against_values_worked_out_by_hand()
         {
-            // the travel times, detection points and zoom starts of a 4-path UIM 2.4.0 meter with Tw 12.5 us
-            var state = TestData.Definition().FromDto();
-            var tw = Value(state, ModbusGroups.FlowCell.Tw, 0);
-            Assert.Equal(12.5, tw);
+            // path 1 of a UIM meter with Tw 12.5 us: length 0.1281 m, travel times A-B 315.8693 us and B-A 321.0426 us,
+            // without Tw as Auto Tw takes them. Mean (315.8693 + 321.0426) / 2 = 318.45595 us, so VoS = 0.1281 m /
+            // 318.45595 us = 402.253 m/s, 0.01 % from an AGA10 VoS of 402.3 m/s (Auto Tw: 0.1281 m / 402.3 m/s =
+            // 318.419 us, new Tw 12.5 + 318.456 - 318.419 = 12.537 us). Tw taken off once more: 418.688 m/s, 4 % off.
+            var vos = DetectionPointSetupJob.GetPathVos(0.1281, 315.8693, 321.0426);
+            Assert.Equal(402.253, vos, 3);
+            Assert.True(DetectionPointSetupJob.IsVosInTolerance(vos, 402.3, 1));
+            Assert.False(DetectionPointSetupJob.IsVosInTolerance(vos, 420, 1));
 
-            for (var path = 0; path < 4; path++)
-            {
-                var vos = DetectionPointSetupJob.GetPathVos(Value(state, ModbusGroups.FlowCell.PathLength, path),
-                    Value(state, ModbusGroups.SignalProc.DemodTAB, path), Value(state, ModbusGroups.SignalProc.DemodTBA, path), tw);
-                Assert.InRange(vos, 402.0, 402.5);
-                Assert.True(DetectionPointSetupJob.IsVosInTolerance(vos, 402.3, 1));
-                Assert.False(DetectionPointSetupJob.IsVosInTolerance(vos, 420, 1));
+            // detection point 182 less zoom start 150: intercept 32
+            Assert.True(DetectionPointSetupJob.IsInterceptInRange(182 - 150, 15, 50));
+            Assert.False(DetectionPointSetupJob.IsInterceptInRange(182 - 150, 35, 50));
 
-                var intercept = Value(state, "DemodDtPtAB", path) - Value(state, "ZoomStartABRD", path);
-                Assert.Equal(32, intercept);
-                Assert.True(DetectionPointSetupJob.IsInterceptInRange(intercept, 15, 50));
-                Assert.False(DetectionPointSetupJob.IsInterceptInRange(intercept, 35, 50));
-            }
-
-            // no travel time left after Tw: no VoS, and so never within the tolerance
-            var none = DetectionPointSetupJob.GetPathVos(0.1281, 10, 10, 12.5);
+            // a travel time missing: no VoS, and so never within the tolerance
+            var none = DetectionPointSetupJob.GetPathVos(0.1281, double.NaN, 321.0426);
             Assert.True(double.IsNaN(none));
             Assert.False(DetectionPointSetupJob.IsVosInTolerance(none, 402.3, 1));
             Assert.False(DetectionPointSetupJob.IsInterceptInRange(double.NaN, 15, 50));
