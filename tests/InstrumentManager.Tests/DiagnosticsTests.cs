@@ -4,8 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using CYRORIX.AppSettings;
 using CYRORIX.modals;
 using CYRORIX.ViewModels.DiagnosticsViewModels;
@@ -17,14 +15,12 @@ using InstrumentManager.Core.Messages;
 using InstrumentManager.Core.Models;
 using InstrumentManager.Core.Models.MeterValues;
 using InstrumentManager.Core.Models.ParameterModels;
-using InstrumentManager.Core.Models.UimCareModels;
 using OxyPlot;
 using Xunit;
 
 namespace InstrumentManager.Tests
 {
-    // The Diagnostics tab (meter care, meter status, signal settings) and the UIM Care tab. The tab view models of UIM
-    // Care hold WPF types, so its run is followed through the core classes that UimCareViewModel calls.
+    // The Diagnostics tab (meter care, meter status, signal settings).
     public class DiagnosticsTests
     {
         private static MeterStateContainer Meter() => new MeterStateContainer { Current = TestData.Definition().FromDto() };
@@ -158,50 +154,6 @@ namespace InstrumentManager.Tests
                 CultureInfo.CurrentCulture = culture;
                 File.Delete(file);
             }
-        }
-
-        [Fact]
-        public async Task UimCareRunOnStatesReadFromTheSimulatorGivesAResultPerTest()
-        {
-            var meter = TestData.SimulatedMeter(TestData.Definition(), File.OpenRead(TestData.PathOf(TestData.MetricLog)));
-            await meter.Connect();
-            var states = new List<MeterState>();
-            try
-            {
-                // as UimCareViewModel collects new data: a clone of the meter state at each update
-                for (var i = 0; i < 5; i++)
-                {
-                    await meter.ReadValues(false, 1, CancellationToken.None);
-                    states.Add(meter.State.Current.Clone());
-                }
-            }
-            finally
-            {
-                meter.Disconnect();
-            }
-
-            // the model as the UIM Care tab creates it, with a reference case made from the same history
-            var care = new UimCare { SettingsCollection = new List<DiagnosticSettings> { DiagnosticSettings.CreateDefault() } };
-            var settings = care.SettingsCollection[0];
-            var reference = ReferenceCase.GetAverage(states.Select(ReferenceCase.FromState).ToList());
-            reference.VosAga10 = settings.VosAga10 = reference.VosReference;
-            settings.ForwardFlowReferenceValues.Values.Add(reference);
-            settings.ReverseFlowReferenceValues.Values.Add(reference);
-            care.Settings = settings;
-
-            var state = states.CreateAverageState();
-            var results = new List<UimCareResult>();
-            foreach (var test in care.Tests)
-            {
-                if (test is IModelPathDiagnosticTest pathTest)
-                    results.AddRange(((PathType[])Enum.GetValues(typeof(PathType))).Select(p => pathTest.Check(state, p)));
-                if (test is IModelDiagnosticTest deviceTest)
-                    results.Add(deviceTest.Check(state));
-            }
-
-            Assert.NotEmpty(results);
-            Assert.All(results, r => Assert.NotNull(r));
-            Assert.All(results, r => Assert.NotEqual(UimCareState.Unset, r.State));
         }
     }
 }

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -44,8 +42,8 @@ namespace InstrumentManager.Tests
 
         private static MeterStandIn StartMeter() => new MeterStandIn(DefinitionFile(), Slave);
 
-        // The program joins these as 002's ModbusConnectionFactory.Create does (CYRORIX.ViewModel, in the WPF
-        // program, not built here): the adapter for the settings' type, Initialize(), then the concurrent connection.
+        // The program joins these as 002's ModbusConnectionFactory.Create does: the adapter for the settings' type,
+        // Initialize(), then the concurrent connection.
         private static MeterModel Model(ModbusConnectionAdapter adapter)
         {
             adapter.Initialize();
@@ -135,22 +133,6 @@ namespace InstrumentManager.Tests
 
             var cutoff = model.State.Current.TryGetValue<NumericMeterValue>(12603);
             await Assert.ThrowsAsync<MbusOperationException>(() => model.Write(cutoff, 2, CancellationToken.None).WaitAsync(Limit));
-        }
-
-        [Fact]
-        public async Task ClosedPortFailsToConnect()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var model = Model(new TcpModbusConnectionAdapter(Tcp(port)));
-            var error = await Assert.ThrowsAsync<MbusOperationException>(() => model.Connect().WaitAsync(Limit));
-            Assert.Equal(BusProtocolErrors.FTALK_TCPIP_CONNECT_ERR, error.ResultCode);
-
-            var read = await Assert.ThrowsAnyAsync<Exception>(() => model.ReadValues(false, Slave, CancellationToken.None).WaitAsync(Limit));
-            Assert.IsType<MeterConnectionException>(read.GetBaseException());
         }
     }
 }

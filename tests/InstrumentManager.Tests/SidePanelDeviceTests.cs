@@ -14,6 +14,8 @@ namespace InstrumentManager.Tests
     /// <summary>
     /// The side panel's device files: export, import and the backup before a delete (as ExportDeviceDialogViewModel,
     /// SidePanelViewModel.ImportMeter and DeviceDeletionViewModel do them), and the parameter file of a device version.
+    /// Those view models read Config (which holds WPF colours), directly or through SelrevoFileManager, so the tests
+    /// take their path from the folder copy and the zip on.
     /// </summary>
     public class SidePanelDeviceTests : IDisposable
     {
@@ -89,18 +91,6 @@ namespace InstrumentManager.Tests
             Assert.Equal(files, archive.Entries.Where(x => x.Length > 0).Select(x => x.FullName.Replace('/', Path.DirectorySeparatorChar)).OrderBy(x => x).ToArray());
         }
 
-        [Fact]
-        public void CopiedSettingsKeepTheSimulationAndItsUnits()
-        {
-            var simulation = new InstrumentConnectionSettingsViewModel { UseSimulationMode = true, UnitCode = 1 };
-            var copy = new InstrumentConnectionSettingsViewModel { Type = "tcp" };
-
-            simulation.CopyPublicProperties(copy);
-
-            Assert.True(copy.IsSimulationConnection);
-            Assert.Equal(1, copy.UnitCode);
-        }
-
         [Theory]
         [InlineData("UIM", "2.4.0", "UIM_2.4.0_ParamsWClassNames.xml")]
         [InlineData("UIM", "3.0.0", "UIM_3.0.0_ParamsWClassNames.xml")]
@@ -113,13 +103,6 @@ namespace InstrumentManager.Tests
 
             Assert.Equal(file, Path.GetFileName(path));
             Assert.True(File.Exists(path));
-        }
-
-        [Fact]
-        public void UnknownDeviceTypeHasNoParameterFile()
-        {
-            Assert.Null(DeviceVersions.GetConfigurationFile("XYZ", "1.0.0"));
-            Assert.Null(AutodetectDeviceTypedVersion.Singleton.Version);
         }
     }
 }

@@ -44,40 +44,9 @@ namespace InstrumentManager.Tests
             return settings;
         }
 
-        // As UimCareViewModel.CreateItems and Refresh (and UimCareItemViewModel.Update, where a throwing test is an
-        // error): every test of the model, per path where it is a path test.
-        private static Dictionary<string, UimCareState> Run(DiagnosticSettings settings, IList<MeterState> states)
-        {
-            var care = new UimCare { Settings = settings };
-            var state = states.CreateAverageState();
-            var models = new List<UimCareResultModel>();
-            foreach (var test in care.Tests)
-            {
-                if (test is IModelPathDiagnosticTest pathTest)
-                {
-                    models.AddRange(((PathType[])Enum.GetValues(typeof(PathType)))
-                        .Select(path => new UimCareResultModel(test.TestName, path, test, (t, m) => pathTest.Check(m, path))));
-                }
-
-                if (test is IModelDiagnosticTest deviceTest)
-                {
-                    models.Add(new UimCareResultModel(test.TestName, null, test, (t, m) => deviceTest.Check(m)));
-                }
-            }
-
-            return models.ToDictionary(x => (x.Name + " " + x.ParameterDescription).Trim(), x =>
-            {
-                try
-                {
-                    x.Update(state);
-                    return x.Result.State;
-                }
-                catch (Exception)
-                {
-                    return UimCareState.Error;
-                }
-            });
-        }
+        // As UimCareViewModel.Refresh: the tests run on the average of the collected states
+        private static Dictionary<string, UimCareState> Run(DiagnosticSettings settings, IList<MeterState> states) =>
+            UimCareTests.Run(new UimCare { Settings = settings }, states.CreateAverageState()).ToDictionary(x => x.Key, x => x.Value.State);
 
         [Fact]
         public void TestsOnAveragedHistoryCompareWithTheReferenceCase()
@@ -87,7 +56,7 @@ namespace InstrumentManager.Tests
 
             var results = Run(settings, history);
             Assert.Equal(UimCareState.Passed, results["VoS"]);
-            Assert.All(Enumerable.Range(1, 4), p => Assert.Equal(UimCareState.Passed, results["VoS ratio P" + p]));
+            Assert.All(Enumerable.Range(1, 4), p => Assert.Equal(UimCareState.Passed, results["VoS ratio Path" + p]));
 
             Assert.Equal(UimCareState.Alarm, Run(settings, new[] { State(10, 341.8) })["VoS"]);
             Assert.Equal(UimCareState.Warning, Run(settings, new[] { State(10, 341.2) })["VoS"]);

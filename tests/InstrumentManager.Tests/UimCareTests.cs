@@ -14,23 +14,39 @@ namespace InstrumentManager.Tests
 {
     public class UimCareTests
     {
-        /// <summary>Runs every UIM Care test on the state as the UIM Care screen lays them out; yields those not passed.</summary>
-        private static IEnumerable<string> NotPassed(UimCare care, MeterState state)
+        /// <summary>
+        /// Runs every UIM Care test on the state as the UIM Care screen lays them out (UimCareViewModel.CreateItems); a
+        /// test that throws is an error, as UimCareItemViewModel.Update shows it.
+        /// </summary>
+        internal static Dictionary<string, UimCareResult> Run(UimCare care, MeterState state)
         {
-            var results = new List<(string, UimCareResult)>();
+            var checks = new Dictionary<string, Func<UimCareResult>>();
             foreach (var test in care.Tests)
             {
                 if (test is IModelPathDiagnosticTest pathTest)
                     foreach (var path in (PathType[])Enum.GetValues(typeof(PathType)))
-                        results.Add(($"{test.TestName} {path}", pathTest.Check(state, path)));
+                        checks.Add($"{test.TestName} {path}", () => pathTest.Check(state, path));
                 if (test is IModelDiagnosticTest deviceTest)
-                    results.Add((deviceTest.TestName, deviceTest.Check(state)));
+                    checks.Add(deviceTest.TestName, () => deviceTest.Check(state));
                 else if (test is PeakSkipTransitTimeDiagnosticTest skip)
                     foreach (var (shortPath, longPath) in new[] { (PathType.Path1, PathType.Path2), (PathType.Path1, PathType.Path3), (PathType.Path4, PathType.Path2), (PathType.Path4, PathType.Path3) })
-                        results.Add(($"{test.TestName} {shortPath}/{longPath}", skip.Check(state, shortPath, longPath)));
+                        checks.Add($"{test.TestName} {shortPath}/{longPath}", () => skip.Check(state, shortPath, longPath));
             }
-            return results.Where(r => r.Item2.State != UimCareState.Passed).Select(r => $"{r.Item1}: {r.Item2.State} {r.Item2.Message}");
+            return checks.ToDictionary(x => x.Key, x =>
+            {
+                try
+                {
+                    return x.Value();
+                }
+                catch (Exception e)
+                {
+                    return new UimCareResult(UimCareState.Error, new DiagnosticRuleContext(), e.Message);
+                }
+            });
         }
+
+        private static IEnumerable<string> NotPassed(UimCare care, MeterState state) =>
+            Run(care, state).Where(r => r.Value.State != UimCareState.Passed).Select(r => $"{r.Key}: {r.Value.State} {r.Value.Message}");
 
         private static ReferenceCase FromHistory(MeterStateContainer meter) =>
             ReferenceCase.GetAverage(meter.History.Select(ReferenceCase.FromState).ToList());

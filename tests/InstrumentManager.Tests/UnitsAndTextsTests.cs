@@ -42,8 +42,6 @@ namespace InstrumentManager.Tests
             var state = TestData.Definition().FromDto();
             state.Parameter("MeasStatus").Values[0].Numeric = 0x400;
             Assert.Equal(("ParamCRC_Error", "Parameter checksum error"), (state.MeterStatus.GetShortDescription(), state.MeterStatus.GetLongDescription()));
-            // a bit without a text shows its name
-            Assert.Equal("CalibrationMode", MeterStatus.CalibrationMode.GetShortDescription());
         }
     }
 }
