@@ -26,11 +26,8 @@ namespace GongSolutions.Wpf.DragDrop
     {
         protected DropTargetAdorner(UIElement adornedElement, IDropInfo dropInfo) : base(adornedElement)
         {
-            DropInfo = dropInfo;
             IsHitTestVisible = false;
         }
-
-        public IDropInfo DropInfo { get; set; }
     }
 
     public class DropTargetHighlightAdorner : DropTargetAdorner

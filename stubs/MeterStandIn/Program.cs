@@ -1,3 +1,5 @@
+// Stand-in for a flow meter (a device), run on its own: starts the MeterStandIn Modbus slave on a parameter
+// definition file, over Modbus TCP on 127.0.0.1 and/or Modbus RTU on a serial device, until Ctrl+C.
 using System;
 using System.IO;
 using System.Threading;

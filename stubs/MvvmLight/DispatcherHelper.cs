@@ -1,6 +1,5 @@
 // Stand-in for MvvmLight's GalaSoft.MvvmLight.Threading.DispatcherHelper, which no registry serves: it keeps the WPF
 // dispatcher of the UI thread. Only the members the project calls.
-using System;
 using System.Windows.Threading;
 
 namespace GalaSoft.MvvmLight.Threading
@@ -14,18 +13,6 @@ namespace GalaSoft.MvvmLight.Threading
             if (UIDispatcher == null || !UIDispatcher.Thread.IsAlive)
             {
                 UIDispatcher = Dispatcher.CurrentDispatcher;
-            }
-        }
-
-        public static void CheckBeginInvokeOnUI(Action action)
-        {
-            if (UIDispatcher.CheckAccess())
-            {
-                action();
-            }
-            else
-            {
-                UIDispatcher.BeginInvoke(action);
             }
         }
     }

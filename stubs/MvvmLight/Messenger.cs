@@ -36,14 +36,6 @@ namespace GalaSoft.MvvmLight.Messaging
             }
         }
 
-        public static void Reset()
-        {
-            lock (CreationLock)
-            {
-                _default = null;
-            }
-        }
-
         public void Register<TMessage>(object recipient, Action<TMessage> action)
         {
             Register(recipient, null, action);
@@ -129,34 +121,5 @@ namespace GalaSoft.MvvmLight.Messaging
             public object Token { get; }
             public Delegate Action => _action ?? (Recipient.Target is object target ? _method.CreateDelegate(_actionType, target) : null);
         }
-    }
-
-    public class MessageBase
-    {
-        public MessageBase()
-        {
-        }
-
-        public MessageBase(object sender)
-        {
-            Sender = sender;
-        }
-
-        public object Sender { get; protected set; }
-    }
-
-    public class PropertyChangedMessage<T> : MessageBase
-    {
-        public PropertyChangedMessage(object sender, T oldValue, T newValue, string propertyName)
-            : base(sender)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-            PropertyName = propertyName;
-        }
-
-        public T OldValue { get; }
-        public T NewValue { get; }
-        public string PropertyName { get; }
     }
 }

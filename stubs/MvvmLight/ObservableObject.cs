@@ -55,10 +55,6 @@ namespace GalaSoft.MvvmLight
     {
         private IMessenger _messengerInstance;
 
-        public static bool IsInDesignModeStatic => false;
-
-        public bool IsInDesignMode => IsInDesignModeStatic;
-
         protected IMessenger MessengerInstance
         {
             get => _messengerInstance ?? Messenger.Default;
@@ -70,20 +66,10 @@ namespace GalaSoft.MvvmLight
             MessengerInstance.Unregister(this);
         }
 
+        // no caller of the project broadcasts the change
         protected bool Set<T>(ref T field, T newValue, bool broadcast, [CallerMemberName] string propertyName = null)
         {
-            var oldValue = field;
-            if (!Set(propertyName, ref field, newValue))
-            {
-                return false;
-            }
-
-            if (broadcast)
-            {
-                MessengerInstance.Send(new PropertyChangedMessage<T>(this, oldValue, newValue, propertyName));
-            }
-
-            return true;
+            return Set(propertyName, ref field, newValue);
         }
     }
 

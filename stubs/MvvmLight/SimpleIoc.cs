@@ -46,24 +46,6 @@ namespace GalaSoft.MvvmLight.Ioc
             }
         }
 
-        public void Unregister<TClass>() where TClass : class
-        {
-            lock (_factories)
-            {
-                _factories.Remove(typeof(TClass));
-                _instances.Remove(typeof(TClass));
-            }
-        }
-
-        public void Reset()
-        {
-            lock (_factories)
-            {
-                _factories.Clear();
-                _instances.Clear();
-            }
-        }
-
         public TService GetInstance<TService>()
         {
             return (TService)GetInstance(typeof(TService));
