@@ -22,7 +22,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
     }
 
     /// <summary>
-    /// Creates a service package of a connected device: its parameters, its config report and its recent log files,
+    /// Creates a service package of a connected device: its parameters, its config report and its log files,
     /// zipped into the device's "Service packages" folder. Shown as a dialog listing the steps.
     /// </summary>
     public class ServicePackageViewModel : BasicViewModel, IMvvmCustomDialog
@@ -135,16 +135,10 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             }
 
             var target = Directory.CreateDirectory(Path.Combine(_folder, "Logs")).FullName;
-            var since = DateTime.Now.AddDays(-7);
             var count = 0;
             foreach (var file in Directory.GetFiles(logs))
             {
                 token.ThrowIfCancellationRequested();
-                if (File.GetLastWriteTime(file) < since)
-                {
-                    continue;
-                }
-
                 using (var src = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var dst = File.Create(Path.Combine(target, Path.GetFileName(file))))
                 {
