@@ -75,6 +75,21 @@ namespace InstrumentManager.Tests
         }
 
         [Fact]
+        public async Task ANewDeviceTakesTheDefinitionFileOfTheVersionReadFromTheMeter()
+        {
+            using var meter = new MeterStandIn(File.OpenRead(TestData.PathOf(TestData.Uim240)), 1);
+            using var connection = new ConcurrentMeterConnection(ModbusConnectionFactory.Create(Tcp(meter.StartTcp(0)), null));
+            await connection.Open().WaitAsync(Limit);
+
+            var (typed, file) = await DeviceVersions.Detect(connection, 1, AutodetectDeviceTypedVersion.Singleton.Type).WaitAsync(Limit);
+            Assert.Equal(("UIM", "2.4.0.0"), (typed.Type, typed.Version));
+            Assert.Equal(Path.GetFileName(TestData.Uim240), Path.GetFileName(file));
+
+            // a type with no definition file for the version fails as a refused connection does
+            await Assert.ThrowsAsync<MeterConnectionException>(() => DeviceVersions.Detect(connection, 1, "LPM").WaitAsync(Limit));
+        }
+
+        [Fact]
         public async Task ARefusedConnectionEndsInTheModbusError()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -1,6 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using InstrumentManager.Core.Contracts.Meters;
+using InstrumentManager.Core.Exceptions;
+using InstrumentManager.Core.IO.Modbus;
+using InstrumentManager.Core.Utilities;
 
 namespace CYRORIX.Helper
 {
@@ -68,6 +73,18 @@ namespace CYRORIX.Helper
                 .ToList();
             System.Version.TryParse(version ?? "", out var wanted);
             return (wanted == null ? null : known.LastOrDefault(x => x.Version <= wanted)?.File) ?? known.FirstOrDefault()?.File;
+        }
+
+        /// <summary>
+        /// Autodetection: the type with the parameter version read from the meter (Status.ParamVersion) and the
+        /// definition file of that version; fails as a connection does when there is no definition file for it.
+        /// </summary>
+        public static async Task<(DeviceTypedVersion TypedVersion, string File)> Detect(IConcurrentMeterStream meter, ushort slaveId, string type)
+        {
+            var registers = new ushort[2];
+            await meter.ReadAsync(slaveId, ModbusGroups.Status.ParamVersion, registers.Length, registers, 0);
+            var typed = new DeviceTypedVersion(type, ModbusMeterSerializer.ReadInt32(registers, 0).HexToVersion());
+            return (typed, GetConfigurationFile(type, typed.Version) ?? throw new MeterConnectionException($"No parameter definition file for {typed}"));
         }
 
         private static string FileName(string type, string version) => $"{type}_{version}_ParamsWClassNames.xml";

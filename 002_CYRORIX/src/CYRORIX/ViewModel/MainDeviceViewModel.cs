@@ -297,15 +297,22 @@ namespace CYRORIX.ViewModel
         public async Task OpenAndConnect()
         {
             var settings = ConnectionSettings ?? throw new MeterConnectionException("No device is selected");
-            if (string.IsNullOrEmpty(ConfigurationFile))
-            {
-                throw new MeterConnectionException("The device has no parameter file");
-            }
             IConcurrentMeterConnection connection = null;
             try
             {
                 connection = CreateConnection(settings);
                 await connection.Open();
+                if (string.IsNullOrEmpty(ConfigurationFile))
+                {
+                    // a new device: the definition file of the meter's version, in tabs made again on its parameters
+                    (DeviceInfo.TypedVersion, ConfigurationFile) = await DeviceVersions.Detect(connection, (ushort)settings.DeviceId, DeviceInfo.TypedVersion.Type);
+                    LoadConfiguration(ConfigurationFile);
+                    UimCare.Cleanup();
+                    Connection.Cleanup();
+                    CreateTabs();
+                    _tabs = null;
+                    RaisePropertyChanged(string.Empty);
+                }
             }
             catch (Exception e)
             {
