@@ -86,6 +86,10 @@ namespace CYRORIX.ViewModel
             Connection = new ConnectionViewModel(State, this);
             Connection.ProfileSymmetry.SetDevice(this);
             MeterInformation = new MeterInformationViewModel { Device = this, Source = Source };
+            if (DeviceInfo != null)
+            {
+                MeterInformation.SiteInformation = DeviceInfo.SiteInformation;
+            }
             LiveData = new LiveDataViewModel(LiveDataTable, this);
             ParamData = new ParamDataViewModel(ParamDataTable, this);
             UimCare = new UimCareTabViewModel(this);
