@@ -133,7 +133,8 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
             {
                 var source = vm.DeviceInfo.SerialPortConnectionSettings.UnitCode == 0 ? Path.GetFullPath("configs/Simulation/Metric.csv") : Path.GetFullPath("configs/Simulation/Imperial.csv");
                 var target = Path.Combine(dataRoot, "log.csv");
-                File.Copy(source, target);
+                if (!File.Exists(target))
+                    File.Copy(source, target);
             }
         }
         private void ImportMeter()
@@ -493,6 +494,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
             {
                 Messenger.Default.Register<MeterReadWriteEventMessage>(src, action);
                 var messagesToWrite = await DeviceViewModel.ProcessUnwrittenMessages();
+                SaveSimulationLog(DeviceViewModel);
                 await DeviceViewModel.OpenAndConnect();
                 if (!DeviceViewModel.IsConnected)
                 {
