@@ -139,7 +139,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
         }
         private void ImportMeter()
         {
-            DialogService.LoadFromFileStreamAsync(ImportMeter);
+            DialogService.LoadFromFileStreamAsync(ImportMeter, false, defaultExt: ".zip");
         }
         private async Task ImportMeter(Stream stream)
         {
