@@ -184,6 +184,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 {
                     oldVm.Cleanup();
                 }
+                RaiseParametersLoadedChanged();
                 SimpleIoc.Default.GetInstance<ITimModel>().SelectedMeter = value;
             }
         }
@@ -191,7 +192,17 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
         public MainDeviceViewModel DeviceViewModel
         {
             get { return _deviceViewModel ?? _realTimeDeviceViewModel; }
-            set { Set(ref _deviceViewModel, value); }
+            set
+            {
+                Set(ref _deviceViewModel, value);
+                RaiseParametersLoadedChanged();
+            }
+        }
+        private void RaiseParametersLoadedChanged()
+        {
+            RaisePropertyChanged(nameof(IsInRealTime));
+            RaisePropertyChanged(nameof(IsParamatersLoaded));
+            RaisePropertyChanged(nameof(IsParamatersLoadedOrOffline));
         }
         public bool IsInRealTime => RealTimeDeviceViewModel != null && (DeviceViewModel == RealTimeDeviceViewModel);
         public bool IsParamatersLoaded => RealTimeDeviceViewModel != null && !(DeviceViewModel == RealTimeDeviceViewModel);
