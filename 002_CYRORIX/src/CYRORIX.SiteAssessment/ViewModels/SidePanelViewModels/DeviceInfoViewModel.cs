@@ -205,7 +205,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 }
                 catch (Exception ex)
                 {
-                    if (!SelrevoFileManager.Default.DeviceExists(vmClone.UniqueId))
+                    if (SelrevoFileManager.Default.DeviceExists(vmClone.UniqueId))
                     {
                         DialogService.ShowMessage($"The name {vmClone.UniqueId} can already used. Please choose another name");
                         vmClone.UniqueId = SelrevoFileManager.Default.GenerateDeviceName();
@@ -215,6 +215,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                         DialogService.ShowMessage($"Can not save properties: {ex.Message}");
                         vmClone.UniqueId = UniqueId;
                     }
+                    return false;
                 }
 
                 return true;
