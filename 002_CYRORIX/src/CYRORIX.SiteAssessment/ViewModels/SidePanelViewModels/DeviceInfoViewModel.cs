@@ -255,7 +255,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
             if (CheckIfLoggingStartedAndPromptToStop())
                 return;
             var vm = new DeviceDeletionViewModel(this);
-            DialogService.ShowCustomDialog(vm, 350, 300, "Delete device...", "", "");
+            DialogService.ShowCustomDialogAsync(vm, "Delete device...");
         }
         public void Load() => Load(UniqueId);
 

@@ -11,7 +11,7 @@ using CYRORIX.ViewModels.Commands;
 
 namespace CYRORIX.ViewModels.SidePanelViewModels
 {
-    public class DeviceDeletionViewModel
+    public class DeviceDeletionViewModel : IMvvmCustomDialog
     {
         private DeviceInfoViewModel Device { get; }
 
@@ -26,6 +26,8 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
         private ICommand _zipAndDeleteAllCommand;
 
         public ICommand ZipAndDeleteAllCommand => _zipAndDeleteAllCommand ?? (_zipAndDeleteAllCommand = new SafeRelayCommand(ZipAndDeleteAll));
+
+        public event Action<IMvvmCustomDialog> Closed;
 
         public DeviceDeletionViewModel(DeviceInfoViewModel device)
         {
@@ -54,6 +56,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
             Device.FileManager.Delete();
             Messenger.Default.Send(new MeterRemovedMessage() { Sender = Device });
             Device.IsDeleted = true;
+            Closed?.Invoke(this);
         }
     }
 }
