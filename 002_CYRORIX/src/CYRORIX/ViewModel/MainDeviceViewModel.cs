@@ -86,6 +86,10 @@ namespace CYRORIX.ViewModel
             Connection = new ConnectionViewModel(State, this);
             Connection.ProfileSymmetry.SetDevice(this);
             MeterInformation = new MeterInformationViewModel { Device = this, Source = Source };
+            if (DeviceInfo != null)
+            {
+                MeterInformation.SiteInformation = DeviceInfo.SiteInformation;
+            }
             LiveData = new LiveDataViewModel(LiveDataTable, this);
             ParamData = new ParamDataViewModel(ParamDataTable, this);
             UimCare = new UimCareTabViewModel(this);
@@ -297,15 +301,22 @@ namespace CYRORIX.ViewModel
         public async Task OpenAndConnect()
         {
             var settings = ConnectionSettings ?? throw new MeterConnectionException("No device is selected");
-            if (string.IsNullOrEmpty(ConfigurationFile))
-            {
-                throw new MeterConnectionException("The device has no parameter file");
-            }
             IConcurrentMeterConnection connection = null;
             try
             {
                 connection = CreateConnection(settings);
                 await connection.Open();
+                if (string.IsNullOrEmpty(ConfigurationFile))
+                {
+                    // a new device: the definition file of the meter's version, in tabs made again on its parameters
+                    (DeviceInfo.TypedVersion, ConfigurationFile) = await DeviceVersions.Detect(connection, (ushort)settings.DeviceId, DeviceInfo.TypedVersion.Type);
+                    LoadConfiguration(ConfigurationFile);
+                    UimCare.Cleanup();
+                    Connection.Cleanup();
+                    CreateTabs();
+                    _tabs = null;
+                    RaisePropertyChanged(string.Empty);
+                }
             }
             catch (Exception e)
             {

@@ -133,12 +133,13 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
             {
                 var source = vm.DeviceInfo.SerialPortConnectionSettings.UnitCode == 0 ? Path.GetFullPath("configs/Simulation/Metric.csv") : Path.GetFullPath("configs/Simulation/Imperial.csv");
                 var target = Path.Combine(dataRoot, "log.csv");
-                File.Copy(source, target);
+                if (!File.Exists(target))
+                    File.Copy(source, target);
             }
         }
         private void ImportMeter()
         {
-            DialogService.LoadFromFileStreamAsync(ImportMeter);
+            DialogService.LoadFromFileStreamAsync(ImportMeter, false, defaultExt: ".zip");
         }
         private async Task ImportMeter(Stream stream)
         {
@@ -183,6 +184,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 {
                     oldVm.Cleanup();
                 }
+                RaiseParametersLoadedChanged();
                 SimpleIoc.Default.GetInstance<ITimModel>().SelectedMeter = value;
             }
         }
@@ -190,7 +192,17 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
         public MainDeviceViewModel DeviceViewModel
         {
             get { return _deviceViewModel ?? _realTimeDeviceViewModel; }
-            set { Set(ref _deviceViewModel, value); }
+            set
+            {
+                Set(ref _deviceViewModel, value);
+                RaiseParametersLoadedChanged();
+            }
+        }
+        private void RaiseParametersLoadedChanged()
+        {
+            RaisePropertyChanged(nameof(IsInRealTime));
+            RaisePropertyChanged(nameof(IsParamatersLoaded));
+            RaisePropertyChanged(nameof(IsParamatersLoadedOrOffline));
         }
         public bool IsInRealTime => RealTimeDeviceViewModel != null && (DeviceViewModel == RealTimeDeviceViewModel);
         public bool IsParamatersLoaded => RealTimeDeviceViewModel != null && !(DeviceViewModel == RealTimeDeviceViewModel);
@@ -493,6 +505,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
             {
                 Messenger.Default.Register<MeterReadWriteEventMessage>(src, action);
                 var messagesToWrite = await DeviceViewModel.ProcessUnwrittenMessages();
+                SaveSimulationLog(DeviceViewModel);
                 await DeviceViewModel.OpenAndConnect();
                 if (!DeviceViewModel.IsConnected)
                 {
