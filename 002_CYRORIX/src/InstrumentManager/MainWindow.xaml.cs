@@ -112,7 +112,14 @@ namespace CYRORIX
 
         public Stream GetReportStream(string reportName)
         {
-            return Application.GetResourceStream(new Uri($"Reports/Templates/{reportName}", UriKind.Relative))?.Stream;
+            try
+            {
+                return Application.GetResourceStream(new Uri($"Reports/Templates/{reportName}", UriKind.Relative))?.Stream;
+            }
+            catch (IOException)
+            {
+                return null; // no such template: the caller falls back to another
+            }
         }
 
         public Stream GetApplicationResourceStream(string resourcePath)
