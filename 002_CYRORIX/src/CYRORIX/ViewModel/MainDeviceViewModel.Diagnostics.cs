@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -149,7 +150,7 @@ namespace CYRORIX.ViewModel
             string Text(string name) =>
                 (values.FirstOrDefault(x => x.Name == name)?.Value as IFormattable)?.ToString(null, Conventions.Formatting.UiCulture);
             double? Number(string name) =>
-                StringFormatter.TryParseNumeric(Text(name), out var value) ? (double?)value : null;
+                double.TryParse(Text(name), NumberStyles.Any, Conventions.Formatting.UiCulture, out var value) ? (double?)value : null;
 
             data.ZoomStartRd = Text("ZoomStart" + direction + "RD");
             data.DemodT = Text("DemodT" + direction);

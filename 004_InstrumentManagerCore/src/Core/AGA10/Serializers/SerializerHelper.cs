@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.Core.Utilities;
@@ -70,7 +71,8 @@ namespace InstrumentManager.Core.AGA10.Serializers
                 denormalize = 100.0;
             }
 
-            if (StringFormatter.TryParseNumeric(value, out molePercent))
+            // the program's own exports are written in the files' culture; other files may use the local one
+            if (double.TryParse(value, NumberStyles.Float, Formatting.ReportsCulture, out molePercent) || StringFormatter.TryParseNumeric(value, out molePercent))
             {
                 molePercent = molePercent / denormalize;
                 return true;

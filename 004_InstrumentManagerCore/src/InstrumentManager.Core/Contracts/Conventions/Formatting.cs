@@ -10,6 +10,6 @@ namespace InstrumentManager.Contracts.Conventions
 
         public static CultureInfo UiCulture => CultureInfo.CurrentCulture;
 
-        public static CultureInfo ReportsCulture => CultureInfo.CurrentCulture;
+        public static CultureInfo ReportsCulture => CultureInfo.InvariantCulture;
     }
 }

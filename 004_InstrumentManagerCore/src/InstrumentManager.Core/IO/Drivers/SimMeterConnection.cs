@@ -268,7 +268,7 @@ namespace InstrumentManager.Core.IO
                     value = (int)(new Int32Converter().ConvertFromString(cell) ?? 0);
                     return true;
                 }
-                return cell.TryParseNumeric(out value);
+                return double.TryParse(cell, NumberStyles.Float, Formatting.ReportsCulture, out value) || cell.TryParseNumeric(out value);
             }
             catch
             {

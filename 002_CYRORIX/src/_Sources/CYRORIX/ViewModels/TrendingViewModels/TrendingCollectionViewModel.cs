@@ -223,7 +223,7 @@ namespace CYRORIX.ViewModels.TrendingViewModels
                                         if (result.Value[i].Contains('.'))
                                         {
                                             double d;
-                                            result.Value[i] = double.TryParse(result.Value[i], out d)
+                                            result.Value[i] = double.TryParse(result.Value[i], System.Globalization.NumberStyles.Float, Conventions.Formatting.ReportsCulture, out d)
                                                 ? d.ToString(System.Globalization.CultureInfo.CurrentUICulture)
                                                 : result.Value[i];
                                         }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.Core.Contracts;
@@ -108,7 +109,7 @@ namespace InstrumentManager.Core.Extensions
                     {
                         value = (int)(new Int32Converter().ConvertFromString(valueString));
                     }
-                    else if (StringFormatter.TryParseNumeric(valueString, out var numericValue))
+                    else if (double.TryParse(valueString, NumberStyles.Any, Formatting.Invariant, out var numericValue))
                     {
                         value = numericValue;
                     }
