@@ -60,7 +60,7 @@ namespace CYRORIX.ViewModels.LoggingViewModels
 
                 var state = container.Current.Clone();
                 if (state.StateTime == null)
-                    state.StateTime = TimeService.Default.GetCurrentUtcTime();
+                    state.StateTime = TimeService.Default.GetCurrentTime();
                 _writing = _writing.ContinueWith(_ => _writer.LogAsync(state, _stop.Token), TaskScheduler.Default).Unwrap();
                 finished = _options.IsFinished();
             }
