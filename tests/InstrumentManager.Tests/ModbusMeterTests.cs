@@ -152,5 +152,23 @@ namespace InstrumentManager.Tests
             var read = await Assert.ThrowsAnyAsync<Exception>(() => model.ReadValues(false, Slave, CancellationToken.None).WaitAsync(Limit));
             Assert.IsType<MeterConnectionException>(read.GetBaseException());
         }
+
+        [Fact]
+        public async Task StatusWithItsTopBitSetIsReadAsIs()
+        {
+            var file = Encoding.UTF8.GetBytes(@"<ParameterContainer Version=""2.4.0"" GroupCount=""1""><ParameterGroup Name=""Status"" ParameterCount=""1"" GroupID=""1"">
+  <Parameter Name=""MeasStatus"" RW=""R"" Elements=""1""><Type>X</Type><ID>1</ID><Value>0x80000004</Value><Options>256</Options><ModbusID>4001</ModbusID></Parameter>
+</ParameterGroup></ParameterContainer>");
+            using var meter = new MeterStandIn(new MemoryStream(file), Slave);
+            var adapter = new TcpModbusConnectionAdapter(Tcp(meter.StartTcp(0)));
+            adapter.Initialize();
+            var state = new MeterStateContainer { Current = ParameterContainerDto.Deserialize(new MemoryStream(file)).FromDto() };
+            var model = new MeterModel(state, new ConcurrentMeterConnection(adapter), new ModbusMeterSerializer(), MeterLoggerManager.Factory);
+            await model.Connect().WaitAsync(Limit);
+
+            Assert.Equal(new double[] { 0x80000004 }, await ReadAll(model));
+            Assert.Equal(0x80000004u, model.State.Current.MeterStatusCode); // the top bit: status bad, not good
+            model.Disconnect();
+        }
     }
 }

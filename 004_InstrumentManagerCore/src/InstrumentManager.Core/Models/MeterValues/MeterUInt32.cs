@@ -22,7 +22,7 @@ namespace InstrumentManager.Core.Models.MeterValues
 
         protected override void Set(double value)
         {
-            Value = (uint)value;
+            Value = unchecked((uint)(long)value);
         }
 
         public override string ToString()
