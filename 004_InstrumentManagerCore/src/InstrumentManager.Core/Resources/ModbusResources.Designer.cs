@@ -75,7 +75,7 @@ namespace InstrumentManager.Core.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Write Check Failed. Expected: 0x{1:X2}. Actual: 0x{2:X2}..
+        ///   Looks up a localized string similar to Write Check Failed..
         /// </summary>
         internal static string WriteCheckFailed {
             get {
