@@ -49,6 +49,7 @@ namespace CYRORIX.ViewModel
             Welcome = new WelcomeViewModel();
 
             SimpleIoc.Default.Register(() => preferences);
+            ViewModels.TimeSeries.ParameterHistoryViewModel.MaxHistoryPeriod = GeneralPreferencesModel.MaxPeriod;
 
             SimpleIoc.Default.Register<IMesurementProvider>(() => MetricSystemProvider.Singleton);
             SimpleIoc.Default.Register<ITimeService>(() => new ManualTimeService());

@@ -54,6 +54,7 @@ namespace CYRORIX.ViewModels.PreferencesViewModels
                 return;
             Preferences.General = preferences.General;
             Preferences.Save();
+            TimeSeries.ParameterHistoryViewModel.MaxHistoryPeriod = GeneralPreferencesModel.MaxPeriod;
         }
 
         private void ShowAboutdDialog()
