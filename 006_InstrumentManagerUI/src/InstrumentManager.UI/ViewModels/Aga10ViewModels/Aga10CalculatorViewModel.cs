@@ -348,7 +348,7 @@ namespace InstrumentManager.UI.ViewModels.Aga10ViewModels
 
                 var serializer = _serializerFactory.Create(viewModel.SelectedFormat);
 
-                var exportStream = _dialogService.CreateFileStream(null, null, "csv");
+                using var exportStream = _dialogService.CreateFileStream(null, null, "csv");
                 if (exportStream != null)
                 {
                     await serializer.Save(GasComposition, exportStream);
