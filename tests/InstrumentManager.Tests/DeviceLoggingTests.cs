@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CYRORIX.ViewModels.LoggingViewModels;
+using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Core.Models;
 using Xunit;
@@ -15,7 +15,7 @@ namespace InstrumentManager.Tests
 {
     public class DeviceLoggingTests
     {
-        private static string Separator => CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+        private static string Separator => Formatting.ReportsCulture.TextInfo.ListSeparator;
 
         private readonly Stopwatch _sinceUpdate = new Stopwatch();
 
@@ -37,7 +37,7 @@ namespace InstrumentManager.Tests
         {
             _sinceUpdate.Restart();
             meter.State.RaiseStateUpdated();
-            return meter.State.Current.Parameter("MassFlow").Values[0].Numeric.ToString("g", CultureInfo.CurrentCulture);
+            return meter.State.Current.Parameter("MassFlow").Values[0].Numeric.ToString("g", Formatting.ReportsCulture);
         }
 
         private static string[][] Rows(string file) =>
@@ -80,7 +80,7 @@ namespace InstrumentManager.Tests
                 Assert.Equal(1 + logged.Count, rows.Length);
                 var massFlow = Array.IndexOf(rows[0], "MassFlow[0]");
                 Assert.Equal(logged, rows.Skip(1).Select(r => r[massFlow]));
-                var times = rows.Skip(1).Select(r => DateTime.Parse(r[0], CultureInfo.CurrentCulture)).ToArray();
+                var times = rows.Skip(1).Select(r => DateTime.Parse(r[0], Formatting.ReportsCulture)).ToArray();
                 Assert.Equal(times.OrderBy(t => t), times);
             }
             finally
