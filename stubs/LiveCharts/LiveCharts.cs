@@ -1,6 +1,6 @@
-// Stand-in for LiveCharts (the chart-independent part: LiveCharts, .Configurations, .Defaults, .SeriesAlgorithms),
-// which no registry serves: the value and series collections, the mappers and the axis/plot-area arithmetic that the
-// project calls. Only the members the project calls.
+// Stand-in for LiveCharts (the chart-independent part: LiveCharts, .Configurations, .Defaults), which no registry
+// serves: the value and series collections, the mappers and the axis/plot-area arithmetic that the project calls.
+// Only the members the project calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -150,13 +150,5 @@ namespace LiveCharts.Defaults
         public double X { get; set; }
 
         public double Y { get; set; }
-    }
-}
-
-namespace LiveCharts.SeriesAlgorithms
-{
-    /// <summary>Keeps the namespace the project imports; the stand-in charts do not draw.</summary>
-    public class RowAlgorithm
-    {
     }
 }

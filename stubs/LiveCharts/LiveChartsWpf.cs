@@ -72,11 +72,6 @@ namespace LiveCharts.Wpf
         public double ActualMaxValue => Model.TopLimit;
     }
 
-    public class Separator : FrameworkElement
-    {
-        public double Step { get; set; }
-    }
-
     public abstract class Series : FrameworkElement, ISeriesView
     {
         public string Title { get; set; }
