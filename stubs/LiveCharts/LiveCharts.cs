@@ -1,10 +1,11 @@
 // Stand-in for LiveCharts (the chart-independent part: LiveCharts, .Configurations, .Defaults), which no registry
-// serves: the value and series collections, the mappers and the axis/plot-area arithmetic that the project calls.
-// Only the members the project calls.
+// serves: the value and series collections, the mappers that turn the values into points and the axis/plot-area
+// arithmetic that the project calls. Only the members the project calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 
 namespace LiveCharts
 {
@@ -112,7 +113,12 @@ namespace LiveCharts
 
 namespace LiveCharts.Configurations
 {
-    public class CartesianMapper<T>
+    internal interface IPointMapper
+    {
+        bool TryMap(object value, int index, out (double X, double Y) point);
+    }
+
+    public class CartesianMapper<T> : IPointMapper
     {
         public Func<T, double> XFunc { get; private set; }
 
@@ -129,26 +135,82 @@ namespace LiveCharts.Configurations
             YFunc = predicate;
             return this;
         }
+
+        bool IPointMapper.TryMap(object value, int index, out (double X, double Y) point)
+        {
+            point = (index, index);
+            if (!(value is T item))
+            {
+                return false;
+            }
+
+            point = (XFunc?.Invoke(item) ?? index, YFunc?.Invoke(item) ?? index);
+            return true;
+        }
     }
 
     public static class Mappers
     {
         public static CartesianMapper<T> Xy<T>() => new CartesianMapper<T>();
+
+        /// <summary>
+        /// The point of the value at the index: by the mapper when it maps values of that type (an unset X or Y is the
+        /// index), else an ObservablePoint's X and Y, or a number on its index (rows: the number on X); null for others
+        /// </summary>
+        internal static (double X, double Y)? Map(object mapper, object value, int index, bool rows)
+        {
+            if (mapper is IPointMapper pointMapper && pointMapper.TryMap(value, index, out var point))
+            {
+                return point;
+            }
+
+            switch (value)
+            {
+                case LiveCharts.Defaults.ObservablePoint observable:
+                    return (observable.X, observable.Y);
+                case double number:
+                    return rows ? (number, index) : (index, number);
+                default:
+                    return null;
+            }
+        }
     }
 }
 
 namespace LiveCharts.Defaults
 {
-    public class ObservablePoint
+    /// <summary>A point that tells the charts when it moves</summary>
+    public class ObservablePoint : INotifyPropertyChanged
     {
+        private double _x;
+        private double _y;
+
         public ObservablePoint(double x, double y)
         {
-            X = x;
-            Y = y;
+            _x = x;
+            _y = y;
         }
 
-        public double X { get; set; }
+        public event PropertyChangedEventHandler PropertyChanged;
 
-        public double Y { get; set; }
+        public double X
+        {
+            get => _x;
+            set
+            {
+                _x = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(X)));
+            }
+        }
+
+        public double Y
+        {
+            get => _y;
+            set
+            {
+                _y = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Y)));
+            }
+        }
     }
 }
