@@ -343,6 +343,8 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
         public MainMeterCareViewModel(MeterStateContainer state)
         {
             _state = state;
+            Raw.Ab.Additional = AdditionalData.Ab;
+            Raw.Ba.Additional = AdditionalData.Ba;
             Messenger.Default.Register<UserAccessLevelChangedMessage>(this, OnUserAccessLevelChangedMessage);
             OnUserAccessLevelChangedMessage(null);
 

@@ -1,18 +1,19 @@
 using System.Collections.ObjectModel;
-using System.Linq;
 using OxyPlot;
 
 namespace CYRORIX.ViewModels.DiagnosticsViewModels
 {
     /// <summary>
-    /// Raw A-B and B-A meter-care signals of every path
+    /// Raw A-B and B-A meter-care signals of every path (Ab.Selected / Ba.Selected: those of the selected path)
     /// </summary>
     public class RawMeterCareViewModel : BasicViewModel
     {
-        public ObservableCollection<DataPoint>[] PointsAb { get; } = Enumerable.Range(0, SignalMeterCareContainer.PathCount)
-            .Select(x => new ObservableCollection<DataPoint>()).ToArray();
+        public SignalMeterCareChannel Ab { get; } = new SignalMeterCareChannel();
 
-        public ObservableCollection<DataPoint>[] PointsBa { get; } = Enumerable.Range(0, SignalMeterCareContainer.PathCount)
-            .Select(x => new ObservableCollection<DataPoint>()).ToArray();
+        public SignalMeterCareChannel Ba { get; } = new SignalMeterCareChannel();
+
+        public ObservableCollection<DataPoint>[] PointsAb => Ab.Points;
+
+        public ObservableCollection<DataPoint>[] PointsBa => Ba.Points;
     }
 }
