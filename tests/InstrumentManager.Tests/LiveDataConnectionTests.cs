@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using CYRORIX.Helper;
 using CYRORIX.ViewModel;
@@ -85,8 +87,12 @@ namespace InstrumentManager.Tests
             Assert.Equal(("UIM", "2.4.0.0"), (typed.Type, typed.Version));
             Assert.Equal(Path.GetFileName(TestData.Uim240), Path.GetFileName(file));
 
-            // a type with no definition file for the version fails as a refused connection does
-            await Assert.ThrowsAsync<MeterConnectionException>(() => DeviceVersions.Detect(connection, 1, "LPM").WaitAsync(Limit));
+            // a meter of a version with no definition file fails as a refused connection does
+            var definition = Regex.Replace(File.ReadAllText(TestData.PathOf(TestData.Uim240)), @"(?s)(""ParamVersion"".*?<Value>)0x02040000", "${1}0x02050100");
+            using var other = new MeterStandIn(new MemoryStream(Encoding.UTF8.GetBytes(definition)), 1);
+            using var otherConnection = new ConcurrentMeterConnection(ModbusConnectionFactory.Create(Tcp(other.StartTcp(0)), null));
+            await otherConnection.Open().WaitAsync(Limit);
+            await Assert.ThrowsAsync<MeterConnectionException>(() => DeviceVersions.Detect(otherConnection, 1, DeviceVersions.Uim).WaitAsync(Limit));
         }
 
         [Fact]

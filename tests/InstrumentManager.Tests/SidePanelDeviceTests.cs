@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml.Serialization;
 using CYRORIX.Common.Helpers;
-using CYRORIX.Helper;
 using CYRORIX.ViewModels;
 using CYRORIX.ViewModels.SidePanelViewModels;
 using Xunit;
@@ -13,7 +12,7 @@ namespace InstrumentManager.Tests
 {
     /// <summary>
     /// The side panel's device files: export, import and the backup before a delete (as ExportDeviceDialogViewModel,
-    /// SidePanelViewModel.ImportMeter and DeviceDeletionViewModel do them), and the parameter file of a device version.
+    /// SidePanelViewModel.ImportMeter and DeviceDeletionViewModel do them).
     /// Those view models read Config (which holds WPF colours), directly or through SelrevoFileManager, so the tests
     /// take their path from the folder copy and the zip on.
     /// </summary>
@@ -89,20 +88,6 @@ namespace InstrumentManager.Tests
 
             using var archive = ZipFile.OpenRead(backup);
             Assert.Equal(files, archive.Entries.Where(x => x.Length > 0).Select(x => x.FullName.Replace('/', Path.DirectorySeparatorChar)).OrderBy(x => x).ToArray());
-        }
-
-        [Theory]
-        [InlineData("UIM", "2.4.0", "UIM_2.4.0_ParamsWClassNames.xml")]
-        [InlineData("UIM", "3.0.0", "UIM_3.0.0_ParamsWClassNames.xml")]
-        [InlineData("UIM", "2.5.1", "UIM_2.4.0_ParamsWClassNames.xml")]
-        [InlineData(null, "1.0.7", "UIM_1.0.7_ParamsWClassNames.xml")]
-        [InlineData("UIM", "0.9", "UIM_1.0.7_ParamsWClassNames.xml")]
-        public void DeviceVersionPicksItsParameterFile(string type, string version, string file)
-        {
-            var path = DeviceVersions.GetConfigurationFile(type, version);
-
-            Assert.Equal(file, Path.GetFileName(path));
-            Assert.True(File.Exists(path));
         }
     }
 }

@@ -52,27 +52,17 @@ namespace CYRORIX.Helper
         public static string ConfigsRoot => Path.Combine(AppContext.BaseDirectory, "configs");
 
         /// <summary>
-        /// The definition file of the type and version; for a version without its own file, the one of the closest
-        /// lower version (else the lowest) of the type; null when the type has no file.
+        /// The definition file of the type and version (the version read from a meter, e.g. "2.4.0.0", is that of
+        /// "2.4.0"); null when the type has no file for the version.
         /// </summary>
         public static string GetConfigurationFile(string type, string version)
         {
             if (string.IsNullOrEmpty(type))
                 type = Uim;
             var folder = Path.Combine(ConfigsRoot, type);
-            var file = Path.Combine(folder, FileName(type, version));
-            if (File.Exists(file))
-                return file;
-            if (!Directory.Exists(folder))
+            if (!Directory.Exists(folder) || !System.Version.TryParse(version ?? "", out var wanted))
                 return null;
-
-            var known = Directory.GetFiles(folder, FileName(type, "*"))
-                .Select(x => new { File = x, Version = ParseVersion(type, x) })
-                .Where(x => x.Version != null)
-                .OrderBy(x => x.Version)
-                .ToList();
-            System.Version.TryParse(version ?? "", out var wanted);
-            return (wanted == null ? null : known.LastOrDefault(x => x.Version <= wanted)?.File) ?? known.FirstOrDefault()?.File;
+            return Directory.GetFiles(folder, FileName(type, "*")).FirstOrDefault(x => Full(ParseVersion(type, x)) == Full(wanted));
         }
 
         /// <summary>
@@ -95,5 +85,7 @@ namespace CYRORIX.Helper
             var text = name.Substring(type.Length + 1, name.Length - FileName(type, "").Length);
             return System.Version.TryParse(text, out var v) ? v : null;
         }
+
+        private static Version Full(Version v) => v == null ? null : new Version(v.Major, v.Minor, Math.Max(v.Build, 0), Math.Max(v.Revision, 0));
     }
 }
