@@ -5,7 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CYRORIX.Helper;
+using CYRORIX.modals;
+using CYRORIX.Reports;
+using CYRORIX.ViewModels;
 using CYRORIX.ViewModels.LoggingViewModels;
+using InstrumentManager.Core.Contracts.Meters;
 using InstrumentManager.Contracts.Conventions;
 using InstrumentManager.Core.AGA10;
 using InstrumentManager.Core.AGA10.Serializers;
@@ -53,6 +58,19 @@ namespace InstrumentManager.Tests
 
                 // a definition file's float loads unchanged
                 Assert.Equal(5.1, TestData.Definition().FromDto().Parameter("Press").Values[0].Numeric, 5);
+
+                // a parameter file's number reaches the grids' record, which holds the UI culture, as that number
+                var manager = new ParamManager();
+                manager.LoadParameters(TestData.PathOf(TestData.Uim240));
+                var record = new ParameterDataRecord(1, manager, true) { ModbusId = (ushort)ModbusGroups.AnalogOut.ErrorValue, ElementCount = 3 };
+                record.ValueList.Add("0");
+                var source = new ParametersCollection();
+                source.Add(new ObservableDictionary<ushort, ParameterDataRecord> { [record.ModbusId] = record });
+                using (var parameters = File.OpenRead(TestData.PathOf(TestData.Uim240)))
+                {
+                    ReportBuilderViewModel.LoadParameters(source, parameters, false);
+                }
+                Assert.Equal(3.6, double.Parse(record.ValueList[0], CultureInfo.CurrentCulture));
             }
             finally
             {

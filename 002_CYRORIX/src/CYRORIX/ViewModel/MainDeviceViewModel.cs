@@ -110,6 +110,11 @@ namespace CYRORIX.ViewModel
                 return Path.GetFullPath("configs/Simulation/Imperial.xml");
             }
             var typed = info?.TypedVersion;
+            if (settings != null && settings.UseSimulationMode && typed?.Version == null)
+            {
+                // the definition a simulated device gets when it is added
+                return DeviceVersions.GetConfigurationFile(DeviceVersions.Uim, "2.4.0");
+            }
             return typed?.Version == null ? null : DeviceVersions.GetConfigurationFile(typed.Type, typed.Version);
         }
 
@@ -135,7 +140,7 @@ namespace CYRORIX.ViewModel
                 if (p.ModbusID != 0 && !string.IsNullOrEmpty(p.Value) && ParamManager.mRegisterParamTableHash[p.ModbusID] is ParameterDataRecord rec)
                 {
                     rec.IgnoreValueChangedEvent = true;
-                    rec.ValueList.Replace(p.Value.Split(','));
+                    rec.ValueList.Replace(p.Value.Split(',').Select(FromFileValue).ToList());
                     rec.IgnoreValueChangedEvent = false;
                 }
             }
@@ -550,6 +555,14 @@ namespace CYRORIX.ViewModel
         {
             return value != null && !value.StartsWith("0x", StringComparison.OrdinalIgnoreCase) && StringFormatter.TryParseNumeric(value, out double number)
                 ? number.ToString(CultureInfo.InvariantCulture)
+                : value;
+        }
+
+        // the reverse of ToFileValue: the file's invariant numbers in the grids' culture; hex and text stay
+        internal static string FromFileValue(string value)
+        {
+            return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out _)
+                ? value.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)
                 : value;
         }
 

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using LiveCharts.Wpf;
+using CYRORIX.ViewModels.ChartViewModels;
 using CYRORIX.ViewModels.TimeSeries;
 
 namespace CYRORIX.Views.Common
@@ -104,13 +105,26 @@ namespace CYRORIX.Views.Common
 
             foreach (var details in group.AxisYDetails)
             {
-                var y = new Axis { Title = details.Title, LabelFormatter = v => v.ToString("0.###") };
-                if (!double.IsNaN(details.MinValue))
-                    y.Model.BotLimit = details.MinValue;
-                if (!double.IsNaN(details.MaxValue) && details.MaxValue > y.Model.BotLimit)
-                    y.Model.TopLimit = details.MaxValue;
-                AxisY.Add(y);
+                AxisY.Add(new Axis { Title = details.Title, LabelFormatter = v => v.ToString("0.###") });
+                details.PropertyChanged -= AxisDetailsOnPropertyChanged;
+                details.PropertyChanged += AxisDetailsOnPropertyChanged;
+                UpdateLimits(details);
             }
+        }
+
+        private void AxisDetailsOnPropertyChanged(object sender, PropertyChangedEventArgs e) => UpdateLimits((AxisDetails)sender);
+
+        /// <summary> The Y axis of the selected group's axis details follows their limits (current or preset) </summary>
+        private void UpdateLimits(AxisDetails details)
+        {
+            var index = _model?.SelectedGroup?.AxisYDetails.IndexOf(details) ?? -1;
+            if (index < 0 || index >= AxisY.Count)
+                return;
+            var y = AxisY[index];
+            if (!double.IsNaN(details.MinValue))
+                y.Model.BotLimit = details.MinValue;
+            if (!double.IsNaN(details.MaxValue) && details.MaxValue > y.Model.BotLimit)
+                y.Model.TopLimit = details.MaxValue;
         }
     }
 }

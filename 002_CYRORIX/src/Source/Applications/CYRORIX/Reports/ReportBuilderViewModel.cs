@@ -155,7 +155,7 @@ namespace CYRORIX.Reports
                     continue;
                 }
 
-                var values = value.Split(',').Select(x => x.Trim()).ToList();
+                var values = value.Split(',').Select(x => MainDeviceViewModel.FromFileValue(x.Trim())).ToList();
                 if (onlyDifferent)
                 {
                     record.ValueList.ReplaceIfDifferent(values);
