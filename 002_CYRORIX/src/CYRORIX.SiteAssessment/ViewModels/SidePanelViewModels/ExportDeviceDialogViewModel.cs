@@ -127,8 +127,10 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 FileName = saveFilename;
                 Closed?.Invoke(this);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Console.WriteLine(e);
+                SimpleIoc.Default.GetInstance<IMvvmDialogService>().ShowMessage(e.Message, "Error");
                 Closed?.Invoke(this);
             }
         }
