@@ -82,7 +82,7 @@ namespace CYRORIX.ValueConverters
             else
             {
                 y1 -= startPoint.Y;
-                y2 -= endPoint.Y;
+                y2 = endPoint.Y - y2;
             }
 
             if (startPoint.X > endPoint.X)
