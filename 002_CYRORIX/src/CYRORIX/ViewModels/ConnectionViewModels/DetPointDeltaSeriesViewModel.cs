@@ -18,12 +18,18 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             Task.Run(Action);
         }
 
-        private async Task Action()
+        private Task Action()
         {
-            while (true)
+            return ActionLoop(new WeakReference<DetPointDeltaSeriesViewModel>(this));
+        }
+
+        private static async Task ActionLoop(WeakReference<DetPointDeltaSeriesViewModel> reference)
+        {
+            while (reference.TryGetTarget(out var target))
             {
+                Console.WriteLine(target._demodDtPtCor); 
+                target = null;
                 await Task.Delay(500);
-                Console.WriteLine(_demodDtPtCor); 
             }
         }
 

@@ -58,11 +58,17 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             Task.Run(RefreshAverageJob);
         }
 
-        private async Task RefreshAverageJob()
+        private Task RefreshAverageJob()
         {
-            while (true)
+            return RefreshAverageLoop(new WeakReference<ParameterCollectionAverageViewModel>(this));
+        }
+
+        private static async Task RefreshAverageLoop(WeakReference<ParameterCollectionAverageViewModel> reference)
+        {
+            while (reference.TryGetTarget(out var target))
             {
-                Average = WpfManager.UiDispatcher.Invoke(CalculateAverage);
+                target.Average = WpfManager.UiDispatcher.Invoke(target.CalculateAverage);
+                target = null;
                 await Task.Delay(500);
             }
         }
