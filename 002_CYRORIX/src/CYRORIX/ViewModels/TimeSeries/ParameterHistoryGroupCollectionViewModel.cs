@@ -136,10 +136,14 @@ namespace CYRORIX.ViewModels.TimeSeries
         {
             Groups.CollectionChanged -= GroupsOnCollectionChanged;
             Groups.Clear();
+            Groups.CollectionChanged += GroupsOnCollectionChanged;
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         private void LeftScaleModeOnModeChanged(AxisScaleViewModel model)
         {
+            if (_selectedGroup == null)
+                return;
             if (model.IsScaleModeManual)
             {
                 _selectedGroup.AxisYDetails[0].MaxValue = model.MaxValue ?? double.NaN;
@@ -154,7 +158,7 @@ namespace CYRORIX.ViewModels.TimeSeries
 
         private void RightScaleModeOnModeChanged(AxisScaleViewModel model)
         {
-            if (_selectedGroup.AxisYDetails == null || _selectedGroup.AxisYDetails.Count < 2)
+            if (_selectedGroup == null || _selectedGroup.AxisYDetails == null || _selectedGroup.AxisYDetails.Count < 2)
                 return;
             if (model.IsScaleModeManual)
             {
