@@ -267,7 +267,23 @@ namespace LiveCharts.Wpf
 
     public class Axis : FrameworkElement
     {
+        private double _minValue = double.NaN, _maxValue = double.NaN;
+
         public AxisCore Model { get; } = new AxisCore();
+
+        /// <summary> The lowest value the axis shows (NaN: the chart's own), passed on to the Model </summary>
+        public double MinValue
+        {
+            get => _minValue;
+            set { _minValue = value; if (!double.IsNaN(value)) Model.BotLimit = value; }
+        }
+
+        /// <summary> The highest value the axis shows (NaN: the chart's own), passed on to the Model </summary>
+        public double MaxValue
+        {
+            get => _maxValue;
+            set { _maxValue = value; if (!double.IsNaN(value)) Model.TopLimit = value; }
+        }
 
         public string Title { get; set; }
 

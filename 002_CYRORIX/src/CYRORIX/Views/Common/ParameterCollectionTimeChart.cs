@@ -100,7 +100,7 @@ namespace CYRORIX.Views.Common
                 return;
 
             var x = new Axis();
-            x.Model.TopLimit = Math.Max(1, _model.SelectedPeriod.TotalSeconds);
+            x.MaxValue = Math.Max(1, _model.SelectedPeriod.TotalSeconds);
             AxisX.Add(x);
 
             foreach (var details in group.AxisYDetails)
@@ -122,9 +122,9 @@ namespace CYRORIX.Views.Common
                 return;
             var y = AxisY[index];
             if (!double.IsNaN(details.MinValue))
-                y.Model.BotLimit = details.MinValue;
-            if (!double.IsNaN(details.MaxValue) && details.MaxValue > y.Model.BotLimit)
-                y.Model.TopLimit = details.MaxValue;
+                y.MinValue = details.MinValue;
+            if (!double.IsNaN(details.MaxValue) && !(details.MaxValue <= y.MinValue))
+                y.MaxValue = details.MaxValue;
         }
     }
 }
