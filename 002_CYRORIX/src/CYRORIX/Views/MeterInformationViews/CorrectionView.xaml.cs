@@ -269,7 +269,7 @@ namespace CYRORIX.Views.MeterInformationViews
             SeriesCollection.Add(_adjustedReverseLine);
         }
 
-        private static LiveCharts.Wpf.LineSeries _adjustedForwardLine, _adjustedReverseLine;
+        private LiveCharts.Wpf.LineSeries _adjustedForwardLine, _adjustedReverseLine;
         private static CartesianMapper<CorrectionViewModel.ErrorPoint> _config;
 
         private void QlinePoints_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
