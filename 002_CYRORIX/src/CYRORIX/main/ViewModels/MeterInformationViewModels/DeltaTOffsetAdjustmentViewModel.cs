@@ -265,7 +265,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
             var paths = Device.State.Current.Flowcell.ToPathCount();
             if (Device.DeviceInfo?.SerialPortConnectionSettings?.UseSecondDeviceId == true)
-                paths += 3;
+                paths *= 2;
 
             List<MeterState> states = null;
             
@@ -293,7 +293,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             for (int i = 0; i < paths; i++)
             {
                 var tOffsetOld = (_deltaToffset?.Count > i && TryParseNumeric(_deltaToffset[i], out var value)) ? value : double.NaN;
-                var delta = dataToCalculate[i].Average();
+                var delta = dataToCalculate[i].Count > 0 ? dataToCalculate[i].Average() : double.NaN;
                 delta = Math.Round(delta, 4);
                 var tOffsetNew = tOffsetOld - delta;
 
