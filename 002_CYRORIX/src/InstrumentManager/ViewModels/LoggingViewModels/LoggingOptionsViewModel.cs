@@ -107,7 +107,9 @@ namespace CYRORIX.ViewModels.LoggingViewModels
 
         public LoggingOptionsViewModel Clone()
         {
-            return (LoggingOptionsViewModel)MemberwiseClone();
+            var clone = (LoggingOptionsViewModel)MemberwiseClone();
+            clone._selectFileCommand = null;
+            return clone;
         }
 
         private void SelectFile()
