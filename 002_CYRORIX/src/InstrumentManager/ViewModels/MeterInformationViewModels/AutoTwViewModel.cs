@@ -424,9 +424,9 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             for (var i = 0; i < pathCount; i++)
             {
                 var tw = twValues[i].LastOrDefault();
-                var pathLength = pathLengthValues[i].Average();
-                var demodTAB = demodTABValues[i].Average();
-                var demodTBA = demodTBAValues[i].Average();
+                var pathLength = pathLengthValues[i].DefaultIfEmpty(double.NaN).Average();
+                var demodTAB = demodTABValues[i].DefaultIfEmpty(double.NaN).Average();
+                var demodTBA = demodTBAValues[i].DefaultIfEmpty(double.NaN).Average();
 
                 double theorTreveltime, avgTime, delta, newTw;
                 Calculate(VosAga10, tw, pathLength, demodTAB, demodTBA, out theorTreveltime, out avgTime, out delta, out newTw);
@@ -634,12 +634,14 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 }
             }
 
+            var vogCorVal = double.NaN;
             if (_source.TryGetValue(ModbusGroups.Velocity.VOGCor, out record) && record != null)
             {
                 if (record.ValueList?.Count > 0 == true)
                 {
                     var rawVal = record.ValueList[0];
-                    StringFormatter.TryParseNumeric(rawVal, out val);
+                    if (StringFormatter.TryParseNumeric(rawVal, out val))
+                        vogCorVal = val;
                 }
             }
             
@@ -649,12 +651,12 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             var vogcombVal = newUnitProvider == MesurementSystemType.UsCustomary ? vogcomb.GetUsCustomary() : vogcomb.GetMetricVelocity();
             var unitSys = newUnitProvider.ToFormatProvider(false);
             var allMeetConditions = true;
-            if (Math.Abs(vogcombVal) > vogcombVal)
+            if (Math.Abs(vogCorVal) > vogcombVal)
             {
                 collection.Add(new AutoTwViewPrecondition
                 {
                     Title = string.Format("|VoGcomb| < {0:0.####} {1}", vogcombVal, unitSys.ConvertToMesurementUnit(PhysicalPropertyType.Velocity)),
-                    Actual = vogcombVal.ToString("0.####")
+                    Actual = vogCorVal.ToString("0.####")
                 });
 
                 allMeetConditions = false;
