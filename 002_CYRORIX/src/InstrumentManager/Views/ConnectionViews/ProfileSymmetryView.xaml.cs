@@ -168,7 +168,7 @@ namespace CYRORIX.Views.ConnectionViews
                 return;
             }
 
-            if (SeriesCollection == null)
+            if (SeriesCollection == null || currentContext != model)
             {
                 if(HideForSmallVog())
                     return;
@@ -227,6 +227,10 @@ namespace CYRORIX.Views.ConnectionViews
             base.OnRender(drawingContext);
 
             Canvas chartFirstCanvas = (ThisChart.Content as Canvas);
+            if (_chartCanvas != null)
+            {
+                _chartCanvas.LayoutUpdated -= ChartCanvasOnLayoutUpdated;
+            }
             _chartCanvas = chartFirstCanvas?.Children.OfType<Canvas>().FirstOrDefault();
             if (_chartCanvas != null)
             {
