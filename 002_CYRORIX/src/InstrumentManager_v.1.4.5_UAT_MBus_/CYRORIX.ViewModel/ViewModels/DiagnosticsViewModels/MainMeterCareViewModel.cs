@@ -681,7 +681,11 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
         {
             var mainViewModel = SimpleIoc.Default.GetInstance<MainViewModel>();
             var selectedDevice = mainViewModel.SidePanel.DeviceViewModel;
-            string initialDirectory = mainViewModel.SidePanel.SelectedMeterInfo.FileManager.SignalFilesRoot;
+            string initialDirectory = mainViewModel.SidePanel.SelectedMeterInfo?.FileManager.SignalFilesRoot;
+            if (initialDirectory == null || mainViewModel.SidePanel.SelectedMeterInfo.IsDeleted)
+            {
+                initialDirectory = SelrevoFileManager.Default.DevicesRoot;
+            }
             var defaultName = GenerateName(selectedDevice);
             string filename = DialogService.ShowSaveToFileStreamDialog(defaultName, initialDirectory, null, true);
             if (string.IsNullOrEmpty(filename))
@@ -718,6 +722,11 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
                     result == MessageDialogResult.Negative);
 
                 SaveWithFormat3(filename);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                DialogService.ShowMessage(e.Message, "");
             }
             finally
             {
