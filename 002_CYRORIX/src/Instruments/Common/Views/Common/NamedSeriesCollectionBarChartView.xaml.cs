@@ -94,6 +94,7 @@ namespace CYRORIX.Views.Common
         public NamedSeriesCollectionBarChartView()
         {
             InitializeComponent();
+            ParameterViewCollection = new ObservableCollection<ParameterViewSettings>();
             DataContextChanged += NamedValueCollectionBarChartView_DataContextChanged;
             Formatter = value => value.ToString("N");
             Chart.Colors = ChartColors.BarColors;
@@ -201,6 +202,10 @@ namespace CYRORIX.Views.Common
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
+            if (_chartCanvas != null)
+            {
+                _chartCanvas.LayoutUpdated -= ChartCanvasOnLayoutUpdated;
+            }
             _chartCanvas = (ThisChart.Content as Canvas)?.Children.OfType<Canvas>().FirstOrDefault();
             if (_chartCanvas != null)
             {
