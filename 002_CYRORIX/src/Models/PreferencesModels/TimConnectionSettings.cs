@@ -217,7 +217,8 @@ namespace CYRORIX.ViewModels
             get => string.Equals(Type, SimulationType, StringComparison.OrdinalIgnoreCase);
             set
             {
-                if (Set(ref _useSimulationMode, value) && value)
+                Set(ref _useSimulationMode, value);
+                if (value)
                     Type = SimulationType;
             }
         }
