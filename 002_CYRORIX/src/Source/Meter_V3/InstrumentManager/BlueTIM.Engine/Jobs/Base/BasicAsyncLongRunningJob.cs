@@ -49,6 +49,11 @@ namespace CYRORIX.Jobs
             Task task = Task;
             var tokenSource = TokenSource;
 
+            if (tokenSource.IsCancellationRequested)
+            {
+                return;
+            }
+
             //Request cancellation (it will be gracefull)
             tokenSource.Cancel();
             
