@@ -461,8 +461,8 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
       private void ResetMeterFactor()
       {
-         if (MeterFactor.Count > 0) MeterFactor[0] = "1";
-         if (MeterFactor.Count > 1) MeterFactor[1] = "1";
+         if (MeterFactor?.Count > 0) MeterFactor[0] = "1";
+         if (MeterFactor?.Count > 1) MeterFactor[1] = "1";
       }
 
       private void UpdateMeterFactor()
@@ -495,13 +495,13 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                .ShowMessage("Invalid reverse value", "");
             return;
          }
-         if (MeterFactor.Count > 0)
+         if (MeterFactor?.Count > 0)
          {
             double asFoundForwardNumeric = StringFormatter.TryParseNumeric(AsFoundForward, out double afn) ? afn : 0;
             double forwardDelta = asFoundForwardNumeric - forwardCalculated / 100;
             MeterFactor[0] = forwardDelta.ToString("F4", Formatting.UiCulture);
          }
-         if (MeterFactor.Count > 1)
+         if (MeterFactor?.Count > 1)
          {
             double asFoundReverseNumeric = StringFormatter.TryParseNumeric(AsFoundReverse, out double ari) ? ari : 0;
             double reverseDelta = asFoundReverseNumeric - reverseCalculated / 100;
@@ -527,7 +527,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             return;
          }
 
-         if (MeterFactor.Count > 0)
+         if (MeterFactor?.Count > 0)
          {
             double asFoundForwardNumeric = StringFormatter.TryParseNumeric(AsFoundForward, out double afn) ? afn : 0;
             double forwardDelta = asFoundForwardNumeric - forwardCalculated / 100;
@@ -552,7 +552,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                .ShowMessage("Invalid reverse value", "");
             return;
          }
-         if (MeterFactor.Count > 1)
+         if (MeterFactor?.Count > 1)
          {
             double asFoundReverseNumeric = StringFormatter.TryParseNumeric(AsFoundReverse, out double ari) ? ari : 0;
             double reverseDelta = asFoundReverseNumeric - reverseCalculated / 100;
@@ -600,17 +600,17 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
          source.TryGetValue(Correction.LinMode, out ParameterDataRecord record);
          Linearization.Source = record?.ValueList;
-         if (source.TryGetValue(Correction.LinFwdQ_Rey, out ParameterDataRecord modbusRecord))
-            ForwardValues = modbusRecord.ValueList;
-         if (source.TryGetValue(Correction.LinRevQ_Rey, out ParameterDataRecord parameterDataRecord))
-            ReverseValues = parameterDataRecord.ValueList;
-         if (source.TryGetValue(Correction.LinFwdErr, out ParameterDataRecord modbusParameterDataRecord))
-            ForwardErrorValues = modbusParameterDataRecord.ValueList;
-         if (source.TryGetValue(Correction.LinRevErr, out ParameterDataRecord dataRecord))
-            ReverseErrorValues = dataRecord.ValueList;
+         ForwardValues = source.TryGetValue(Correction.LinFwdQ_Rey, out ParameterDataRecord modbusRecord)
+            ? modbusRecord.ValueList : null;
+         ReverseValues = source.TryGetValue(Correction.LinRevQ_Rey, out ParameterDataRecord parameterDataRecord)
+            ? parameterDataRecord.ValueList : null;
+         ForwardErrorValues = source.TryGetValue(Correction.LinFwdErr, out ParameterDataRecord modbusParameterDataRecord)
+            ? modbusParameterDataRecord.ValueList : null;
+         ReverseErrorValues = source.TryGetValue(Correction.LinRevErr, out ParameterDataRecord dataRecord)
+            ? dataRecord.ValueList : null;
 
-         if (source.TryGetValue(Correction.MeterFactor, out ParameterDataRecord factorRecord))
-            MeterFactor = factorRecord.ValueList;
+         MeterFactor = source.TryGetValue(Correction.MeterFactor, out ParameterDataRecord factorRecord)
+            ? factorRecord.ValueList : null;
       }
 
       private void ForwardValuesOnCollectionChanged(object sender,
