@@ -54,7 +54,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         protected override void UpdateSource(int value)
         {
             base.UpdateSource(value);
-            SelectedItem = ItemsSource.FirstOrDefault(x => x.Key == value);
+            SelectedItem = ItemsSource.TryGetValue(value, out var text) ? new KeyValuePair<int, string>(value, text) : (KeyValuePair<int, string>?)null;
             RaisePropertyChanged(nameof(SelectedValue));
         }
 
