@@ -220,7 +220,7 @@ namespace CYRORIX.ViewModels.TrendingViewModels
                                 {
                                     for (int i = 0; i < result.Value.Count; i++)
                                     {
-                                        if (result.Value[i].Contains('.'))
+                                        if (result.Value[i] != null && result.Value[i].Contains('.'))
                                         {
                                             double d;
                                             result.Value[i] = double.TryParse(result.Value[i], System.Globalization.NumberStyles.Float, Conventions.Formatting.ReportsCulture, out d)
