@@ -31,6 +31,7 @@ namespace InstrumentManager.BleDevices.ViewModels
                 return;
             }
 
+            Devices.Clear();
             _watcher = DeviceInformation.CreateWatcher(DeviceRssiWatcher.BluetoothLeDeviceWatcherAqs, Array.Empty<string>(),
                 DeviceInformationKind.AssociationEndpoint);
             _watcher.Added += OnAdded;
@@ -44,6 +45,12 @@ namespace InstrumentManager.BleDevices.ViewModels
             if (_watcher?.Status is DeviceWatcherStatus.Started or DeviceWatcherStatus.EnumerationCompleted)
             {
                 _watcher.Stop();
+            }
+            if (_watcher != null)
+            {
+                _watcher.Added -= OnAdded;
+                _watcher.Updated -= OnUpdated;
+                _watcher.Removed -= OnRemoved;
             }
             _watcher = null;
         }
