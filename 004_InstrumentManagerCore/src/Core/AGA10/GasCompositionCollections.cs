@@ -172,7 +172,7 @@ namespace InstrumentManager.Core.AGA10
 
         public override int GetHashCode()
         {
-            return !string.IsNullOrEmpty(this.Formula) ? this.Formula.GetHashCode() : this.Name?.GetHashCode() ?? 0;
+            return this.Name == null ? 0 : EqualityComparer.GetHashCode(this.Name);
         }
     }
 }
