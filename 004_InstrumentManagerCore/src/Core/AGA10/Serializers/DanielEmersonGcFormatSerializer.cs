@@ -53,7 +53,7 @@ namespace InstrumentManager.Core.AGA10.Serializers
                 string[] strings = l.Split(DELIMITERS, StringSplitOptions.None);
                 
                 var name = strings[0].TrimWhitespaces();
-                var molePercentStr = strings[1].TrimWhitespaces();
+                var molePercentStr = strings.Length > 1 ? strings[1].TrimWhitespaces() : string.Empty;
                 if ((name.Length == 0) || (string.Equals(name, "TOTAL", StringComparison.OrdinalIgnoreCase)))
                     break;
                 
