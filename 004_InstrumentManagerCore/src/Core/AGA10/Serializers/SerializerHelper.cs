@@ -68,7 +68,7 @@ namespace InstrumentManager.Core.AGA10.Serializers
             else if (value.EndsWith("%", StringComparison.OrdinalIgnoreCase))
             {
                 value = value.Replace("%", "").TrimEnd();
-                denormalize = 100.0;
+                denormalize = 1.0;
             }
 
             // the program's own exports are written in the files' culture; other files may use the local one
