@@ -130,6 +130,8 @@ namespace InstrumentManager.Core.MeterReaders
                 catch (Exception e)
                 {
                     _logger.Error("Failed to read bulk values", e);
+                    request.Values.Clear();
+                    tasks.Add(Task.FromResult(0));
                 }
             }
             return tasks;
