@@ -10,7 +10,7 @@ namespace InstrumentManager.Core.Utilities
 
         public static uint ToUnixTimeSeconds(DateTime date)
         {
-            return (uint)((date - UnixStartDate).TotalSeconds);
+            return (uint)(((date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : date) - UnixStartDate).TotalSeconds);
         }
 
         public static DateTime FromUnixTimeSeconds(uint date)
