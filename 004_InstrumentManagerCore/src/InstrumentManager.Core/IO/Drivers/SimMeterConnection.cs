@@ -92,8 +92,6 @@ namespace InstrumentManager.Core.IO
         {
             cts?.Cancel();
             IsOpened = false;
-            _log?.Dispose();
-            _log = null;
             ConnectionChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -134,6 +132,7 @@ namespace InstrumentManager.Core.IO
         {
             var token = cts.Token;
             _log.Seek(0L, SeekOrigin.Begin);
+            _reader.DiscardBufferedData();
             await ReadHeaders().ConfigureAwait(false);
             var lastDate = default(DateTime);
             while (!token.IsCancellationRequested)
@@ -204,7 +203,7 @@ namespace InstrumentManager.Core.IO
                         {
                             var parameterModel = parameter.FromDto();
                             var value = parameterModel.Values[index];
-                            _loggedValues.Add(i, value);
+                            _loggedValues[i] = value;
                         }
                     }
                 }
