@@ -90,7 +90,7 @@ namespace InstrumentManager.Core.Models.Logging
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex);
-                        throw;
+                        continue;
                     }
                 }
                 else if (_statesQueue.Count > 0)
@@ -156,7 +156,7 @@ namespace InstrumentManager.Core.Models.Logging
                 _processTokenSource.Cancel();
                 Task.WaitAll(new[] { _processTask }, 3000);
 
-                if (State != MeterLoggerState.Stopped)
+                if (State != MeterLoggerState.Stopped && _processTask.IsCompleted)
                     _processTask.Dispose();
                 State = MeterLoggerState.Stopped;
             }
