@@ -28,7 +28,7 @@ namespace InstrumentManager.Core.Models.MeterValues
 
         protected override void Set(double value)
         {
-            Value = (Int16)(value / LotSize);
+            Value = (Int16)Math.Round(value / LotSize);
         }
     }
 }
