@@ -27,7 +27,7 @@ namespace InstrumentManager.Core.Models.MeterValues
 
         public override string ToString()
         {
-            return Value.ToString("X4");
+            return Value.ToString();
         }
 
         public override ushort ToUint16()
