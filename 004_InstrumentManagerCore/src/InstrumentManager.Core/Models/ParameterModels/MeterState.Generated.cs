@@ -207,7 +207,7 @@ namespace InstrumentManager.Core.Models.ParameterModels
         double TryGetParameterValue(int modbusId, int index, double defaultValue = double.NaN)
         {
             var ps = TryGetParameter(modbusId);
-            return ps.Values.Length > index ? ps.Values[index].Numeric : defaultValue;
+            return ps?.Values?.Length > index ? ps.Values[index].Numeric : defaultValue;
         }
     }
 }
