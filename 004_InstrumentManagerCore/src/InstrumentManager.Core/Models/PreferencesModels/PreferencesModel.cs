@@ -23,6 +23,13 @@ namespace InstrumentManager.Core.Models.PreferencesModels
 
         public static PreferencesModel LoadOrCreate()
         {
+            if (!File.Exists(GetFilename()))
+            {
+                var model = new PreferencesModel();
+                model.Save();
+                return model;
+            }
+
             using (var fileStream = File.Open(GetFilename(), FileMode.Open, FileAccess.Read))
             using (var reader = new StreamReader(fileStream, Encoding.UTF8))
             {
