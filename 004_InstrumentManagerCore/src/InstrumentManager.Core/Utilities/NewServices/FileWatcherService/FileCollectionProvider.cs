@@ -21,6 +21,8 @@ namespace InstrumentManager.Core.Utilities.FileWatchers
                 {
                     if (_converter.CanConvert(file))
                         newItem = _converter.Convert(file);
+                    else
+                        continue;
                 }
                 catch
                 {
