@@ -61,7 +61,7 @@ namespace InstrumentManager.Core.Utilities
 
         public DeviceManager Device(string deviceName, bool createIfNotExists = true)
         {
-            return new DeviceManager(this, deviceName);
+            return new DeviceManager(this, deviceName, createIfNotExists);
         }
 
         private SelrevoFileManager()
@@ -340,7 +340,7 @@ namespace InstrumentManager.Core.Utilities
                 {
                     if (Directory.Exists(to))
                         CopyFolder(to, from);
-                    Directory.Delete(to);
+                    Directory.Delete(to, true);
                 }
                 catch
                 {
