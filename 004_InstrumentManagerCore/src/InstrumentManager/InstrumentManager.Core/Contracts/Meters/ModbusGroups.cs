@@ -9,9 +9,14 @@ namespace InstrumentManager.Core.Contracts.Meters
         public static bool GroupContains(Type groupType, int value)
         {
             var modbusType = typeof(int);
-            return groupType.GetProperties(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public)
-                            .Where(p => p.PropertyType == modbusType)
-                            .Any(p => p.GetValue(null).Equals(value));
+            var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public;
+            return groupType.GetProperties(flags)
+                            .Where(p => p.PropertyType == modbusType || p.PropertyType == typeof(ushort))
+                            .Select(p => p.GetValue(null))
+                            .Concat(groupType.GetFields(flags)
+                                             .Where(f => f.FieldType == modbusType || f.FieldType == typeof(ushort))
+                                             .Select(f => f.GetValue(null)))
+                            .Any(v => Convert.ToInt32(v) == value);
         }
 
         #region AGA (11K)
