@@ -100,7 +100,7 @@ namespace InstrumentManager.Core.AGA10
                 {"trans2-butene", Trans2butene}, //trans2-butene
                 {"1pentene", Pentene1}, //1-pentene
                 {"cyclopentane", Cyclopentane}, //cyclopentane
-                {"2,2dimethylpropane", "2,2-dimethylbutane"}, //2,2-dimethylbutane
+                {"2,2dimethylpropane", Neopentane}, //Neopentane
                 {"c5", Pentane}, //Pentane
                 {"ic5", Isopentane}, //Isopentane
                 {"ipentane", Isopentane}, //Isopentane
