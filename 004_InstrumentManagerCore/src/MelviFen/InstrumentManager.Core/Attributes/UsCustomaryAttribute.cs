@@ -16,7 +16,7 @@ namespace InstrumentManager.Core.Attributes
         /// </summary>
         public static ResourceManager DefaultUsCustomarySystemResourceManager
         {
-            get { return _defaultResourceManager = new ResourceManager(typeof(UsCustomarySystemResources)); }
+            get { return _defaultResourceManager ?? (_defaultResourceManager = new ResourceManager(typeof(UsCustomarySystemResources))); }
             set { _defaultResourceManager = value; }
         }
         /// <summary>
