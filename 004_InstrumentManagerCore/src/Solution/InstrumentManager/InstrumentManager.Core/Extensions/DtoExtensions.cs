@@ -148,7 +148,7 @@ namespace InstrumentManager.Core.Extensions
                 Unit           = int.Parse(model.Tags.FirstOrDefault(x => x.Key == "Unit").Value),
                 DisplayFormat  = model.Tags.FirstOrDefault(x => x.Key == "DisplayFormat").Value,
                 Id             = (idString != null && int.TryParse(idString, out var id)) ? id : (int)0,
-                Value = string.Join(",", model.Values.Select(x => x.Numeric.ToString(Formatting.UiCulture))),
+                Value = string.Join(",", model.Values.Select(x => x.Numeric.ToString(Formatting.Invariant))),
             };
         }
 
