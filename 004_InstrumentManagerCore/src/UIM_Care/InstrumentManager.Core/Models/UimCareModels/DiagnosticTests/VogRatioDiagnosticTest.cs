@@ -17,9 +17,9 @@ namespace InstrumentManager.Core.Models.UimCareModels.DiagnosticTests
                 new DiagnosticRule("Invalid reference case", UimCareState.Error,
                     ctx => double.IsNaN(ctx.ReferenceValue)),
                 new DiagnosticRule("VoG_ratio_alarm_min", UimCareState.Alarm,
-                    ctx => ctx.Value < ctx.ReferenceValue - ctx.Test.AlarmMax),
+                    ctx => ctx.Value < ctx.ReferenceValue - ctx.Test.AlarmMin),
                 new DiagnosticRule("VoG_ratio_alarm_max", UimCareState.Alarm,
-                    ctx => ctx.Value > ctx.ReferenceValue + ctx.Test.AlarmMin)
+                    ctx => ctx.Value > ctx.ReferenceValue + ctx.Test.AlarmMax)
             };
 
         public VogRatioDiagnosticTest() : base("VoG ratio")
