@@ -49,6 +49,7 @@ namespace InstrumentManager.Core.Models.UimCareModels.DiagnosticTests
             if (double.IsNaN(vosAga10) || Math.Abs(vosAga10) < 1e-10)
             {
                 ctx.Log.Add("VoS AGA10 not set");
+                return double.NaN;
             }
 
             double testValue = CalculateVosTestValue(value.Numeric, vosAga10);
@@ -69,7 +70,7 @@ namespace InstrumentManager.Core.Models.UimCareModels.DiagnosticTests
 
         private double CalculateVosTestValue(double vos, double vosAga10)
         {
-            return double.IsNaN(vos) || double.IsNaN(vosAga10) ? double.NaN : (vos - vosAga10) / vosAga10 * 100;
+            return double.IsNaN(vos) || double.IsNaN(vosAga10) || Math.Abs(vosAga10) < 1e-10 ? double.NaN : (vos - vosAga10) / vosAga10 * 100;
         }
 
         protected override bool IgnoreIfVogIsLessThanVogMin => true;
