@@ -110,7 +110,7 @@ namespace InstrumentManager.Core.Models
             var values = parameters.SelectMany(p => p.Values);
 
             await _reader.UpdateRegisters(values, slaveId, token)
-                .ContinueWith(t => OnValuesRead(t.Result), token)
+                .ContinueWith(t => OnValuesRead(t.GetAwaiter().GetResult()), token)
                 .ConfigureAwait(false);
         }
 

@@ -76,27 +76,27 @@ namespace InstrumentManager.Core.IO
 
         public Task<ushort> ReadUInt16(ushort slaveId, int registerId, CancellationToken token)
         {
-            return Read<MeterUInt16>(slaveId, registerId, token).ContinueWith(t => t.Result.Value);
+            return Read<MeterUInt16>(slaveId, registerId, token).ContinueWith(t => t.GetAwaiter().GetResult().Value);
         }
 
         public Task<short> ReadInt16(ushort slaveId, int registerId, CancellationToken token)
         {
-            return Read<MeterInt16>(slaveId, registerId, token).ContinueWith(t => t.Result.Value);
+            return Read<MeterInt16>(slaveId, registerId, token).ContinueWith(t => t.GetAwaiter().GetResult().Value);
         }
 
         public Task<uint> ReadUInt32(ushort slaveId, int registerId, CancellationToken token)
         {
-            return Read<MeterUInt32>(slaveId, registerId, token).ContinueWith(t => t.Result.Value);
+            return Read<MeterUInt32>(slaveId, registerId, token).ContinueWith(t => t.GetAwaiter().GetResult().Value);
         }
 
         public Task<int> ReadInt32(ushort slaveId, int registerId, CancellationToken token)
         {
-            return Read<MeterInt32>(slaveId, registerId, token).ContinueWith(t => t.Result.Value);
+            return Read<MeterInt32>(slaveId, registerId, token).ContinueWith(t => t.GetAwaiter().GetResult().Value);
         }
 
         public Task<float> ReadSingle(ushort slaveId, int registerId, CancellationToken token)
         {
-            return Read<MeterSingle>(slaveId, registerId, token).ContinueWith(t => t.Result.Value);
+            return Read<MeterSingle>(slaveId, registerId, token).ContinueWith(t => t.GetAwaiter().GetResult().Value);
         }
     }
 }
