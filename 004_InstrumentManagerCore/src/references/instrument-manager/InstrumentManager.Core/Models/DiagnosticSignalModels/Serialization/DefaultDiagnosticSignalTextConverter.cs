@@ -32,7 +32,7 @@ namespace InstrumentManager.Core.Models.DiagnosticSignalModels.Serialization
         {
             var isSingleParsed = ushort.TryParse(text, NumberStyles.Any, culture, out ushort result);
             view.Points[pointIndex] = result;
-            return !isSingleParsed;
+            return isSingleParsed;
         }
     }
 }
