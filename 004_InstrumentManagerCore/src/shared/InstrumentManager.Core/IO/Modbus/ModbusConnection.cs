@@ -152,7 +152,7 @@ namespace InstrumentManager.Core.IO.Modbus
                 ValidateResult(ret, nameof(min.openProtocol));
 
                 _connection.configureSwappedFloats();
-                _connection.timeout = (int)_settings.Timeout.TotalMilliseconds;
+                _connection.timeout = (int)_settings.Timeout.TotalMilliseconds == 0 ? DefaultTimeout : (int)_settings.Timeout.TotalMilliseconds;
 
                 _opened = true;
             }
