@@ -60,7 +60,7 @@ namespace InstrumentManager.Core.IO.Modbus
             var metersArray =
                 (from pm in state.ParameterGroups.SelectMany(x => x.Parameters).Where(x => x.ModbusId > 0).SelectMany(x => x.Values)
                     where pm.RegisterId != 0
-                    orderby pm.RegisterId + pm.Size ascending
+                    orderby pm.RegisterId ascending, pm.Size descending
                     select pm).ToArray();
 
             List<ushort> buffer = new List<ushort>(65535);
