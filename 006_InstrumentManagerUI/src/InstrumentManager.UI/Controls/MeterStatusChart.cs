@@ -42,6 +42,8 @@ namespace InstrumentManager.UI.Controls
         {
             _uidispatcher = Dispatcher.CurrentDispatcher;
             CheckChanges();
+            Loaded += (sender, args) => CheckChanges();
+            Unloaded += (sender, args) => _token?.Cancel();
         }
 
         #region DependencyProperties
@@ -343,6 +345,7 @@ namespace InstrumentManager.UI.Controls
 
         private void OnStatusCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
+            InvalidateMeasure();
             InvalidateVisual();
         }
 
@@ -443,9 +446,9 @@ namespace InstrumentManager.UI.Controls
         {
             string typeFilter = TypeFilter?.ToLowerInvariant();
 
-            int pathCount = Source.Current.Flowcell.ToPathCount();
+            int pathCount = Source?.Current.Flowcell.ToPathCount() ?? 0;
 
-            List<MeterStatusMap> overallStatusMap = Source.Current.IsLpm() ? _lpmMeterStatusMap : _uimMeterStatusMap;
+            List<MeterStatusMap> overallStatusMap = Source?.Current.IsLpm() == true ? _lpmMeterStatusMap : _uimMeterStatusMap;
 
             _overallFilter = (
                     !string.IsNullOrEmpty(typeFilter) ?

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -49,7 +50,9 @@ namespace CYRORIX.Views.Common
             _source.IsVisibleChanged += SourceOnIsVisibleChanged;
             _source.DataContextChanged += SourceOnDataContextChanged;
 
-            Task.Factory.StartNew(UpdateAdorner);
+            _source.Loaded += (sender, args) => StartUpdates();
+            _source.Unloaded += (sender, args) => _token?.Cancel();
+            StartUpdates();
 
             SetBinding(VisibilityProperty, new System.Windows.Data.Binding(nameof(Visibility))
             {
@@ -68,9 +71,19 @@ namespace CYRORIX.Views.Common
             Visibility = (bool)args.NewValue ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        private async Task UpdateAdorner()
+        private CancellationTokenSource _token;
+
+        private void StartUpdates()
         {
-            while (true)
+            _token?.Cancel();
+            _token = new CancellationTokenSource();
+            var token = _token.Token;
+            Task.Factory.StartNew(() => UpdateAdorner(token));
+        }
+
+        private async Task UpdateAdorner(CancellationToken token)
+        {
+            while (!token.IsCancellationRequested)
             {
                 await Task.Delay(1000);
                 await GalaSoft.MvvmLight.Threading.DispatcherHelper.UIDispatcher.InvokeAsync(InvalidateVisual, DispatcherPriority.Render);
