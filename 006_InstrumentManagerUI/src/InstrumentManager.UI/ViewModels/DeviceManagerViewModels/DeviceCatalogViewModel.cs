@@ -12,6 +12,7 @@ namespace InstrumentManager.UI.ViewModels.DeviceManagerViewModels
         public DeviceViewModel(IDeviceCatalogItem model)
         {
             Model = model;
+            Logs.SetModel(model);
         }
 
         internal IDeviceCatalogItem Model { get; }
