@@ -31,6 +31,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
         {
             if (SelectedItem != null)
             {
+                Source.Remove(SelectedItem.Source);
                 Remove(SelectedItem);
             }
         }
