@@ -223,6 +223,10 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 				StopWatch();
 				DialogService.ShowNotification(exception.Message, "");
 			}
+			catch (Exception e)
+			{
+				Console.WriteLine(e);
+			}
 		}
 		void OnFlowCellTypeChanged(MeterInt16ParameterChangedMessage args)
 		{

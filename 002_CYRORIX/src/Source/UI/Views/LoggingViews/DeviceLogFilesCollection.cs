@@ -77,8 +77,15 @@ namespace CYRORIX.ViewModels.LoggingViewModels
 
         private void FileWatcherOnChanged(object sender, FileSystemEventArgs args)
         {
-            var files = Directory.GetFiles(LogsDirectory, "*.csv", SearchOption.TopDirectoryOnly);
-            DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (Action) (() => ReloadLogs(files)));
+            try
+            {
+                var files = Directory.GetFiles(LogsDirectory, "*.csv", SearchOption.TopDirectoryOnly);
+                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (Action) (() => ReloadLogs(files)));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+            }
         }
 
         private void ReloadLogs(IEnumerable<string> files)
