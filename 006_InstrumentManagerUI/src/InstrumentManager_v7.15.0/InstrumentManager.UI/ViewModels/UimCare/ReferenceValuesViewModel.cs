@@ -81,7 +81,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 
         public bool IsChanged()
         {
-            if (Math.Abs(_loadedVog - _vog) > 1e-9 || Source.Description != Description)
+            if (Math.Abs(_loadedVog - _vog) > 1e-9 || Math.Abs(Source.VosAga10 - _vosAga10) > 1e-9 || Source.Description != Description)
             {
                 return true;
             }
