@@ -24,7 +24,7 @@ namespace InstrumentManager.UI.Mvvm
         {
             try
             {
-                Execute((T)Convert.ChangeType(parameter, typeof(T)));
+                Execute(parameter is T ? (T)parameter : (T)Convert.ChangeType(parameter, typeof(T)));
             }
             catch (Exception e)
             {
@@ -42,7 +42,7 @@ namespace InstrumentManager.UI.Mvvm
         {
             try
             {
-                return CanExecute((T)Convert.ChangeType(parameter, typeof(T)));
+                return CanExecute(parameter is T ? (T)parameter : (T)Convert.ChangeType(parameter, typeof(T)));
             }
             catch
             {
