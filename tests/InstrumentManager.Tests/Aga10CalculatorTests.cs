@@ -93,6 +93,7 @@ namespace InstrumentManager.Tests
             Assert.False(Aga10Calculator.TryAddC6("Unobtainium", out _));
             Assert.Equal("Hexane+", Aga10.TryGetSubstance("Hexane+")?.Name);
             Assert.Null(Aga10.TryGetSubstance("Unobtainium"));
+            Assert.Equal("Neopentane", Aga10.TryGetSubstance("2,2-dimethylpropane")?.Name);
 
             Assert.True(Aga10Calculator.TryAddC6("C7 plus 60/40", out var c7));
             Assert.Equal(0.6, c7.Heptane, 12);

@@ -60,6 +60,8 @@ namespace InstrumentManager.Tests
             Assert.Equal(0.25, ppm);
             Assert.True(SerializerHelper.TryParseMolePercent("90.5 ", out var plain));
             Assert.Equal(90.5, plain);
+            Assert.True(SerializerHelper.TryParseMolePercent("90.5 %", out var percent));
+            Assert.Equal(90.5, percent);
             Assert.False(SerializerHelper.TryParseMolePercent("n/a", out var bad));
             Assert.True(double.IsNaN(bad));
 
@@ -67,6 +69,12 @@ namespace InstrumentManager.Tests
             Assert.Throws<GasCompositionSerializerException>(() => new SerializerFactory().Create("GC"));
             await Assert.ThrowsAsync<GasCompositionSerializerException>(() =>
                 new TcplFormatSerializer().Fill(new List<GasCompositionItem>(), new MemoryStream(Encoding.UTF8.GetBytes("Methane,90.5\r\n"))));
+
+            // a blank line ends the rows of a file without a TOTAL row
+            var items = new List<GasCompositionItem>();
+            await new DanielEmersonGcFormatSerializer().Fill(items,
+                new MemoryStream(Encoding.UTF8.GetBytes("153388 stream 1 on 3/12/2024 10:00,,,\r\n\r\n,MolPct,WgtPct,RelDens\r\nMethane,96.5000,0,0\r\n\r\n")));
+            Assert.Equal(new[] { 96.5 }, items.Select(i => i.MolePercent));
         }
     }
 }

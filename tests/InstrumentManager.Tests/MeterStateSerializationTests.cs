@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using InstrumentManager.Core.Dto;
 using InstrumentManager.Core.Extensions;
 using InstrumentManager.Core.IO.Modbus;
+using InstrumentManager.Core.Models.ParameterModels;
 using Xunit;
 
 namespace InstrumentManager.Tests
@@ -21,6 +23,14 @@ namespace InstrumentManager.Tests
 
         private static ParameterContainerDto Read() =>
             ParameterContainerDto.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(Definition)));
+
+        [Fact]
+        public void StateWithoutParametersReadsItsValuesAsNaN()
+        {
+            // a device starts with such a state until its parameters are read
+            var state = new MeterState { ParameterGroups = new List<ParameterGroupModel>() };
+            Assert.True(double.IsNaN(state.ElectronicsSerialNumber));
+        }
 
         [Fact]
         public void DefinitionFileValuesSurviveRegisterRoundTrip()

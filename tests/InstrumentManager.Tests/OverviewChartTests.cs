@@ -6,6 +6,8 @@ using GalaSoft.MvvmLight.Ioc;
 using InstrumentManager.Core.Contracts.Services;
 using CYRORIX.ViewModels.ConnectionViewModels;
 using CYRORIX.ViewModels.StatusDetailsViewModels;
+using CYRORIX.ViewModels.ChartViewModels;
+using CYRORIX.ViewModels.TimeSeries;
 using Xunit;
 
 namespace InstrumentManager.Tests
@@ -24,6 +26,17 @@ namespace InstrumentManager.Tests
         {
             if (!SimpleIoc.Default.IsRegistered<ITimeService>())
                 SimpleIoc.Default.Register<ITimeService>(() => new ClockTimeService());
+        }
+
+        [Fact]
+        public void HistoryChartCanLoseItsSelectedGroup()
+        {
+            var history = new ParameterHistoryGroupCollectionViewModel();
+            var group = new ParameterHistoryGroupViewModel { AxisYDetails = { new AxisDetails("Qline", false, double.NaN, double.NaN) } };
+            history.Add(group);
+            history.SelectedGroup = group;
+            history.SelectedGroup = null; // the group list does this when the device's cleanup empties the groups
+            Assert.Null(history.SelectedGroup);
         }
 
         [Fact]

@@ -70,6 +70,42 @@ namespace InstrumentManager.Tests
         }
 
         [Fact]
+        public void VogRatioAlarmsPastTheLimitOfItsOwnSide()
+        {
+            var meter = new MeterStateContainer { Current = TestData.Definition().FromDto() };
+            meter.SaveCurrentStateToHistory();
+            var reference = FromHistory(meter);
+            var settings = DiagnosticSettings.CreateDefault();
+            settings.VosAga10 = reference.VosAga10 = 402;
+            settings.ForwardFlowReferenceValues.Values.Add(reference);
+            settings.Limits.VogRatioAlarmMin = 0.5;
+            settings.Limits.VogRatioAlarmMax = 0.005;
+            meter.Current.Parameter("VOGRaw").Values[0].Numeric *= 1.02;
+            var result = Run(new UimCare { Settings = settings }, meter.Current)["VoG ratio Path1"];
+            Assert.Equal((UimCareState.Alarm, "VoG_ratio_alarm_max"), (result.State, result.Message));
+        }
+
+        [Fact]
+        public void VosWithoutItsAga10ValueRaisesNoAlarm()
+        {
+            // the default settings hold no AGA10 speed of sound until the calculator gives it
+            var meter = new MeterStateContainer { Current = TestData.Definition().FromDto() };
+            meter.SaveCurrentStateToHistory();
+            var reference = FromHistory(meter);
+            reference.VosAga10 = 402;
+            var settings = DiagnosticSettings.CreateDefault();
+            settings.ForwardFlowReferenceValues.Values.Add(reference);
+            var care = new UimCare { Settings = settings };
+            var result = Run(care, meter.Current)["VoS"];
+            Assert.Equal((UimCareState.Error, "Invalid value"), (result.State, result.Message));
+
+            // a reference case taken before the value was set
+            settings.VosAga10 = 402;
+            reference.VosAga10 = 0;
+            Assert.Equal(UimCareState.Passed, Run(care, meter.Current)["VoS"].State);
+        }
+
+        [Fact]
         public void ReferenceAverageKeepsOnlyThePathsOfTheSmallestFlowcell()
         {
             var meter = new MeterStateContainer { Current = TestData.Definition().FromDto() };
