@@ -74,11 +74,11 @@ namespace InstrumentManager.StandIns
             byte fc = pdu[0];
             if (fc == 7)
             {
-                return pdu.Length == 1 ? new byte[] { 7, 0 } : Exception(fc, 3);
+                return pdu.Length == 1 ? new byte[] { 7, 0 } : ExceptionReply(fc, 3);
             }
             if (fc != 3 && fc != 16)
             {
-                return Exception(fc, 1);
+                return ExceptionReply(fc, 1);
             }
 
             int address = pdu.Length >= 5 ? Word(pdu, 1) : -1, count = pdu.Length >= 5 ? Word(pdu, 3) : 0;
@@ -87,14 +87,14 @@ namespace InstrumentManager.StandIns
                 : pdu.Length >= 6 && count >= 1 && count <= 123 && pdu[5] == 2 * count && pdu.Length == 6 + 2 * count;
             if (!wellFormed)
             {
-                return Exception(fc, 3);
+                return ExceptionReply(fc, 3);
             }
 
             lock (_registers)
             {
                 if (address + count > _defined.Length || Array.IndexOf(_defined, false, address, count) >= 0)
                 {
-                    return Exception(fc, 2);
+                    return ExceptionReply(fc, 2);
                 }
 
                 if (fc == 16)
@@ -248,7 +248,7 @@ namespace InstrumentManager.StandIns
             return crc;
         }
 
-        private static byte[] Exception(byte fc, byte code) => new byte[] { (byte)(fc | 0x80), code };
+        private static byte[] ExceptionReply(byte fc, byte code) => new byte[] { (byte)(fc | 0x80), code };
 
         private static int Word(byte[] data, int index) => data[index] << 8 | data[index + 1];
     }
