@@ -52,9 +52,9 @@ namespace CYRORIX.Helper
             return mSourceStrings;
         }
 
-        public static Hashtable getUnitStringsUS()
+        public static Hashtable getMetricUnitStrings()
         {
-            Hashtable mUnitStringsUS = new Hashtable()
+            Hashtable mMetricUnitStrings = new Hashtable()
             {
                 {0, "m/s"},
                 {1, "m\xB3/hr"},
@@ -74,12 +74,12 @@ namespace CYRORIX.Helper
                 {-1, ""}
             };
 
-            return mUnitStringsUS;
+            return mMetricUnitStrings;
         }
 
-        public static Hashtable getUnitStringsNonUS()
+        public static Hashtable getUsCustomaryUnitStrings()
         {
-            Hashtable mUnitStringsNonUS = new Hashtable()
+            Hashtable mUsCustomaryUnitStrings = new Hashtable()
             {
                 {0, "Ft/s"},
                 {1, "CuFt/h"},
@@ -95,7 +95,7 @@ namespace CYRORIX.Helper
                 {-1, ""}
             };
 
-            return mUnitStringsNonUS;
+            return mUsCustomaryUnitStrings;
         }
 
         public static void PopulateTreeAndGrids(ushort slaveId, ParamManager paramManager, IList<ParameterDataRecord> LiveDataTableList, ObservableDictionary<ushort, ParameterDataRecord> LiveDataIDList, 
@@ -125,7 +125,7 @@ namespace CYRORIX.Helper
                             if (p.RW == "R")
                             {
                                 TreeViewItem item1 = new TreeViewItem();
-                                item1.Header = String.Format("{0} : {1} [{2}]", p.Name, p.Value, getUnitStringsUS()[p.Unit].ToString());
+                                item1.Header = String.Format("{0} : {1} [{2}]", p.Name, p.Value, getMetricUnitStrings()[p.Unit].ToString());
                                 LiveDataTableList.Add(rec);
                                 LiveDataIDList.Add(p.ModbusID, rec);
 
@@ -144,11 +144,11 @@ namespace CYRORIX.Helper
         public static bool CanRead = true;
         private static bool mbSignalDataReady = false;
 
-        internal static void QueueSignalMessages(ushort SlaveID, IList<Point> chartList, IConcurrentMeterStream mConnection, ushort usstartReg, ParamManager.ParameterGroup DetectionDiagParamGroup, Hashtable DiagDetectionData, bool readDetectionData)
+        internal static void ReadSignal(ushort SlaveID, IList<Point> chartList, IConcurrentMeterStream mConnection, ushort usstartReg, ParamManager.ParameterGroup DetectionDiagParamGroup, Hashtable DiagDetectionData, bool readDetectionData)
         {
             IConcurrentMeterStream connection = mConnection;
             var msg = new ModbusReadHoldingMsg();
-            int offset = 0, cnt = 1;
+            int result = 0, cnt = 1;
 
             chartList.Clear();
 
@@ -162,15 +162,15 @@ namespace CYRORIX.Helper
                 mbSignalDataReady = false;
                 ushort value = (ushort)(1 << 0);
                 value |= (1 << 1);
-                offset = WriteSingleRegistersWithNotification(connection, SlaveID, 40001, (ushort)(value | 4));
-                if (offset == 0)
+                result = WriteSingleRegistersWithNotification(connection, SlaveID, 40001, (ushort)(value | 4));
+                if (result == 0)
                 {
                     int i = 0;
                     // Poll until new data is available. Wait 100 ms between each attempt.
                     do
                     {
-                        offset = ReadMultipleRegistersWithNotification(connection, SlaveID, 40001, msg.ReadVals, 1);
-                        if (offset == 0)
+                        result = ReadMultipleRegistersWithNotification(connection, SlaveID, 40001, msg.ReadVals, 1);
+                        if (result == 0)
                         {
                             if ((msg.ReadVals[0] & value) == value)
                             {
@@ -201,8 +201,8 @@ namespace CYRORIX.Helper
                 {
                     msg.SlaveID = SlaveID;
                     msg.NumRegs = Constants.MODBUS_MAX_REGS_16BIT;
-                    offset = ReadMultipleRegistersWithNotification(connection, msg.SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
-                    if (offset == 0)
+                    result = ReadMultipleRegistersWithNotification(connection, msg.SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
+                    if (result == 0)
                     {
                         for (int j = 0; j < msg.NumRegs; j++ )
                             chartList.Add(new Point(cnt++, msg.ReadVals[j]));
@@ -215,8 +215,8 @@ namespace CYRORIX.Helper
                 {
                     msg.StartReg += (ushort)msg.NumRegs;
                     msg.NumRegs = remain;
-                    offset = ReadMultipleRegistersWithNotification(connection, SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
-                    if (offset == 0)
+                    result = ReadMultipleRegistersWithNotification(connection, SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
+                    if (result == 0)
                     {
                         for (int k = 0; k < msg.NumRegs; k++)
                             chartList.Add(new Point(cnt++, msg.ReadVals[k]));
@@ -229,8 +229,8 @@ namespace CYRORIX.Helper
                     int k = 0;
                     do
                     {
-                        offset = ReadMultipleRegistersWithNotification(connection, SlaveID, 40001, msg.ReadVals, 1);
-                        if (offset != 0 || (((ushort)msg.ReadVals[0] & (1 << 3)) == (1 << 3) && offset == 0))
+                        result = ReadMultipleRegistersWithNotification(connection, SlaveID, 40001, msg.ReadVals, 1);
+                        if (result != 0 || (((ushort)msg.ReadVals[0] & (1 << 3)) == (1 << 3) && result == 0))
                         {
                             break;
                         }
@@ -241,13 +241,13 @@ namespace CYRORIX.Helper
                     }
                     while (k++ < 12);
 
-                    if (offset == 0 && k < 12 && readDetectionData)
+                    if (result == 0 && k < 12 && readDetectionData)
                     {
                         msg.StartReg = 44098;     //address of register 44098.
                         msg.NumRegs = 125;
                         msg.SlaveID = SlaveID;
-                        offset = ReadMultipleRegistersWithNotification(connection, msg.SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
-                        if (offset == 0)
+                        result = ReadMultipleRegistersWithNotification(connection, msg.SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
+                        if (result == 0)
                         {
                             if (DiagDetectionData != null)
                                 PopulateDiagDataHashTable(DiagDetectionData, DetectionDiagParamGroup, msg);
@@ -296,7 +296,7 @@ namespace CYRORIX.Helper
             }
         }
 
-        public static void UpdateLiveAndParamsData(ParamManager mParamManager, IConcurrentMeterStream mConnection, IList<ParameterDataRecord> livelstTree, MainDeviceViewModel device, CancellationToken token)
+        public static void UpdateLiveAndParamsData(ParamManager mParamManager, IConcurrentMeterStream mConnection, IList<ParameterDataRecord> liveDataTable, MainDeviceViewModel device, CancellationToken token)
         {
             IConcurrentMeterStream connection = mConnection;
 
@@ -321,42 +321,42 @@ namespace CYRORIX.Helper
         private static void ProcessReadMessageQueue(ParamManager mParamManager, IConcurrentMeterStream connection, ushort[] slaveIds, CancellationToken token)
         {
             var errorCnt = 0;
-            int r = 0;
+            int readCount = 0;
             var queue = mParamManager.mReadMessageQ.ToList();
 
-            foreach (var length in queue.OrderBy(x => x.StartReg))
+            foreach (var message in queue.OrderBy(x => x.StartReg))
             {
-                var proceed2 = true;
+                var allSlavesRead = true;
 
                 for (var i = 0; i < slaveIds.Length; i++)
                 {
-                    if (i <=0 || length.StartReg != ModbusGroups.FlowCell.Type || length.NumRegs != 1)
+                    if (i <=0 || message.StartReg != ModbusGroups.FlowCell.Type || message.NumRegs != 1)
                     {
-                        length.SlaveID = slaveIds[i];
-                        if (Read(mParamManager, length, i, connection, token))
+                        message.SlaveID = slaveIds[i];
+                        if (Read(mParamManager, message, i, connection, token))
                         {
-                            r++;
+                            readCount++;
                         }
                         else
                         {
                             errorCnt++;
-                            proceed2 = false;
+                            allSlavesRead = false;
                         }
                     }
                 }
 
-                if (proceed2 && length.DeQueue)
+                if (allSlavesRead && message.DeQueue)
                 {
-                    mParamManager.mReadMessageQ.Remove(length);
+                    mParamManager.mReadMessageQ.Remove(message);
                 }
             }
-            if (r == 0 && errorCnt > 0)
+            if (readCount == 0 && errorCnt > 0)
             {
                 Messenger.Default.Send(new MeterReadFailedMessage(mParamManager));
             }
         }
 
-        private static bool Read(ParamManager mParamManager, ModbusReadHoldingMsg msg, int offset, IConcurrentMeterStream connection, CancellationToken token)
+        private static bool Read(ParamManager mParamManager, ModbusReadHoldingMsg msg, int slaveIndex, IConcurrentMeterStream connection, CancellationToken token)
         {
             var ok = false;
             ParamManager.Parameter p = null;
@@ -413,7 +413,7 @@ namespace CYRORIX.Helper
 
                     rec = (ParameterDataRecord)mParamManager.mRegisterParamTableHash[p1.ModbusID];
                     values = new List<string>(rec.ValueList);
-                    j = offset * rec.ElementCount;
+                    j = slaveIndex * rec.ElementCount;
                     if (reg > p1.ModbusID)
                     {
                         j += (reg - p1.ModbusID) / SkipCount;

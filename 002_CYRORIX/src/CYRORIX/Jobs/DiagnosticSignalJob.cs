@@ -128,7 +128,7 @@ namespace CYRORIX.Jobs
             {
                 lock (_bufferAb)
                 {
-                    Utils.QueueSignalMessages(_slaveId, _bufferAb, _connection, 40002, (ParamManager.ParameterGroup)_paramManager.mParameterGroupNameHash["SignalProc"], _dataTable, readDetectionData);
+                    Utils.ReadSignal(_slaveId, _bufferAb, _connection, 40002, (ParamManager.ParameterGroup)_paramManager.mParameterGroupNameHash["SignalProc"], _dataTable, readDetectionData);
                 }
             }
 
@@ -138,7 +138,7 @@ namespace CYRORIX.Jobs
             {
                 lock (_bufferBa)
                 {
-                    Utils.QueueSignalMessages(_slaveId, _bufferBa, _connection, 42050, (ParamManager.ParameterGroup)_paramManager.mParameterGroupNameHash["SignalProc"], _dataTable, readDetectionData);
+                    Utils.ReadSignal(_slaveId, _bufferBa, _connection, 42050, (ParamManager.ParameterGroup)_paramManager.mParameterGroupNameHash["SignalProc"], _dataTable, readDetectionData);
                 }
             }
         }
