@@ -84,7 +84,7 @@ namespace CYRORIX
             }
         }
 
-        private void Test()
+        private void FeedFixedVosRawValues()
         {
             ParameterDataRecord param = null;
 

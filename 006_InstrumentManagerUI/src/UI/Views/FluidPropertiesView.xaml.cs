@@ -53,21 +53,21 @@ namespace InstrumentManager.UI.Views
 
             if (dc != null)
             {
-                dc.GasComposition.CollectionChanged -= GasCompositionOnCollectionChanged2;
+                dc.GasComposition.CollectionChanged -= GasCompositionOnCollectionChanged;
             }
 
             dc = dataContext;
 
             if (dc != null)
             {
-                dc.GasComposition.CollectionChanged += GasCompositionOnCollectionChanged2;
+                dc.GasComposition.CollectionChanged += GasCompositionOnCollectionChanged;
             }
 
-            GasCompositionOnCollectionChanged2(this, null);
+            GasCompositionOnCollectionChanged(this, null);
         }
 
 
-        private void GasCompositionOnCollectionChanged2(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void GasCompositionOnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             var gasComposition = SeriesCollection ?? (SeriesCollection = new SeriesCollection(Mappers.Xy<Core.AGA10.GasCompositionItem>()
                                                                             .X(x => x.MolePercent)

@@ -15,15 +15,15 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
         {
             _demodDtPtCor.ValuesChanged += OnSourceOnValuesChanged;
             _demodZCross.ValuesChanged += OnSourceOnValuesChanged;
-            Task.Run(Action);
+            Task.Run(TraceDetectionPointJob);
         }
 
-        private Task Action()
+        private Task TraceDetectionPointJob()
         {
-            return ActionLoop(new WeakReference<DetPointDeltaSeriesViewModel>(this));
+            return TraceDetectionPointLoop(new WeakReference<DetPointDeltaSeriesViewModel>(this));
         }
 
-        private static async Task ActionLoop(WeakReference<DetPointDeltaSeriesViewModel> reference)
+        private static async Task TraceDetectionPointLoop(WeakReference<DetPointDeltaSeriesViewModel> reference)
         {
             while (reference.TryGetTarget(out var target))
             {

@@ -113,7 +113,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             }
         }
 
-        private static RowItemCollection CreateRowItemFactories3(DeviceRegisterEnum modeValues, bool useModeColumn)
+        private static RowItemCollection CreateRowItemFactories(DeviceRegisterEnum modeValues, bool useModeColumn)
         {
             var baudeRates = DeviceConstants.Singleton.CommInterface.BaudRates
                 .Select(x => new ParameterItemKeyValue(x.Value.ToString(), x.Name)).ToList();
@@ -229,7 +229,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 useModeColumn = true;
             }
 
-            foreach (var rowItem in CreateRowItemFactories3(modes, useModeColumn))
+            foreach (var rowItem in CreateRowItemFactories(modes, useModeColumn))
             {
                 if (rowItem.MaxVersion > 0 && major > 0 && major > rowItem.MaxVersion) continue;
                 var row = table.NewRow();

@@ -32,10 +32,10 @@ namespace CYRORIX.Views.MeterInformationViews
         private CorrectionViewModel.ErrorPointCollection _upperPoints;
         private CorrectionViewModel.ErrorPointCollection _lowerPoints;
         
-        private readonly List<Line> _lines = new List<Line>();
-        private readonly List<Line> _lines2 = new List<Line>();
-        private readonly List<Line> _lines3 = new List<Line>();
-        private readonly List<Line> _lines4 = new List<Line>();
+        private readonly List<Line> _qlinePointsLines = new List<Line>();
+        private readonly List<Line> _meterFactorLines = new List<Line>();
+        private readonly List<Line> _reyConstLines = new List<Line>();
+        private readonly List<Line> _calibrationLines = new List<Line>();
 
         private readonly ChartValues<CorrectionViewModel.ErrorPoint> _forwardValues = new ChartValues<CorrectionViewModel.ErrorPoint>();
         private readonly ChartValues<CorrectionViewModel.ErrorPoint> _reverseValues = new ChartValues<CorrectionViewModel.ErrorPoint>();
@@ -89,12 +89,12 @@ namespace CYRORIX.Views.MeterInformationViews
 
             InitializeSeries();
             InitializeQlinePointsGrid();
-            InitializeReyConstGridGrid();
+            InitializeReyConstGrid();
             InitializeCalibrationGrid();
 
-            UpdageGridLines(MeterFactorGrid, _lines2);
-            UpdageGridLines(ReyConstGrid, _lines3);
-            UpdageGridLines(CalibrationGrid, _lines4);
+            UpdageGridLines(MeterFactorGrid, _meterFactorLines);
+            UpdageGridLines(ReyConstGrid, _reyConstLines);
+            UpdageGridLines(CalibrationGrid, _calibrationLines);
         }
         
         private static DoubleCollection _strokeDoubleCollection = new DoubleCollection(new[] { 1.0, 1.0, });
@@ -106,7 +106,7 @@ namespace CYRORIX.Views.MeterInformationViews
             return _transparentTextBoxStyle ?? (_transparentTextBoxStyle = TryFindResource("TransparentTextBox") as Style);
         }
 
-        private void InitializeReyConstGridGrid()
+        private void InitializeReyConstGrid()
         {
             var style = GetTransparentTextBox();
             var grid = ReyConstGrid;
@@ -275,7 +275,7 @@ namespace CYRORIX.Views.MeterInformationViews
         private void QlinePoints_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (sender is Grid grid)
-                UpdageGridLines(grid, _lines);
+                UpdageGridLines(grid, _qlinePointsLines);
         }
         private void UpdageGridLines(Grid grid, List<Line> lines)
         {
@@ -338,8 +338,8 @@ namespace CYRORIX.Views.MeterInformationViews
 
             lines.Clear();
 
-            var findResource00 = grid.TryFindResource("HorizontalLineStyleKey") as Style;
-            var findResource01 = grid.TryFindResource("VerticalLineStyleKey") as Style;
+            var horizontalLineStyle = grid.TryFindResource("HorizontalLineStyleKey") as Style;
+            var verticalLineStyle = grid.TryFindResource("VerticalLineStyleKey") as Style;
 
             var colCount = grid.ColumnDefinitions.Count;
             for (int i = 0; i < grid.RowDefinitions.Count - 1; i++)
@@ -363,7 +363,7 @@ namespace CYRORIX.Views.MeterInformationViews
                         {
                             var line = new Line()
                             {
-                                Style = findResource00
+                                Style = horizontalLineStyle
                             };
                             Grid.SetRow(line, i);
                             Grid.SetColumn(line, lc);
@@ -385,7 +385,7 @@ namespace CYRORIX.Views.MeterInformationViews
                     {
                         var line = new Line()
                         {
-                            Style = findResource00
+                            Style = horizontalLineStyle
                         };
                         Grid.SetRow(line, i);
                         if (lc > 0)
@@ -415,7 +415,7 @@ namespace CYRORIX.Views.MeterInformationViews
                         {
                             var line = new Line()
                             {
-                                Style = findResource01
+                                Style = verticalLineStyle
                             };
                             Grid.SetColumn(line, i);
                             Grid.SetRow(line, lc);
@@ -437,7 +437,7 @@ namespace CYRORIX.Views.MeterInformationViews
                     {
                         var line = new Line()
                         {
-                            Style = findResource01
+                            Style = verticalLineStyle
                         };
                         Grid.SetColumn(line, i);
                         if (lc > 0)
