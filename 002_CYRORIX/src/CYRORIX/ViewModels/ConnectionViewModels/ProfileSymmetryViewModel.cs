@@ -197,11 +197,10 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             y2History.Enqueue(Y2);
             if (xHistory.Count > 5)
             {
-                double outd;
-                xHistory.TryDequeue(out outd);
-                yHistory.TryDequeue(out outd);
-                x2History.TryDequeue(out outd);
-                y2History.TryDequeue(out outd);
+                xHistory.TryDequeue(out _);
+                yHistory.TryDequeue(out _);
+                x2History.TryDequeue(out _);
+                y2History.TryDequeue(out _);
             }
 
             AveX = xHistory.Average();

@@ -1034,9 +1034,9 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
             {
                 for (int i = 0; i < 512; i++)
                 {
-                    var rr = Raw.PointsAb;
-                    var arg4 = (rr.Length > j && rr[j].Count > i) ? rr[j][i].Y.ToString(formatProvider) : "";
-                    dto.Add(new KeyValuePair<string, string>(RawAbKey + $"[P{j + 1}][{i + 1}]", arg4));
+                    var points = Raw.PointsAb;
+                    var cellText = (points.Length > j && points[j].Count > i) ? points[j][i].Y.ToString(formatProvider) : "";
+                    dto.Add(new KeyValuePair<string, string>(RawAbKey + $"[P{j + 1}][{i + 1}]", cellText));
                 }
             }
 
@@ -1044,9 +1044,9 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
             {
                 for (int i = 0; i < 512; i++)
                 {
-                    var rr = Raw.PointsBa;
-                    var arg4 = (rr.Length > j && rr[j].Count > i) ? rr[j][i].Y.ToString(formatProvider) : "";
-                    dto.Add(new KeyValuePair<string, string>(RawBaKey + $"[P{j + 1}][{i + 1}]", arg4));
+                    var points = Raw.PointsBa;
+                    var cellText = (points.Length > j && points[j].Count > i) ? points[j][i].Y.ToString(formatProvider) : "";
+                    dto.Add(new KeyValuePair<string, string>(RawBaKey + $"[P{j + 1}][{i + 1}]", cellText));
                 }
             }
 
@@ -1056,9 +1056,9 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
                 {
                     for (int i = 0; i < 512; i++)
                     {
-                        var rr = a.Ab.Points;
-                        var arg4 = (rr.Length > j && rr[j].Count > i) ? rr[j][i].Y.ToString(formatProvider) : "";
-                        dto.Add(new KeyValuePair<string, string>(a.SignalName + AbSuffixKey + $"[P{j + 1}][{i + 1}]", arg4));
+                        var points = a.Ab.Points;
+                        var cellText = (points.Length > j && points[j].Count > i) ? points[j][i].Y.ToString(formatProvider) : "";
+                        dto.Add(new KeyValuePair<string, string>(a.SignalName + AbSuffixKey + $"[P{j + 1}][{i + 1}]", cellText));
                     }
                 }
 
@@ -1066,9 +1066,9 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
                 {
                     for (int i = 0; i < 512; i++)
                     {
-                        var rr = a.Ba.Points;
-                        var arg4 = (rr.Length > j && rr[j].Count > i) ? rr[j][i].Y.ToString(formatProvider) : "";
-                        dto.Add(new KeyValuePair<string, string>(a.SignalName + BaSuffixKey + $"[P{j + 1}][{i + 1}]", arg4));
+                        var points = a.Ba.Points;
+                        var cellText = (points.Length > j && points[j].Count > i) ? points[j][i].Y.ToString(formatProvider) : "";
+                        dto.Add(new KeyValuePair<string, string>(a.SignalName + BaSuffixKey + $"[P{j + 1}][{i + 1}]", cellText));
                     }
                 }
             }
@@ -1115,26 +1115,26 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
             double tempValue;
             for (int j = 0; j < 4; j++)
             {
-                var rrr = Raw.PointsAb;
-                rrr[j].Clear();
-                for (int i1 = 0; i1 < 512; i1++)
+                var points = Raw.PointsAb;
+                points[j].Clear();
+                for (int pointIndex = 0; pointIndex < 512; pointIndex++)
                 {
                     if (StringFormatter.TryParseNumeric(data[i++], out tempValue))
                     {
-                        rrr[j].Add(new DataPoint(i1 + 1, tempValue));
+                        points[j].Add(new DataPoint(pointIndex + 1, tempValue));
                     }
                 }
             }
 
             for (int j = 0; j < 4; j++)
             {
-                var rrr = Raw.PointsBa;
-                rrr[j].Clear();
-                for (int i1 = 0; i1 < 512; i1++)
+                var points = Raw.PointsBa;
+                points[j].Clear();
+                for (int pointIndex = 0; pointIndex < 512; pointIndex++)
                 {
                     if (StringFormatter.TryParseNumeric(data[i++], out tempValue))
                     {
-                        rrr[j].Add(new DataPoint(i1 + 1, tempValue));
+                        points[j].Add(new DataPoint(pointIndex + 1, tempValue));
                     }
                 }
             }
@@ -1143,26 +1143,26 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
             {
                 for (int j = 0; j < 4; j++)
                 {
-                    var rrr = a.Ab.Points;
-                    rrr[j].Clear();
-                    for (int i1 = 0; i1 < 512; i1++)
+                    var points = a.Ab.Points;
+                    points[j].Clear();
+                    for (int pointIndex = 0; pointIndex < 512; pointIndex++)
                     {
                         if (StringFormatter.TryParseNumeric(data[i++], out tempValue))
                         {
-                            rrr[j].Add(new DataPoint(i1 + 1, tempValue));
+                            points[j].Add(new DataPoint(pointIndex + 1, tempValue));
                         }
                     }
                 }
 
                 for (int j = 0; j < 4; j++)
                 {
-                    var rrr = a.Ba.Points;
-                    rrr[j].Clear();
-                    for (int i1 = 0; i1 < 512; i1++)
+                    var points = a.Ba.Points;
+                    points[j].Clear();
+                    for (int pointIndex = 0; pointIndex < 512; pointIndex++)
                     {
                         if (StringFormatter.TryParseNumeric(data[i++], out tempValue))
                         {
-                            rrr[j].Add(new DataPoint(i1 + 1, tempValue));
+                            points[j].Add(new DataPoint(pointIndex + 1, tempValue));
                         }
                     }
                 }

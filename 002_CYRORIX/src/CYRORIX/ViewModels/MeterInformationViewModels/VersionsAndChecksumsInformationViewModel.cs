@@ -167,26 +167,26 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         {
             try
             {
-                var ml = vm.MajorSource==null || vm.MajorSource.Count == 0 || string.IsNullOrEmpty(vm.MajorSource[0]) ? "N/A" : vm.MajorSource[0];
-                var lw = vm.MinorSource ==null || vm.MinorSource.Count == 0 || string.IsNullOrEmpty(vm.MinorSource[0]) ? "N/A" : vm.MinorSource[0];
-                if (ml == "N/A" || lw == "N/A")
+                var majorText = vm.MajorSource==null || vm.MajorSource.Count == 0 || string.IsNullOrEmpty(vm.MajorSource[0]) ? "N/A" : vm.MajorSource[0];
+                var minorText = vm.MinorSource ==null || vm.MinorSource.Count == 0 || string.IsNullOrEmpty(vm.MinorSource[0]) ? "N/A" : vm.MinorSource[0];
+                if (majorText == "N/A" || minorText == "N/A")
                 {
-                    vm.Major = ml;
-                    vm.Minor = lw;
+                    vm.Major = majorText;
+                    vm.Minor = minorText;
                     return "N/A";
                 }
-                int mh, ml2;
-                if (!InstrumentManager.Core.Utilities.StringFormatter.TryParseInt(ml, out mh)||
-                    !InstrumentManager.Core.Utilities.StringFormatter.TryParseInt(lw, out ml2))
+                int major, minor;
+                if (!InstrumentManager.Core.Utilities.StringFormatter.TryParseInt(majorText, out major)||
+                    !InstrumentManager.Core.Utilities.StringFormatter.TryParseInt(minorText, out minor))
                 {
                     return "N/A";
                 }
-                int mlHigh = (mh >> 8) & 0xFF;
-                int mlLow = (mh) & 0xFF;
-                int lwHigh = (ml2 >> 8) & 0xFF;
-                int lwLow = (ml2) & 0xFF;
+                int majorHigh = (major >> 8) & 0xFF;
+                int majorLow = (major) & 0xFF;
+                int minorHigh = (minor >> 8) & 0xFF;
+                int minorLow = (minor) & 0xFF;
 
-                return string.Format("{0:X2}.{1:X2}.{2:X2}.{3:X2}", mlHigh, mlLow, lwHigh, lwLow);
+                return string.Format("{0:X2}.{1:X2}.{2:X2}.{3:X2}", majorHigh, majorLow, minorHigh, minorLow);
             }
             catch (Exception)
             {

@@ -214,12 +214,12 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
             string filename = GenerateParameterFileName(deviceManager, DateTime.Now);
             string folder = deviceManager?.ParameterFilesRoot ?? SelrevoFileManager.Default.DevicesRoot;
-            var bravo = DialogService.SaveToFileStream(fs => vm.SaveParameters(fs), filename, folder);
+            var savedFile = DialogService.SaveToFileStream(fs => vm.SaveParameters(fs), filename, folder);
 
 
-            if (bravo != null)
+            if (savedFile != null)
             {
-                SimpleIoc.Default.GetInstance<MainViewModel>().LastSavedParameterFile = bravo;
+                SimpleIoc.Default.GetInstance<MainViewModel>().LastSavedParameterFile = savedFile;
             }
         }
 
@@ -235,17 +235,17 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         public void LoadParameters()
         {
             var deviceManager = SimpleIoc.Default.GetInstance<MainViewModel>().GetCurrentDeviceManager();
-            string uimTokyoFilesRoot = deviceManager?.ParameterFilesRoot ?? SelrevoFileManager.Default.DevicesRoot;
-            string folder = System.IO.Path.Combine(uimTokyoFilesRoot, "parameters.xml");
-            var charolite = DialogService.LoadFromFileStream(
+            string parameterFilesRoot = deviceManager?.ParameterFilesRoot ?? SelrevoFileManager.Default.DevicesRoot;
+            string defaultFile = System.IO.Path.Combine(parameterFilesRoot, "parameters.xml");
+            var loadedFile = DialogService.LoadFromFileStream(
                 (s, name) => LoadParameters(s, name, false),
                         false, 
-                        folder,
-                        uimTokyoFilesRoot);
+                        defaultFile,
+                        parameterFilesRoot);
 
-            if (charolite != null)
+            if (loadedFile != null)
             {
-                SimpleIoc.Default.GetInstance<MainViewModel>().LastLoadedParameterFile = charolite;
+                SimpleIoc.Default.GetInstance<MainViewModel>().LastLoadedParameterFile = loadedFile;
             }
         }
 

@@ -76,16 +76,16 @@ namespace CYRORIX.ViewModels.TrendingViewModels
             get { return _parameter; }
             set
             {
-                var revvParameter = _parameter;
+                var previousParameter = _parameter;
                 if (!Set(ref _parameter, value))
                 {
                     return;
                 }
 
-                if (revvParameter != null)
+                if (previousParameter != null)
                 {
-                    revvParameter.History.CollectionChanged -= OnCollectionChanged;
-                    revvParameter.ValueChanged -= ParameterOnValueChanged;
+                    previousParameter.History.CollectionChanged -= OnCollectionChanged;
+                    previousParameter.ValueChanged -= ParameterOnValueChanged;
                 }
 
                 if (_parameter != null)

@@ -111,16 +111,16 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 return;
             }
 
-            var ndata = _source.TryGetValue(ModbusGroups.SignalProc.DemodDeltaT, out dataRecord) ? dataRecord : null;
-            if (UpdateReplacingCollection(ref _demodDeltaT, ndata?.ValueList))
+            var record = _source.TryGetValue(ModbusGroups.SignalProc.DemodDeltaT, out dataRecord) ? dataRecord : null;
+            if (UpdateReplacingCollection(ref _demodDeltaT, record?.ValueList))
                 shouldReculculate = true;
 
-            ndata = _source.TryGetValue(ModbusGroups.SignalProc.DeltaTOffset, out dataRecord) ? dataRecord : null;
-            if (UpdateReplacingCollection(ref _deltaToffset, ndata?.ValueList))
+            record = _source.TryGetValue(ModbusGroups.SignalProc.DeltaTOffset, out dataRecord) ? dataRecord : null;
+            if (UpdateReplacingCollection(ref _deltaToffset, record?.ValueList))
                 shouldReculculate = true;
 
-            ndata = _source.TryGetValue(ModbusGroups.FlowCell.Type, out dataRecord) ? dataRecord : null;
-            if (UpdateReplacingCollection(ref _flowcellType, ndata?.ValueList))
+            record = _source.TryGetValue(ModbusGroups.FlowCell.Type, out dataRecord) ? dataRecord : null;
+            if (UpdateReplacingCollection(ref _flowcellType, record?.ValueList))
                 shouldReculculate = true;
 
             if (shouldReculculate)

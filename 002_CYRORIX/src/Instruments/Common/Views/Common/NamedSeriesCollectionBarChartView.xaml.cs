@@ -224,10 +224,10 @@ namespace CYRORIX.Views.Common
             var reactangles =
                 chartCanvas.Children.OfType<Rectangle>().Select(x => new { Top = Canvas.GetTop(x), Source = x })
                            .OrderBy(x => x.Top).ToArray();
-            var inwards = ParameterViewCollection;
-            for (int i = 0; i < inwards.Count && (i * 2) < reactangles.Length; i++)
+            var parameterViews = ParameterViewCollection;
+            for (int i = 0; i < parameterViews.Count && (i * 2) < reactangles.Length; i++)
             {
-                var rowSettings = inwards[i];
+                var rowSettings = parameterViews[i];
                 rowSettings.Top = reactangles[i * 2].Top + parentPanelTop;
                 rowSettings.Height = reactangles[i * 2].Source.ActualHeight;
             }

@@ -547,14 +547,14 @@ namespace CYRORIX.Reports.Builders
 
         private string TryGetMeterFactor(int index)
         {
-            var dOut2 = _main.State.Current.TryGetParameter(ModbusGroups.DigitalOut.MaxHz)?.TryGetValue<NumericMeterValue>(index);
-            var dOut3 = _main.State.Current.TryGetParameter(ModbusGroups.DigitalOut.Span)?.TryGetValue<NumericMeterValue>(index);
-            if (dOut2 is null || double.IsNaN(dOut2.Numeric))
+            var maxHz = _main.State.Current.TryGetParameter(ModbusGroups.DigitalOut.MaxHz)?.TryGetValue<NumericMeterValue>(index);
+            var span = _main.State.Current.TryGetParameter(ModbusGroups.DigitalOut.Span)?.TryGetValue<NumericMeterValue>(index);
+            if (maxHz is null || double.IsNaN(maxHz.Numeric))
                 return "N/A";
-            if (dOut3 is null || double.IsNaN(dOut3.Numeric))
+            if (span is null || double.IsNaN(span.Numeric))
                 return "N/A";
 
-            return (dOut2.Numeric * 3600.0 / dOut3.Numeric).ToString("0.####", Formatting.ReportsCulture); ;
+            return (maxHz.Numeric * 3600.0 / span.Numeric).ToString("0.####", Formatting.ReportsCulture); ;
         }
 
         private string TryGetParameterUnit(ushort type)

@@ -80,13 +80,13 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                     deviceInfoViewModel.TypedVersion = new DeviceTypedVersion(DeviceVersions.Uim, deviceInfoViewModel.Version);
                 }
 
-                var typevs = deviceInfoViewModel.TypedVersion;
-                if (typevs != null)
+                var typedVersion = deviceInfoViewModel.TypedVersion;
+                if (typedVersion != null)
                 {
-                    if (typevs.Version != null)
+                    if (typedVersion.Version != null)
                     {
-                        var type = typevs.Type;
-                        var configFile = deviceInfoViewModel.SerialPortConnectionSettings.UseSimulationMode && deviceInfoViewModel.SerialPortConnectionSettings.UnitCode == 1 ? Path.GetFullPath("configs/Simulation/Imperial.xml") : DeviceVersions.GetConfigurationFile(type, typevs.Version);
+                        var type = typedVersion.Type;
+                        var configFile = deviceInfoViewModel.SerialPortConnectionSettings.UseSimulationMode && deviceInfoViewModel.SerialPortConnectionSettings.UnitCode == 1 ? Path.GetFullPath("configs/Simulation/Imperial.xml") : DeviceVersions.GetConfigurationFile(type, typedVersion.Version);
                         var vm = new MainDeviceViewModel(null, deviceInfoViewModel, configFile);
                         if (deviceInfoViewModel.SerialPortConnectionSettings.UseSimulationMode)
                         {
@@ -582,8 +582,8 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                     throw new MeterConnectionException("Unable to connect to device, please check wiring and communication parameters");
                 }
                 var metertype = meterType.Value.ToString();
-                var btids = meterBodySerial.Value;
-                var eids = electronicsSerial.Value;
+                var meterbodySerialValue = meterBodySerial.Value;
+                var electronicsSerialValue = electronicsSerial.Value;
                 var parameterCheckSumValue = parameterCheckSum.Value;
                 var settings = DeviceViewModel.DeviceInfo.SerialPortConnectionSettings;
                 if (string.IsNullOrWhiteSpace(settings.Metertype))
@@ -592,18 +592,18 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 }
                 if (string.IsNullOrWhiteSpace(settings.MeterbodySerial))
                 {
-                    settings.MeterbodySerial = btids;
+                    settings.MeterbodySerial = meterbodySerialValue;
                 }
                 if (string.IsNullOrWhiteSpace(settings.ElectronicsSerial))
                 {
-                    settings.ElectronicsSerial = eids;
+                    settings.ElectronicsSerial = electronicsSerialValue;
                 }
                 if (string.IsNullOrWhiteSpace(settings.ParameterChecksum))
                 {
                     settings.ParameterChecksum = parameterCheckSumValue;
                 }
 
-                if (settings.Metertype != metertype || settings.MeterbodySerial != btids || settings.ElectronicsSerial != eids)
+                if (settings.Metertype != metertype || settings.MeterbodySerial != meterbodySerialValue || settings.ElectronicsSerial != electronicsSerialValue)
                 {
                     var mdc = new MismatchedConnectionViewModel();
                     DialogService.ShowCustomDialog(mdc, 400, 300, "Connected device is different", "", "");
@@ -629,8 +629,8 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                         settings = device.SerialPortConnectionSettings;
                     }
                     settings.Metertype = metertype;
-                    settings.MeterbodySerial = btids;
-                    settings.ElectronicsSerial = eids;
+                    settings.MeterbodySerial = meterbodySerialValue;
+                    settings.ElectronicsSerial = electronicsSerialValue;
                     settings.ParameterChecksum = parameterCheckSumValue;
                 }
                 else if (settings.ParameterChecksum != parameterCheckSumValue)
