@@ -21,7 +21,6 @@ using CYRORIX.modals;
 using CYRORIX.Services;
 using CYRORIX.ViewModel;
 
-using IDialogService = InstrumentManager.UI.Mvvm.IMvvmDialogService;
 
 namespace CYRORIX
 {
@@ -35,7 +34,7 @@ namespace CYRORIX
             var simpleIoc = SimpleIoc.Default;
 
             simpleIoc.Register<IApplicationResourceService>(() => this);
-            ((IDialogService)simpleIoc.GetInstance<IMvvmDialogService>() as DialogService).Window = this;
+            (simpleIoc.GetInstance<IMvvmDialogService>() as DialogService).Window = this;
             Closing += MainWindow_Closing;
 
             DataContextChanged += OnDataContextChanged;

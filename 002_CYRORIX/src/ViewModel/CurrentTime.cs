@@ -45,7 +45,7 @@ namespace CYRORIX.ViewModels
             while (true)
             {
                 if (System.DateTime.Now.Second != Second)
-                    DispatcherHelper.UIDispatcher.BeginInvoke((System.Action) UpdateSeconds);
+                    DispatcherHelper.UIDispatcher.BeginInvoke(UpdateSeconds);
                 Thread.Sleep(100);
             }
         }

@@ -87,7 +87,7 @@ namespace ZenveTro.Modbus.Master
 
 		public static Int32 ToInt32(Int16[] regArr, int startIndex) 
 		{
-			return (Int32)((regArr[startIndex+0] & 0xffff) | (regArr[startIndex+1] << 16));
+			return (regArr[startIndex+0] & 0xffff) | (regArr[startIndex+1] << 16);
 		}
 
 
@@ -111,7 +111,7 @@ namespace ZenveTro.Modbus.Master
 
 		public static float ToSingle(Int16[] regArr, int startIndex)
 		{
-			byte[] bytesArr = BitConverter.GetBytes((Int32)((regArr[startIndex+0] & 0xffff) | (regArr[startIndex+1] << 16)));
+			byte[] bytesArr = BitConverter.GetBytes((regArr[startIndex+0] & 0xffff) | (regArr[startIndex+1] << 16));
 
 			return BitConverter.ToSingle(bytesArr, 0);
 		}

@@ -160,7 +160,7 @@ namespace CYRORIX.Helper
             if (usstartReg == 40002)
             {
                 mbSignalDataReady = false;
-                ushort value = (ushort)(1 << 0);
+                ushort value = 1 << 0;
                 value |= (1 << 1);
                 result = WriteSingleRegistersWithNotification(connection, SlaveID, 40001, (ushort)(value | 4));
                 if (result == 0)
@@ -207,13 +207,13 @@ namespace CYRORIX.Helper
                         for (int j = 0; j < msg.NumRegs; j++ )
                             chartList.Add(new Point(cnt++, msg.ReadVals[j]));
                     }
-                    msg.StartReg += (ushort)msg.NumRegs;
+                    msg.StartReg += msg.NumRegs;
                 }
 
                 ushort remain = (ushort)(500 % msg.NumRegs);
                 if (remain > 0)
                 {
-                    msg.StartReg += (ushort)msg.NumRegs;
+                    msg.StartReg += msg.NumRegs;
                     msg.NumRegs = remain;
                     result = ReadMultipleRegistersWithNotification(connection, SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
                     if (result == 0)
@@ -259,7 +259,7 @@ namespace CYRORIX.Helper
 
         public static void InitModbusGroups(ParamManager mParamManager, string strdeviceID)
         {
-            ushort SlaveId = (ushort)Convert.ToUInt16(strdeviceID);
+            ushort SlaveId = Convert.ToUInt16(strdeviceID);
             mParamManager.InitModbusMsgGroups(SlaveId);
             foreach (ModbusReadHoldingMsg rec in mParamManager.mModbusMsgGroup)
             {
@@ -280,7 +280,7 @@ namespace CYRORIX.Helper
 
         public static void ResetModbusGroups(ParamManager mParamManager, string strdeviceID)
         {
-            ushort SlaveId = (ushort)Convert.ToUInt16(strdeviceID);
+            ushort SlaveId = Convert.ToUInt16(strdeviceID);
             foreach (ModbusReadHoldingMsg msg in mParamManager.mReadOnce)
             {
                 if (mParamManager.mReadMessageQ.All(x => x.StartReg != msg.StartReg || x.NumRegs != msg.NumRegs))
@@ -399,7 +399,7 @@ namespace CYRORIX.Helper
                     break;
             }
 
-            var reg = (ushort)msg.StartReg;
+            var reg = msg.StartReg;
             for (int i = 0; i < msg.NumRegs / SkipCount; i++)
             {
                 string tcStr = "NaN";

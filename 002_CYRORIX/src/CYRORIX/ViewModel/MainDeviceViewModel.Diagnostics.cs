@@ -34,7 +34,7 @@ namespace CYRORIX.ViewModel
         partial void AddTabs(IList<IMeterTabIem> tabs)
         {
             // the diagnostics read the meter's status registers: a device without them has no Diagnostics tab
-            if (State?.Current?.ParameterGroups == null || State.Current.TryGetParameter((int)ModbusGroups.Status.MeasStatus) == null)
+            if (State?.Current?.ParameterGroups == null || State.Current.TryGetParameter(ModbusGroups.Status.MeasStatus) == null)
             {
                 return;
             }
@@ -150,7 +150,7 @@ namespace CYRORIX.ViewModel
             string Text(string name) =>
                 (values.FirstOrDefault(x => x.Name == name)?.Value as IFormattable)?.ToString(null, Conventions.Formatting.UiCulture);
             double? Number(string name) =>
-                double.TryParse(Text(name), NumberStyles.Any, Conventions.Formatting.UiCulture, out var value) ? (double?)value : null;
+                double.TryParse(Text(name), NumberStyles.Any, Conventions.Formatting.UiCulture, out var value) ? value : null;
 
             data.ZoomStartRd = Text("ZoomStart" + direction + "RD");
             data.DemodT = Text("DemodT" + direction);

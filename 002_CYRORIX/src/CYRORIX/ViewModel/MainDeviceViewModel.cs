@@ -231,7 +231,7 @@ namespace CYRORIX.ViewModel
 
         public IMesurementProvider UnitTypeFormatProvider =>
             Model?.MesurementSystemType == MesurementSystemType.UsCustomary
-                ? (IMesurementProvider)UsCustomarySystemProvider.Singleton
+                ? UsCustomarySystemProvider.Singleton
                 : MetricSystemProvider.Singleton;
 
         public LiveDataJob LiveDataJob { get; private set; }

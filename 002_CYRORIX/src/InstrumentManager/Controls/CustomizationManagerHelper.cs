@@ -108,9 +108,9 @@ namespace CYRORIX
             resourceDictionary.Add(HighlightColor, color);
             resourceDictionary.Add(AccentColor, color);
 
-            resourceDictionary.Add(AccentColor2, Color.FromArgb((byte)153, color.R, color.G, color.B));
-            resourceDictionary.Add(AccentColor3, Color.FromArgb((byte)102, color.R, color.G, color.B));
-            resourceDictionary.Add(AccentColor4, Color.FromArgb((byte)51, color.R, color.G, color.B));
+            resourceDictionary.Add(AccentColor2, Color.FromArgb(153, color.R, color.G, color.B));
+            resourceDictionary.Add(AccentColor3, Color.FromArgb(102, color.R, color.G, color.B));
+            resourceDictionary.Add(AccentColor4, Color.FromArgb(51, color.R, color.G, color.B));
 
             resourceDictionary.Add(HighlightBrush, CreateSolidColorBrush(resourceDictionary, HighlightColor));
             resourceDictionary.Add(AccentColorBrush, CreateSolidColorBrush(resourceDictionary, AccentColor));

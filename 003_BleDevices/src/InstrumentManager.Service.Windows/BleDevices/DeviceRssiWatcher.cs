@@ -34,7 +34,7 @@ namespace InstrumentManager.BleDevices
             _watcher =
                 DeviceInformation.CreateWatcher(
                     BluetoothLeDeviceWatcherAqs,
-                    (IEnumerable<string>) _requestedProperties,
+                    _requestedProperties,
                     DeviceInformationKind.AssociationEndpoint);
 
             _watcher.Updated += WatcherOnUpdated;

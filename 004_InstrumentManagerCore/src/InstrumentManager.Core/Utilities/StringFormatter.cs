@@ -154,7 +154,7 @@ namespace InstrumentManager.Core.Utilities
 
         public static string ShortToVersion(this string wordString)
         {
-            return ShortToVersion((int)(int32Converter.ConvertFromString(wordString) ?? (object)0));
+            return ShortToVersion((int)(int32Converter.ConvertFromString(wordString) ?? 0));
         }
 
         public static string ShortToVersion(this int version)

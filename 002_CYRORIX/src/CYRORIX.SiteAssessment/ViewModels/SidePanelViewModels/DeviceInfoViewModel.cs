@@ -179,7 +179,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
         private async void Export()
         {
             var exportVm = new ExportDeviceDialogViewModel(this);
-            await (Task<object>)DialogService.ShowCustomDialogAsync(exportVm, "Export device data");
+            await DialogService.ShowCustomDialogAsync(exportVm, "Export device data");
         }
 
         public bool EditAndSave(bool isNew = false)

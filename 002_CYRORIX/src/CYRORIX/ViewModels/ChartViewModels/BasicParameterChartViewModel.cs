@@ -217,7 +217,7 @@ namespace CYRORIX.ViewModels.ChartViewModels
 
                 return IsAutoScale
                     ? _absoluteMaxValue
-                    : (double?)_manualMaxValue;
+                    : _manualMaxValue;
             }
 
             set => Set(ref _absoluteMaxValue, value);
@@ -258,7 +258,7 @@ namespace CYRORIX.ViewModels.ChartViewModels
                     return _absoluteMinValue;
                 }
 
-                return !double.IsNaN(_manualMinValue) ? (double?)_manualMinValue : null;
+                return !double.IsNaN(_manualMinValue) ? _manualMinValue : null;
             }
 
             set => Set(ref _absoluteMinValue, value);

@@ -81,7 +81,7 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
         public override string[] Labels =>
                 Device?.ConnectionSettings?.SecondDeviceId > 0
                     ? LabelP8
-                    : ((IEnumerable<ParameterViewModel>) this).Select(x => x.Name).Take(_flowcellType.ToPathCount()).Reverse().ToArray();
+                    : this.Select(x => x.Name).Take(_flowcellType.ToPathCount()).Reverse().ToArray();
 
         public ParameterViewModel P1 => _p1;
 

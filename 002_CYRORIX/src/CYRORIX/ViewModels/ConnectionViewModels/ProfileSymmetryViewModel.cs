@@ -155,7 +155,7 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
                 }
             }
 
-            DispatcherHelper.UIDispatcher.BeginInvoke((Action)UpdateLimits);
+            DispatcherHelper.UIDispatcher.BeginInvoke(UpdateLimits);
         }
 
         private void UpdateLimits()

@@ -625,10 +625,10 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
                     additionalData.Snr = value;
                     break;
                 case 3:
-                    additionalData.DetectionPoint = StringFormatter.TryParseNumeric(value, out var value4) ? (double?)value4 : null;
+                    additionalData.DetectionPoint = StringFormatter.TryParseNumeric(value, out var value4) ? value4 : null;
                     break;
                 case 4:
-                    additionalData.ZeroCross = StringFormatter.TryParseNumeric(value, out var value5) ? (double?)value5 : null;
+                    additionalData.ZeroCross = StringFormatter.TryParseNumeric(value, out var value5) ? value5 : null;
                     break;
                 case 5:
                     additionalData.InterceptX = value;
@@ -1094,14 +1094,14 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
             {
                 var dataAb = AdditionalData.Ab[index];
                 var dataBa = AdditionalData.Ba[index];
-                dataAb.DetectionPoint = StringFormatter.TryParseNumeric(data[i++], out var value) ? (double?)value : null;
-                dataBa.DetectionPoint = StringFormatter.TryParseNumeric(data[i++], out var value2) ? (double?)value2 : null;
+                dataAb.DetectionPoint = StringFormatter.TryParseNumeric(data[i++], out var value) ? value : null;
+                dataBa.DetectionPoint = StringFormatter.TryParseNumeric(data[i++], out var value2) ? value2 : null;
                 dataAb.InterceptX = data[i++];
                 dataBa.InterceptX = data[i++];
                 dataAb.Snr = data[i++];
                 dataBa.Snr = data[i++];
-                dataAb.ZeroCross = StringFormatter.TryParseNumeric(data[i++], out var value3) ? (double?)value3 : null;
-                dataBa.ZeroCross = StringFormatter.TryParseNumeric(data[i++], out var value4) ? (double?)value4 : null;
+                dataAb.ZeroCross = StringFormatter.TryParseNumeric(data[i++], out var value3) ? value3 : null;
+                dataBa.ZeroCross = StringFormatter.TryParseNumeric(data[i++], out var value4) ? value4 : null;
                 dataAb.ZoomStartRd = data[i++];
                 dataBa.ZoomStartRd = data[i++];
                 dataAb.DemodT = data[i++];

@@ -69,7 +69,7 @@ namespace CYRORIX.ViewModels.DiagnosticsViewModels
 
             State.HistoryUpdated += StateOnHistoryUpdated;
 
-            ParameterModel modelStatus = state.Current.TryGetParameter((int)ModbusGroups.Status.MeasStatus);
+            ParameterModel modelStatus = state.Current.TryGetParameter(ModbusGroups.Status.MeasStatus);
             ParameterModel modelStatusAB = state.Current.TryGetParameter(ModbusGroups.SignalProc.StatusAB);
             ParameterModel modelStatusBA = state.Current.TryGetParameter(ModbusGroups.SignalProc.StatusBA);
 

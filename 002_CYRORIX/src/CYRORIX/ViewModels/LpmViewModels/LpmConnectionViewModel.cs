@@ -147,7 +147,7 @@ namespace CYRORIX.ViewModels.LpmViewModels
 
         private void SourceOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-            DispatcherHelper.UIDispatcher.BeginInvoke((Action) UpdateMemberSources);
+            DispatcherHelper.UIDispatcher.BeginInvoke(UpdateMemberSources);
         }
 
         private bool TryGetPerformanceLimit(out UimCareSettingsViewModel.AlarmWarningViewModel value)

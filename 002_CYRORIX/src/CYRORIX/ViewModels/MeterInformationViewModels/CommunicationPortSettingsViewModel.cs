@@ -75,7 +75,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 if (!Set(ref _isLpm, value))
                     return;
 
-                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (Action)Initialize);
+                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, Initialize);
             }
         }
 
@@ -135,7 +135,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private void SourceOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-            DispatcherHelper.UIDispatcher.BeginInvoke((Action)UpdateMemberSources);
+            DispatcherHelper.UIDispatcher.BeginInvoke(UpdateMemberSources);
         }
 
         private void UpdateMemberSources()

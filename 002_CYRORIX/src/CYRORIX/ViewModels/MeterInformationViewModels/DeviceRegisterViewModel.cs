@@ -45,7 +45,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 Refresh();
                 return;
             }
-            DispatcherHelper.UIDispatcher.BeginInvoke((System.Action)Refresh);
+            DispatcherHelper.UIDispatcher.BeginInvoke(Refresh);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             {
                 if (Set(ref _isLpm, value))
                 {
-                    DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (Action) Initialize);
+                    DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, Initialize);
                 }
             }
         }
@@ -123,7 +123,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         void SourceOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-            DispatcherHelper.UIDispatcher.BeginInvoke((System.Action)UpdateMemberSources);
+            DispatcherHelper.UIDispatcher.BeginInvoke(UpdateMemberSources);
         }
 
         void UpdateMemberSources()

@@ -120,7 +120,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 if (Set(ref _isLpm, value))
                 {
                     RaisePropertyChanged(nameof(IsUim));
-                    DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (System.Action)DeviceTypeChanged);
+                    DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, DeviceTypeChanged);
                 }
             }
         }
@@ -210,7 +210,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private void SourceOnCollectionChanged(object sender, NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-            DispatcherHelper.UIDispatcher.BeginInvoke((System.Action)UpdateMemberSources);
+            DispatcherHelper.UIDispatcher.BeginInvoke(UpdateMemberSources);
         }
 
         private void UpdateMemberSources()

@@ -54,7 +54,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         protected override void UpdateSource(int value)
         {
             base.UpdateSource(value);
-            SelectedItem = ItemsSource.TryGetValue(value, out var text) ? new KeyValuePair<int, string>(value, text) : (KeyValuePair<int, string>?)null;
+            SelectedItem = ItemsSource.TryGetValue(value, out var text) ? new KeyValuePair<int, string>(value, text) : null;
             RaisePropertyChanged(nameof(SelectedValue));
         }
 

@@ -102,7 +102,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         {
             if (DispatcherHelper.UIDispatcher.Thread.ManagedThreadId != Thread.CurrentThread.ManagedThreadId)
             {
-                DispatcherHelper.UIDispatcher.BeginInvoke((Action)UpdateValue);
+                DispatcherHelper.UIDispatcher.BeginInvoke(UpdateValue);
             }
             else
             {

@@ -41,7 +41,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         {
             CurrentDate = TryGetNumber(_currentTime, out var seconds) && seconds > 0
                 ? DateTimeOffset.FromUnixTimeSeconds((long)seconds).UtcDateTime
-                : (DateTime?)null;
+                : null;
 
             DeviceTimeZoneInfo = TryGetNumber(_timeZone, out var hours) && Math.Abs(hours) <= 14
                 ? TimeZoneInfo.CreateCustomTimeZone("Device", TimeSpan.FromMinutes(Math.Round(hours * 60)), "Device", "Device")

@@ -76,7 +76,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             set
             {
                 _isBlank = value;
-                DispatcherHelper.UIDispatcher.BeginInvoke((Action)UpdateDisplayText);
+                DispatcherHelper.UIDispatcher.BeginInvoke(UpdateDisplayText);
             }
         }
 
@@ -120,7 +120,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
         {
             if (DispatcherHelper.UIDispatcher.Thread.ManagedThreadId != Thread.CurrentThread.ManagedThreadId)
             {
-                DispatcherHelper.UIDispatcher.BeginInvoke((Action)UpdateValue);
+                DispatcherHelper.UIDispatcher.BeginInvoke(UpdateValue);
             }
             else
             {

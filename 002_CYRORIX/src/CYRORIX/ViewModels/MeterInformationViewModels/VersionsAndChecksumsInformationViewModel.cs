@@ -157,7 +157,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private void UpdateVersion()
         {
-            var majorVersion = (int?) Device?.Model?.GetMajorVersion() ?? 1;
+            var majorVersion = Device?.Model?.GetMajorVersion() ?? 1;
             IsVersionGe3 = majorVersion >= 3;
         }
 

@@ -68,7 +68,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 				    iter = await Wait(progress, null, iter, 5000);
 
                     DispatcherHelper.UIDispatcher.BeginInvoke(
-                        (Action) (() =>
+                        (() =>
                         {
                             device.Disconnect();
                         }));
@@ -77,7 +77,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                     await Wait(progress, null, iter, 5000);
 
                     DispatcherHelper.UIDispatcher.BeginInvoke(
-                        (Action) (() =>
+                        (() =>
                         {
                             device.Connect();
                         }));

@@ -64,7 +64,7 @@ namespace CYRORIX.Views.TrendingViews
                     .DefaultIfEmpty()
                     .Max();
 
-            DateTime? max = dateMax == default(DateTime) ? (DateTime?)null : dateMax;
+            DateTime? max = dateMax == default(DateTime) ? null : dateMax;
             _chart1.MaxDisplayTime = max;
             _chart2.MaxDisplayTime = max;
         }

@@ -45,7 +45,7 @@ namespace InstrumentManager.Core.Models.ParameterModels
             for (int i = 0; i < c; i++)
             {
                 var value = LotSize != null
-                    ? (NumericMeterValue) new MeterShortFloat2F(LotSize.Value, id)
+                    ? new MeterShortFloat2F(LotSize.Value, id)
                     : MeterValueFactory.CreateNumericValue(id, Type, Options);
                 Values[i] = value;
                 id += value.Size;

@@ -41,7 +41,7 @@ namespace InstrumentManager.UI.ViewModels.Aga10ViewModels
 
             CalculateCommand = new WpfCommand(VerifyAndCalculate);
             ClearCommand = new WpfCommand(Clear);
-            LoadFromDeviceCommand = new WpfCommand(LoadFromDevice, device == null ? (System.Func<bool>) (() => false) : null);
+            LoadFromDeviceCommand = new WpfCommand(LoadFromDevice, device == null ? () => false : null);
             ImportCommand = new WpfCommand(Import);
             ExportCommand = new WpfCommand(Export);
 

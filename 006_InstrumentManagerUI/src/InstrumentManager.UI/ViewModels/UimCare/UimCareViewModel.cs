@@ -375,7 +375,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			try
 			{
 				Device.State.StateUpdated += onHistoryUpdated;
-				var stateCount = (int)(120 * 10);
+				var stateCount = 120 * 10;
 				pb.Maximum = stateCount;
 				pb.Minimum = 0;
 				pb.SetProgress(0);
@@ -543,7 +543,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 			{
 				if (t.IsCancellationRequested)
 					return;
-				var vog = state.Current.TryGetValue<NumericMeterValue>((int)ModbusGroups.Velocity.VOGCor);
+				var vog = state.Current.TryGetValue<NumericMeterValue>(ModbusGroups.Velocity.VOGCor);
 				if (!vog.HasError())
 				{
 					vm.TotalItems++;
@@ -553,7 +553,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 				history.Add(ctx.SelectedMeter.State.Current);
 				try
 				{
-					var s = history.Select(x => x.TryGetValue<NumericMeterValue>((int)ModbusGroups.Velocity.VOGCor)).Where(x => !x.HasError())
+					var s = history.Select(x => x.TryGetValue<NumericMeterValue>(ModbusGroups.Velocity.VOGCor)).Where(x => !x.HasError())
 						.Select(x => x.Numeric > 0 ? +1 : -1).ToArray();
 					var sum = s.Sum();
 					vm.ExpectedDirection = sum > 0 ? "FORWARD" : "REVERSE";
@@ -578,7 +578,7 @@ namespace InstrumentManager.UI.ViewModels.UimCare
 				vm.Progress = 1;
 				if (meterState != null)
 					meterState.StateUpdated -= onHistoryUpdated;
-				var vog = history.Select(x => x.TryGetValue<NumericMeterValue>((int)ModbusGroups.Velocity.VOGCor)).Where(x => x != null && !x.HasError())
+				var vog = history.Select(x => x.TryGetValue<NumericMeterValue>(ModbusGroups.Velocity.VOGCor)).Where(x => x != null && !x.HasError())
 						.Select(x => x.Numeric).Average();
 				vm.IsTimCareVogMinViolated = Math.Abs(vog) < vogMin;
 				vm.ConfirmationRequired = vm.ConfirmationRequired || vm.IsTimCareVogMinViolated || vm.VogSignChanged;

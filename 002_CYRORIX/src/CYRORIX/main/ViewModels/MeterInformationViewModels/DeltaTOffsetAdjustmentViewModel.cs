@@ -47,7 +47,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private void SourceOnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-            DispatcherHelper.UIDispatcher.BeginInvoke((Action) UpdateMemberSources);
+            DispatcherHelper.UIDispatcher.BeginInvoke(UpdateMemberSources);
         }
 
 
@@ -137,7 +137,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             if (_results.Count > 0)
                 return;
 
-            DispatcherHelper.UIDispatcher.BeginInvoke((Action)ReculculateItemsInUI);
+            DispatcherHelper.UIDispatcher.BeginInvoke(ReculculateItemsInUI);
         }
 
         private void ReculculateItemsInUI()

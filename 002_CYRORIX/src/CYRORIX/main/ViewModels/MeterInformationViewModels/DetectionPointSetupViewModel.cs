@@ -82,7 +82,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             var job = new DetectionPointSetupJob(Device, VosAga10, TransducerType, InterceptlimitMin, InterceptlimitMax, VosTolerancePercent);
             CurrentJob = job;
             Task.Factory.StartNew(job.ExecuteAsync, TaskCreationOptions.LongRunning).Unwrap()
-                .ContinueWith(t => WpfManager.UiDispatcher.BeginInvoke((Action) SaveLogs).Task);
+                .ContinueWith(t => WpfManager.UiDispatcher.BeginInvoke(SaveLogs).Task);
 
         }
 

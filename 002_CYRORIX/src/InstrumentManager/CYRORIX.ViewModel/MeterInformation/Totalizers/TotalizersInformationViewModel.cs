@@ -187,7 +187,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
 	                RaisePropertyChanged(nameof(IsUim));
 
-	                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (Action)DeviceTypeChanged);
+	                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, DeviceTypeChanged);
 	            }
 	        }
 	    }

@@ -81,7 +81,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private void SourceOnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {
-	    DispatcherHelper.UIDispatcher.BeginInvoke((Action) UpdateMemberSources);
+	    DispatcherHelper.UIDispatcher.BeginInvoke(UpdateMemberSources);
         }
 
         private void UpdateMemberSources()

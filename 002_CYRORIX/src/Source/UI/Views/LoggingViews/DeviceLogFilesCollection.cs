@@ -80,7 +80,7 @@ namespace CYRORIX.ViewModels.LoggingViewModels
             try
             {
                 var files = Directory.GetFiles(LogsDirectory, "*.csv", SearchOption.TopDirectoryOnly);
-                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (Action) (() => ReloadLogs(files)));
+                DispatcherHelper.UIDispatcher.BeginInvoke(DispatcherPriority.Render, (() => ReloadLogs(files)));
             }
             catch (Exception e)
             {

@@ -299,13 +299,13 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
       public string AsFoundForward
       {
          get { return _asFoundForward?.ToString(Formatting.UiCulture) ?? MeterFactorForward; }
-         set { if (SetAsFoundForward(StringFormatter.TryParseNumeric(value, out double result) ? result : (double?) null)) Recalculate(); }
+         set { if (SetAsFoundForward(StringFormatter.TryParseNumeric(value, out double result) ? result : null)) Recalculate(); }
       }
 
       public string AsFoundReverse
       {
          get { return _asFoundReverse?.ToString(Formatting.UiCulture) ?? MeterFactorReverse; }
-         set { if (SetAsFoundReverse(StringFormatter.TryParseNumeric(value, out double result) ? result : (double?)null)) Recalculate(); }
+         set { if (SetAsFoundReverse(StringFormatter.TryParseNumeric(value, out double result) ? result : null)) Recalculate(); }
       }
 
       public ReplacingCollection ForwardValues

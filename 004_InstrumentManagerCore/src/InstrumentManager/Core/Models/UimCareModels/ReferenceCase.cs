@@ -25,7 +25,7 @@ namespace InstrumentManager.Core.Models.UimCareModels
 
         public static ReferenceCase FromState(MeterState model)
         {
-            var vog = model.TryGetValue<NumericMeterValue>((int)Contracts.Meters.ModbusGroups.Velocity.VOGCor)?.Numeric ?? double.NaN;
+            var vog = model.TryGetValue<NumericMeterValue>(Contracts.Meters.ModbusGroups.Velocity.VOGCor)?.Numeric ?? double.NaN;
             if (double.IsNaN(vog))
                 return null;
 

@@ -147,7 +147,7 @@ namespace InstrumentManager.Core.Extensions
                 Family         = model.Tags.FirstOrDefault(x => x.Key == "Family").Value,
                 Unit           = int.Parse(model.Tags.FirstOrDefault(x => x.Key == "Unit").Value),
                 DisplayFormat  = model.Tags.FirstOrDefault(x => x.Key == "DisplayFormat").Value,
-                Id             = (idString != null && int.TryParse(idString, out var id)) ? id : (int)0,
+                Id             = (idString != null && int.TryParse(idString, out var id)) ? id : 0,
                 Value = string.Join(",", model.Values.Select(x => x.Numeric.ToString(Formatting.Invariant))),
             };
         }

@@ -178,11 +178,11 @@ namespace InstrumentManager.Core.IO.Modbus
                 {
                     if (BitConverter.IsLittleEndian)
                     {
-                        Set((ushort)value, 0);
+                        Set(value, 0);
                     }
                     else
                     {
-                        Set(0, (ushort)value);
+                        Set(0, value);
                     }
                 }
             }

@@ -33,12 +33,12 @@ namespace InstrumentManager.Core.IO.Modbus.ModbusAdapters
 
             if (Settings.StopBits.HasValue)
             {
-                result.stopBits = ((StopBits)Settings.StopBits.Value).ToModbus();
+                result.stopBits = Settings.StopBits.Value.ToModbus();
             }
 
             if (Settings.Parity.HasValue)
             {
-                result.parity = ((Parity)Settings.Parity.Value).ToModbus();
+                result.parity = Settings.Parity.Value.ToModbus();
             }
 
             return result;

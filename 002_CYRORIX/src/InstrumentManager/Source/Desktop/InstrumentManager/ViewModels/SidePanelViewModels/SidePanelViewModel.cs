@@ -414,7 +414,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                         ReportBuilderViewModel.LoadParameters(DeviceViewModel, stream, true);
                         device.IsSelected = true;
                     }
-                    Messenger.Default.Send(new MeterInt16ParameterChangedMessage((int)ModbusGroups.FlowCell.Type, new short[] { (short)DeviceViewModel.Model.Flowcell }), ModbusGroups.FlowCell.Type);
+                    Messenger.Default.Send(new MeterInt16ParameterChangedMessage(ModbusGroups.FlowCell.Type, new short[] { (short)DeviceViewModel.Model.Flowcell }), ModbusGroups.FlowCell.Type);
                 }
                 else
                 {
