@@ -118,8 +118,7 @@ namespace CYRORIX.Views.Common
         {
 
             var layer = AdornerLayer.GetAdornerLayer(ThisChart);
-            var adorners = layer.GetAdorners(ThisChart);
-            var adorner = adorners?.FirstOrDefault();
+            var adorner = layer.GetAdorners(ThisChart)?.FirstOrDefault();
             adorner?.InvalidateVisual();
             if (adorner != null)
                 adorner.MouseMove += ThisChart_OnMouseMove;
@@ -170,8 +169,7 @@ namespace CYRORIX.Views.Common
         {
             floatingTip.IsOpen = false;
             var layer = AdornerLayer.GetAdornerLayer(ThisChart);
-            var adorners = layer.GetAdorners(ThisChart);
-            var isHover = adorners?.Any(a => a.IsMouseOver);
+            var isHover = layer.GetAdorners(ThisChart)?.Any(a => a.IsMouseOver);
             if (isHover == true)
                 return;
             LeftAxisValue.Text = "";

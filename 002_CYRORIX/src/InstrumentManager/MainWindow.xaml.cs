@@ -123,9 +123,7 @@ namespace CYRORIX
 
         public Stream GetApplicationResourceStream(string resourcePath)
         {
-            var uri = new Uri(resourcePath, UriKind.Relative);
-            var resource = Application.GetResourceStream(uri);
-            return resource?.Stream;
+            return Application.GetResourceStream(new Uri(resourcePath, UriKind.Relative))?.Stream;
         }
     }
 }

@@ -144,8 +144,7 @@ namespace CYRORIX
 
         private static SolidColorBrush CreateSolidColorBrush(this ResourceDictionary dic, string colorResource)
         {
-            var color = (Color)dic[colorResource];
-            var brush = new SolidColorBrush(color);
+            var brush = new SolidColorBrush((Color)dic[colorResource]);
             brush.Freeze();
             return brush;
         }

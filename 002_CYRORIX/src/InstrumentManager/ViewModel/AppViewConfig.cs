@@ -66,8 +66,7 @@ namespace CYRORIX
 
             foreach (var el in element.Elements())
             {
-                var child = CreateParameterTreeItem(el);
-                treeItem.Items.Add(child);
+                treeItem.Items.Add(CreateParameterTreeItem(el));
             }
 
             return treeItem;

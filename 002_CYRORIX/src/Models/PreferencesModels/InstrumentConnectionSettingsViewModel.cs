@@ -430,8 +430,7 @@ namespace CYRORIX.ViewModels
                     : elementAttribute.ElementName;
                 try
                 {
-                    var value = Properties.Settings.Default[name];
-                    propertyInfo.SetValue(this, value);
+                    propertyInfo.SetValue(this, Properties.Settings.Default[name]);
                 }
                 catch (Exception exception)
                 {

@@ -159,8 +159,7 @@ namespace CYRORIX.ViewModels.ParameterViewModels
 
         protected virtual void RaiseCollectionChanged()
         {
-            var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-            CollectionChanged?.Invoke(this, args);
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected double GetDouble(T value)

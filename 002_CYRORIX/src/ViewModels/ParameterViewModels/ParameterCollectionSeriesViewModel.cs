@@ -35,8 +35,7 @@ namespace CYRORIX.ViewModels.ParameterViewModels
 
         public void RaiseCollectionChanged()
         {
-            var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-            CollectionChanged?.Invoke(this, args);
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected override void OnRatioUpdated()

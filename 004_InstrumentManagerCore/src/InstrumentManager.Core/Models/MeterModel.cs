@@ -131,8 +131,7 @@ namespace InstrumentManager.Core.Models
                 DetectionData = State.Current.DetectionData.Select(item => new NamedBasicMeterValue(item.Name, CloningService.Clone(item.Values[0]))).ToList()
             };
 
-            var result = await _diagnosticSignalReader.Read(info, slaveId, token).ConfigureAwait(false);
-            return result;
+            return await _diagnosticSignalReader.Read(info, slaveId, token).ConfigureAwait(false);
         }
 
 

@@ -322,8 +322,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
 
             using (var fs = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
             {
-                var serializer = new XmlSerializer(typeof(T));
-                serializer.Serialize(fs, source);
+                new XmlSerializer(typeof(T)).Serialize(fs, source);
             }
         }
         private T Deserialize<T>(string filename)
@@ -334,8 +333,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
 
             using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                var serializer = new XmlSerializer(typeof(T));
-                return (T)serializer.Deserialize(fs);
+                return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
             }
         }
 

@@ -99,8 +99,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
                 using (var fileStream = new FileStream(Path.Combine(content, "export.xml"), FileMode.Create, FileAccess.Write))
                 using (var sw = new StreamWriter(fileStream, Encoding.UTF8))
                 {
-                    var serializer = new XmlSerializer(typeof(ExportDeviceInfo));
-                    serializer.Serialize(sw, new ExportDeviceInfo { Name = _device.FileManager.DeviceName });
+                    new XmlSerializer(typeof(ExportDeviceInfo)).Serialize(sw, new ExportDeviceInfo { Name = _device.FileManager.DeviceName });
                 }
                 if (Configurations)
                     CopyFilesRecursively(_device.FileManager.ConfigurationsRoot, content);

@@ -244,8 +244,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                     var bytes = BitConverter.GetBytes(val);
                     if (BitConverter.IsLittleEndian)
                         Array.Reverse(bytes);
-                    var str = System.Text.Encoding.ASCII.GetString(bytes);
-                    return "TIP0" + str;
+                    return "TIP0" + System.Text.Encoding.ASCII.GetString(bytes);
                 }
                 catch (Exception e)
                 {                    

@@ -50,8 +50,7 @@ namespace CYRORIX.ViewModels.TimeSeries
                 if ((now - History.Peek().Time).TotalSeconds > MaxHistoryPeriod.TotalSeconds*2.0)
                     while (History.Count>0 && now - History.Peek().Time > MaxHistoryPeriod)
                     {
-                        var point = History.Dequeue();
-                        removed.Add(point);
+                        removed.Add(History.Dequeue());
                     }
             }
 

@@ -352,8 +352,7 @@ namespace CYRORIX.Views.MeterInformationViews
                 var lc = 0;
                 if(topMaxLineDict.TryGetValue(i, out var hashSet))
                 {
-                    var ordered = hashSet.OrderBy(x => x);
-                    foreach (var j in ordered)
+                    foreach (var j in hashSet.OrderBy(x => x))
                     {
                         if (j == lc)
                         {
@@ -404,8 +403,7 @@ namespace CYRORIX.Views.MeterInformationViews
                 var lc = 0;
                 if (leftMaxLineDict.TryGetValue(i, out var hashSet))
                 {
-                    var ordered = hashSet.OrderBy(x => x);
-                    foreach (var j in ordered)
+                    foreach (var j in hashSet.OrderBy(x => x))
                     {
                         if (j == lc)
                         {

@@ -251,8 +251,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         public string GetRecentParametersFile()
         {
-            var deviceManager = SimpleIoc.Default.GetInstance<MainViewModel>().GetCurrentDeviceManager();
-            return deviceManager?.TryGetRecentParametersFile();
+            return SimpleIoc.Default.GetInstance<MainViewModel>().GetCurrentDeviceManager()?.TryGetRecentParametersFile();
         }
         #endregion
 

@@ -38,8 +38,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
 				try
 				{
-                    var vm = SimpleIoc.Default.GetInstance<MainViewModel>();
-				    var device = vm.SidePanel.DeviceViewModel;
+				    var device = SimpleIoc.Default.GetInstance<MainViewModel>().SidePanel.DeviceViewModel;
 				    if (device == null || !device.IsConnected)
 				    {
 				        dialogService.ShowMessage("Selected device is not connected", "");

@@ -35,8 +35,7 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
                 _lastValues.Enqueue(par.Value);
                 while (_lastValues.Count > 30 * p)
                 {
-                    var val = 0d;
-                    _lastValues.TryDequeue(out val);
+                    _lastValues.TryDequeue(out _);
                 }
             }
 

@@ -548,8 +548,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
 
         private List<MeterState> UseLastDeviceData(DateTime minDate)
         {
-            var data = Device.State.History.Where(x => x.StateTime > minDate).OrderBy(x => x.StateTime);
-            return new List<MeterState>(data);
+            return new List<MeterState>(Device.State.History.Where(x => x.StateTime > minDate).OrderBy(x => x.StateTime));
         }
 
         private void FillForm(AutoTwViewModelOptionsViewModel options)
@@ -604,8 +603,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 {
                     foreach (var rawVal in record.ValueList)
                     {
-                        var v = StringFormatter.TryParseNumeric(rawVal, out val) ? val : double.NaN;
-                        profilePerformance.Add(v);
+                        profilePerformance.Add(StringFormatter.TryParseNumeric(rawVal, out val) ? val : double.NaN);
                     }
                 }
             }
@@ -616,8 +614,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 {
                     foreach (var rawVal in record.ValueList)
                     {
-                        var v = StringFormatter.TryParseNumeric(rawVal, out val) ? val : double.NaN;
-                        demodPerfSnrAb.Add(v);
+                        demodPerfSnrAb.Add(StringFormatter.TryParseNumeric(rawVal, out val) ? val : double.NaN);
                     }
                 }
             }
@@ -628,8 +625,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
                 {
                     foreach (var rawVal in record.ValueList)
                     {
-                        var v = StringFormatter.TryParseNumeric(rawVal, out val) ? val : double.NaN;
-                        demodPerfSnrBa.Add(v);
+                        demodPerfSnrBa.Add(StringFormatter.TryParseNumeric(rawVal, out val) ? val : double.NaN);
                     }
                 }
             }

@@ -50,8 +50,7 @@ namespace CYRORIX.ViewModels.MeterViewModels
     {
         public HierarchicalViewModelItem Add(string name)
         {
-            var index = Count + 1;
-            var item = new HierarchicalViewModelItem(name, index);
+            var item = new HierarchicalViewModelItem(name, Count + 1);
             Add(item);
             return item;
         }

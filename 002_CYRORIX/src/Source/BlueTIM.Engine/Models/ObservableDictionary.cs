@@ -100,8 +100,7 @@ namespace CYRORIX.modals
         // Remove functionality
         public new bool Remove(TKey key)
         {
-            var hasValue = TryGetValue(key, out var value);
-            if (hasValue)
+            if (TryGetValue(key, out _))
             {
                 var meter = new KeyValuePair<TKey, TValue>(key, this[key]);
                 var result = base.Remove(key);

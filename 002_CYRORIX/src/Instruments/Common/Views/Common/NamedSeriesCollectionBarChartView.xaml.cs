@@ -129,8 +129,7 @@ namespace CYRORIX.Views.Common
 
         private void UnboundValues()
         {
-            var src = Values.OfType<INotifyCollectionChanged>();
-            foreach (var notify in src)
+            foreach (var notify in Values.OfType<INotifyCollectionChanged>())
             {
                 notify.CollectionChanged -= ValueOnCollectionChanged;
             }
@@ -138,8 +137,7 @@ namespace CYRORIX.Views.Common
 
         private void BoundValues()
         {
-            var src = Values.OfType<INotifyCollectionChanged>();
-            foreach (var notify in src)
+            foreach (var notify in Values.OfType<INotifyCollectionChanged>())
             {
                 notify.CollectionChanged += ValueOnCollectionChanged;
             }
@@ -151,8 +149,7 @@ namespace CYRORIX.Views.Common
             var deviceCount = 1;
             var snrGain = DataContext as SnrGainViewModel;
             if (snrGain != null) deviceCount = snrGain.DeviceCount;
-            var mapper = Mappers.Xy<ParameterViewModel>().X(v => v.TransformedValue);
-            SeriesCollection = new SeriesCollection(mapper);
+            SeriesCollection = new SeriesCollection(Mappers.Xy<ParameterViewModel>().X(v => v.TransformedValue));
 
             if (deviceCount == 1 || snrGain == null)
             {

@@ -484,8 +484,7 @@ namespace CYRORIX.Reports.Builders
                 if (c > 127)
                 {
                     // This character is too big for ASCII
-                    var encodedValue = "\\u" + Convert.ToUInt32(c) + "?";
-                    sb.Append(encodedValue);
+                    sb.Append("\\u" + Convert.ToUInt32(c) + "?");
                 }
                 else
                 {
@@ -633,8 +632,7 @@ namespace CYRORIX.Reports.Builders
                 if (index1 > 0 && index2 > 0)
                 {
                     index1 += icoStart.Length;
-                    var len = index2 - index1;
-                    return text.Remove(index1, len).Insert(index1, Config.Singlton.RtfIco);
+                    return text.Remove(index1, index2 - index1).Insert(index1, Config.Singlton.RtfIco);
                 }
             }
             return text;

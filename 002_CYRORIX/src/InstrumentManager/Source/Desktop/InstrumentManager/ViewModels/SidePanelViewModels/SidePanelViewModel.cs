@@ -109,8 +109,7 @@ namespace CYRORIX.ViewModels.SidePanelViewModels
         }
         private void AddAndSelectNewDevice()
         {
-            var device = AddNewMeter();
-            device?.LoadParameters();
+            AddNewMeter()?.LoadParameters();
         }
         private void ShowDevices()
         {

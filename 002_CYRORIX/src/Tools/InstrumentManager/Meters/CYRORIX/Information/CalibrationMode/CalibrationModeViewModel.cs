@@ -274,8 +274,7 @@ namespace CYRORIX.ViewModels.MeterInformationViewModels
             if (Device == null || Device.IsConnected == false || _source == null || !_source.TryGetValue(ModbusGroups.Commands.ResetOptions, out parameter) ||
                 parameter?.ValueList == null || parameter.ValueList.Count < 1)
             {
-                var service = SimpleIoc.Default.GetInstance<IMvvmDialogService>();
-                service?.ShowNotification("Command failed. Please check connection", string.Empty);
+                SimpleIoc.Default.GetInstance<IMvvmDialogService>()?.ShowNotification("Command failed. Please check connection", string.Empty);
                 return;
             }
 
