@@ -197,7 +197,7 @@ namespace CYRORIX.Helper
             {
                 msg.StartReg = usstartReg;
                 msg.NumRegs = Constants.MODBUS_MAX_REGS_16BIT;
-                for (int i = 0; i < 500 / msg.NumRegs; i++)
+                for (int i = 0; i < ModbusType.SIGNAL_DEFAULT_NUM_POINTS / msg.NumRegs; i++)
                 {
                     msg.SlaveID = SlaveID;
                     msg.NumRegs = Constants.MODBUS_MAX_REGS_16BIT;
@@ -210,7 +210,7 @@ namespace CYRORIX.Helper
                     msg.StartReg += msg.NumRegs;
                 }
 
-                ushort remain = (ushort)(500 % msg.NumRegs);
+                ushort remain = (ushort)(ModbusType.SIGNAL_DEFAULT_NUM_POINTS % msg.NumRegs);
                 if (remain > 0)
                 {
                     msg.StartReg += msg.NumRegs;
@@ -244,7 +244,7 @@ namespace CYRORIX.Helper
                     if (result == 0 && k < 12 && readDetectionData)
                     {
                         msg.StartReg = 44098;     //address of register 44098.
-                        msg.NumRegs = 125;
+                        msg.NumRegs = ModbusType.MB_DIAG_DETECTION_DATA_NUM_REGS;
                         msg.SlaveID = SlaveID;
                         result = ReadMultipleRegistersWithNotification(connection, msg.SlaveID, msg.StartReg, msg.ReadVals, msg.NumRegs);
                         if (result == 0)

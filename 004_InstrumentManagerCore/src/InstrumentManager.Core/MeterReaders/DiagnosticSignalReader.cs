@@ -54,9 +54,9 @@ namespace InstrumentManager.Core.MeterReaders
                     command |= MeterDiagnosticState.DetectionDataRequested;
                 }
 
-                await valueStream.Write(slaveId, 40000, (ushort)command, token).ConfigureAwait(false);
+                await valueStream.Write(slaveId, ModbusType.MB_DIAG_CONTROL_REG, (ushort)command, token).ConfigureAwait(false);
 
-                var status = new MeterUInt16(40000, 0);
+                var status = new MeterUInt16(ModbusType.MB_DIAG_CONTROL_REG, 0);
                 var sw = System.Diagnostics.Stopwatch.StartNew();
                 while (true)
                 {
@@ -81,7 +81,7 @@ namespace InstrumentManager.Core.MeterReaders
                 {
                     diagnosticSignal.Ab = new ushort[diagnosticSignal.Parameters.PointsNumber];
                 }
-                var request = exclusiveStream.ReadAsync(slaveId, 40001, diagnosticSignal.Ab.Length, diagnosticSignal.Ab, 0, token);
+                var request = exclusiveStream.ReadAsync(slaveId, ModbusType.SIGNAL_START_REGISTER_AB, diagnosticSignal.Ab.Length, diagnosticSignal.Ab, 0, token);
                 await request.ConfigureAwait(false);
                 request.Dispose();
 
@@ -89,7 +89,7 @@ namespace InstrumentManager.Core.MeterReaders
                 {
                     diagnosticSignal.Ba = new ushort[diagnosticSignal.Parameters.PointsNumber];
                 }
-                using (var request2 = exclusiveStream.ReadAsync(slaveId, 42049, diagnosticSignal.Ba.Length, diagnosticSignal.Ba, 0, token))
+                using (var request2 = exclusiveStream.ReadAsync(slaveId, ModbusType.SIGNAL_START_REGISTER_BA, diagnosticSignal.Ba.Length, diagnosticSignal.Ba, 0, token))
                 {
                     await request2.ConfigureAwait(false);
                 }
@@ -117,7 +117,7 @@ namespace InstrumentManager.Core.MeterReaders
                 {
 
                     var signalBuffer = new ushort[diagnosticSignal.Parameters.DetectionData.Sum(x => x.Value.Size)];
-                    using (var request2 = exclusiveStream.ReadAsync(slaveId, 44097, signalBuffer.Length, signalBuffer, 0, token))
+                    using (var request2 = exclusiveStream.ReadAsync(slaveId, ModbusType.MB_DIAG_DETECTION_DATA_START_REG, signalBuffer.Length, signalBuffer, 0, token))
                     {
                         await request2.ConfigureAwait(false);
                     }

@@ -125,7 +125,7 @@ namespace InstrumentManager.Core.Models
         {
             var info = new DiagnosticSignalInfo()
             {
-                PointsNumber = 500,
+                PointsNumber = ModbusType.SIGNAL_DEFAULT_NUM_POINTS,
                 SignalType = signalType,
                 PathType = pathType,
                 DetectionData = State.Current.DetectionData.Select(item => new NamedBasicMeterValue(item.Name, CloningService.Clone(item.Values[0]))).ToList()

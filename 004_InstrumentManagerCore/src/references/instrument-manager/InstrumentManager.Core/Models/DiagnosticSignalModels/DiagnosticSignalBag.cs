@@ -32,7 +32,7 @@ namespace InstrumentManager.Core.Models.DiagnosticSignalModels
                         {
                             SignalType = sigType,
                             PathType = path,
-                            PointsNumber = pointsNumberFactory?.Invoke(sigType, path) ?? 500,
+                            PointsNumber = pointsNumberFactory?.Invoke(sigType, path) ?? ModbusType.SIGNAL_DEFAULT_NUM_POINTS,
                             DetectionData = detectionData?.Select(CloningService.Clone)?.ToList()
                         }
                     });
