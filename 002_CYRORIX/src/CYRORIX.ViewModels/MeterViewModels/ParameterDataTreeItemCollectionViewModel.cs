@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using InstrumentManager.Contracts.Dnp3Model;
+using InstrumentManager.Contracts.ViewConfig;
 using CYRORIX.modals;
 using CYRORIX.ViewModel;
 

@@ -4,7 +4,7 @@ namespace CYRORIX
     using System.Globalization;
     using System.Linq;
     using System.Xml.Linq;
-    using global::InstrumentManager.Contracts.Dnp3Model;
+    using global::InstrumentManager.Contracts.ViewConfig;
     using InstrumentManager.Contracts;
 
     public class AppViewConfig

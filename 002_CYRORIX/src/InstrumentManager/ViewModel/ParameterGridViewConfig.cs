@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace InstrumentManager.Contracts.Dnp3Model
+namespace InstrumentManager.Contracts.ViewConfig
 {
     /// <summary>
     /// Groups of a parameter grid as the application's view config lists them
