@@ -33,6 +33,19 @@ namespace InstrumentManager.Tests
         }
 
         [Fact]
+        public void EachOptionBoardReadsItsOwnChecksum()
+        {
+            var state = ParameterContainerDto.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(@"<ParameterContainer Version=""2.4.0"" GroupCount=""1"">
+  <ParameterGroup Name=""Status"" ParameterCount=""2"" GroupID=""1"">
+    <Parameter Name=""OptionCRC"" RW=""R"" Elements=""1""><Type>X</Type><ID>1</ID><Value>0x00001111</Value><ModbusID>4113</ModbusID></Parameter>
+    <Parameter Name=""Slot2CRC"" RW=""R"" Elements=""1""><Type>X</Type><ID>2</ID><Value>0x00002222</Value><ModbusID>4133</ModbusID></Parameter>
+  </ParameterGroup>
+</ParameterContainer>"))).FromDto();
+            Assert.Equal(0x1111u, state.OptionBoard1Checksum);
+            Assert.Equal(0x2222u, state.OptionBoard2Checksum);
+        }
+
+        [Fact]
         public void DefinitionFileValuesSurviveRegisterRoundTrip()
         {
             var serializer = new ModbusMeterSerializer();

@@ -134,7 +134,7 @@ namespace InstrumentManager.Core.Models.ParameterModels
 
         public string OptionBoard2Version => GetVersion(ModbusGroups.Status.Slot2FWVer);
 
-        public uint OptionBoard2Checksum => GetChecksum(ModbusGroups.Status.Slot1CRC);
+        public uint OptionBoard2Checksum => GetChecksum(ModbusGroups.Status.Slot2CRC);
 
         public string FpgaVersion
         {
