@@ -91,6 +91,14 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
 
         public ParameterViewModel P4 => _p4;
 
+        public ParameterViewModel P5 => _p5;
+
+        public ParameterViewModel P6 => _p6;
+
+        public ParameterViewModel P7 => _p7;
+
+        public ParameterViewModel P8 => _p8;
+
         protected override void OnSourceCollectionChanged(object sender,
             NotifyCollectionChangedEventArgs notifyCollectionChangedEventArgs)
         {

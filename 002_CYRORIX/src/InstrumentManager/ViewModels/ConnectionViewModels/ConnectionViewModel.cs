@@ -318,10 +318,10 @@ namespace CYRORIX.ViewModels.ConnectionViewModels
             list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P4.History, axisNumber, name + " P4") { PathIndex = 3 });
 
             
-            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P1.History, axisNumber, name + " P5") { PathIndex = 4 });
-            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P2.History, axisNumber, name + " P6") { PathIndex = 5 });
-            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P3.History, axisNumber, name + " P7") { PathIndex = 6 });
-            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P4.History, axisNumber, name + " P8") { PathIndex = 7 });
+            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P5.History, axisNumber, name + " P5") { PathIndex = 4 });
+            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P6.History, axisNumber, name + " P6") { PathIndex = 5 });
+            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P7.History, axisNumber, name + " P7") { PathIndex = 6 });
+            list.Add(new ParameterHistoryPeriodDecoratedViewModel(vm.P8.History, axisNumber, name + " P8") { PathIndex = 7 });
         }
 
         private void InitializeHistory()
