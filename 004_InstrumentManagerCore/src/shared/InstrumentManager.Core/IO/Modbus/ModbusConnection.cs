@@ -90,7 +90,7 @@ namespace InstrumentManager.Core.IO.Modbus
 
         private void WriteInternal(ushort slaveId, int registerId, int length, ushort[] buffer)
         {
-            int status = _connection.writeMultipleRegisters(slaveId, registerId, buffer, length);
+            int status = _connection.writeMultipleRegisters(slaveId, registerId + ReadOffset, buffer, length);
             ValidateResult(status, nameof(_connection.writeMultipleRegisters));
         }
 
