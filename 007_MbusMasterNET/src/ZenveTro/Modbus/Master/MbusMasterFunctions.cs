@@ -755,7 +755,7 @@ namespace ZenveTro.Modbus.Master
         }
 
         public int customFunction(int slaveAddr, int functionCode,
-            byte[] requestData, [In, Out] byte[] responseData)
+            byte[] requestData, ref byte[] responseData)
         {
             int resLen = responseData.Length;
             byte[] data;
